@@ -1,0 +1,21 @@
+using System.Web;
+using System.Web.SessionState;
+
+using Sysazo.Core;
+using Sysazo.Core.Runtime;
+
+namespace Sysazo.Lemoon.Web
+{
+	public class ContentHandler : IHttpHandler, IRequiresSessionState
+	{
+		public bool IsReusable
+		{
+			get { return false; }
+		}
+
+		public void ProcessRequest(HttpContext context)
+		{
+
+		}
+	}
+}

@@ -1,0 +1,11 @@
+using System;
+using Sysazo.Core;
+
+namespace Sysazo.Lemoon.Model
+{
+    [Flags]
+    public enum AddOn
+    {
+        None = 0,
+    }
+}

@@ -10,7 +10,7 @@ using Sysazo.Core.Helpers;
 using Sysazo.Core.Services;
 using Microsoft.Practices.EnterpriseLibrary.Data;
 using Microsoft.Practices.EnterpriseLibrary.Data.Sql;
-using Microsoft.Practices.Unity;
+using Unity;
 using Sysazo.Core.Model;
 using Sysazo.Core.Security;
 

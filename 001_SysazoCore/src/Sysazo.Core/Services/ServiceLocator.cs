@@ -3,7 +3,7 @@ using System.Reflection;
 
 using log4net;
 
-using Microsoft.Practices.Unity;
+using Unity;
 
 namespace Sysazo.Core.Services
 {

@@ -8,7 +8,7 @@ using System.Reflection;
 using System.Text;
 using log4net;
 using Microsoft.Practices.EnterpriseLibrary.Data;
-using Microsoft.Practices.Unity;
+using Unity;
 using Sysazo.Core.Helpers;
 using Sysazo.Core.Model;
 using Sysazo.Core.Properties;

@@ -113,7 +113,7 @@ namespace Sysazo.Lemoon.Admin.Manage._User
             }
 
             name.Text = StringHelper.NamedFormat(Properties.Resources.NameWithItems,
-                                             new { number = documents.TotalItemCount });
+                                             new { items = documents.TotalItemCount });
         }
 
         protected void Users_ItemDataBound(object sender, RepeaterItemEventArgs e)

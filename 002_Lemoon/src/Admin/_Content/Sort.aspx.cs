@@ -8,6 +8,7 @@ using Button = Sysazo.Lemoon.Web.UI.Admin.WebControls.Button;
 using MenuItem = Sysazo.Lemoon.Web.UI.Admin.WebControls.MenuItem;
 using Core = Sysazo.Core;
 using Sysazo.Lemoon.Helpers;
+using Sysazo.Lemoon.Properties;
 using Sysazo.Lemoon.Web.UI.Admin.WebControls;
 
 namespace Sysazo.Lemoon.Admin._Content

@@ -1,4 +1,5 @@
 using System;
+using Sysazo.Lemoon.Properties;
 using Sysazo.Lemoon.Web.UI.Admin.WebControls;
 
 namespace Sysazo.Lemoon.Admin._Content

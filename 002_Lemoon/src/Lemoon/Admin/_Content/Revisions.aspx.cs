@@ -7,6 +7,7 @@ using System.Web.UI.WebControls;
 using Sysazo.Core.Helpers;
 using Sysazo.Core.Model;
 using Sysazo.Lemoon.Helpers;
+using Sysazo.Lemoon.Properties;
 using Sysazo.Lemoon.Web.UI.Admin;
 using Sysazo.Lemoon.Web.UI.Admin.WebControls;
 using Sysazo.Core.Security;

@@ -68,15 +68,15 @@ namespace Sysazo.Lemoon.Admin._Content
 
             BreadCrumbHelper.AddContentBreadCrumbItems(BreadCrumb);
 
-            this.TabStrip.Items.Add(new Web.UI.Admin.WebControls.MenuItem { Text = Properties.Resources.Content, OnClick = "LemoonForm.setNeedConfirm(false);LemoonFieldset.ShowTab('edit', this);", IsSelected = true });
-            this.TabStrip.Items.Add(new Web.UI.Admin.WebControls.MenuItem { Text = Properties.Resources.Properties, OnClick = "LemoonForm.setNeedConfirm(false);LemoonFieldset.ShowTab('propertiestab', this);" });
-            this.TabStrip.Items.Add(new Web.UI.Admin.WebControls.MenuItem { Text = Properties.Resources.Visibility, OnClick = "LemoonForm.setNeedConfirm(false);LemoonFieldset.ShowTab('visibilitytab', this);" });
-            this.TabStrip.Items.Add(new Web.UI.Admin.WebControls.MenuItem { Text = Properties.Resources.MetaData, OnClick = "LemoonForm.setNeedConfirm(false);LemoonFieldset.ShowTab('metadataTab', this);" });
-            this.TabStrip.Items.Add(new Web.UI.Admin.WebControls.MenuItem { Text = Properties.Resources.Alias, OnClick = "LemoonForm.setNeedConfirm(false);LemoonFieldset.ShowTab('aliases', this);" });
-            this.TabStrip.Items.Add(new Web.UI.Admin.WebControls.MenuItem { Text = Properties.Resources.Seo, OnClick = "LemoonForm.setNeedConfirm(false);LemoonFieldset.ShowTab('seotab', this);" });
-            this.TabStrip.Items.Add(new Web.UI.Admin.WebControls.MenuItem { Text = Properties.Resources.Feed_Name, OnClick = "LemoonForm.setNeedConfirm(false);LemoonFieldset.ShowTab('feedtab', this);" });
+            this.TabStrip.Items.Add(new Web.UI.Admin.WebControls.MenuItem { Text = Lemoon.Properties.Resources.Content, OnClick = "LemoonForm.setNeedConfirm(false);LemoonFieldset.ShowTab('edit', this);", IsSelected = true });
+            this.TabStrip.Items.Add(new Web.UI.Admin.WebControls.MenuItem { Text = Lemoon.Properties.Resources.Properties, OnClick = "LemoonForm.setNeedConfirm(false);LemoonFieldset.ShowTab('propertiestab', this);" });
+            this.TabStrip.Items.Add(new Web.UI.Admin.WebControls.MenuItem { Text = Lemoon.Properties.Resources.Visibility, OnClick = "LemoonForm.setNeedConfirm(false);LemoonFieldset.ShowTab('visibilitytab', this);" });
+            this.TabStrip.Items.Add(new Web.UI.Admin.WebControls.MenuItem { Text = Lemoon.Properties.Resources.MetaData, OnClick = "LemoonForm.setNeedConfirm(false);LemoonFieldset.ShowTab('metadataTab', this);" });
+            this.TabStrip.Items.Add(new Web.UI.Admin.WebControls.MenuItem { Text = Lemoon.Properties.Resources.Alias, OnClick = "LemoonForm.setNeedConfirm(false);LemoonFieldset.ShowTab('aliases', this);" });
+            this.TabStrip.Items.Add(new Web.UI.Admin.WebControls.MenuItem { Text = Lemoon.Properties.Resources.Seo, OnClick = "LemoonForm.setNeedConfirm(false);LemoonFieldset.ShowTab('seotab', this);" });
+            this.TabStrip.Items.Add(new Web.UI.Admin.WebControls.MenuItem { Text = Lemoon.Properties.Resources.Feed_Name, OnClick = "LemoonForm.setNeedConfirm(false);LemoonFieldset.ShowTab('feedtab', this);" });
 
-            this.Page.ClientScript.RegisterHiddenField("ConfirmLeavePagePhrase", Properties.Resources.ConfirmLeavePage);
+            this.Page.ClientScript.RegisterHiddenField("ConfirmLeavePagePhrase", Lemoon.Properties.Resources.ConfirmLeavePage);
 
             _transientID = Request.Form["transientID"];
             _action = Request.QueryString["action"];
@@ -113,7 +113,7 @@ namespace Sysazo.Lemoon.Admin._Content
             }
 
             title.Label = GetTitleName(_currentContentType);
-            title.Description = @"<a id=""more"" href=""javascript:void(0);"">" + Properties.Resources.MoreContentInfo + "</a>";
+            title.Description = @"<a id=""more"" href=""javascript:void(0);"">" + Lemoon.Properties.Resources.MoreContentInfo + "</a>";
 
             string loadErrorMessage;
             _currentCustomPage = LoadContentTypeControl(_contentTypeID, out loadErrorMessage);
@@ -134,17 +134,17 @@ namespace Sysazo.Lemoon.Admin._Content
 
             if (_action == "add" || _action == "translate")
             {
-                publish.OnClientClick = string.Format("if (!window.confirm('{0}')) {{ return false; }} else {{ LemoonForm.setCancelConfirm(true); }}", Properties.Resources.ConfirmPublishNewPage);
+                publish.OnClientClick = string.Format("if (!window.confirm('{0}')) {{ return false; }} else {{ LemoonForm.setCancelConfirm(true); }}", Lemoon.Properties.Resources.ConfirmPublishNewPage);
             }
             else
             {
-                publish.OnClientClick = string.Format("if (!window.confirm('{0}')) {{ return false; }} else {{ LemoonForm.setCancelConfirm(true); }}", Properties.Resources.ConfirmPublishPage);
+                publish.OnClientClick = string.Format("if (!window.confirm('{0}')) {{ return false; }} else {{ LemoonForm.setCancelConfirm(true); }}", Lemoon.Properties.Resources.ConfirmPublishPage);
             }
 
             switch (_action)
             {
                 case "add":
-                    this.Heading = string.Format(Properties.Resources.CreatePage, _currentContentType.DisplayName);
+                    this.Heading = string.Format(Lemoon.Properties.Resources.CreatePage, _currentContentType.DisplayName);
 
                     if (Content != null)
                     {
@@ -162,7 +162,7 @@ namespace Sysazo.Lemoon.Admin._Content
                     var site = SiteService.Get(this._languageID);
                     if (site != null)
                     {
-                        this.Heading = string.Format(Properties.Resources.TranslatePage, GlobalizationService.GetLanguageName(site.LanguageCode));
+                        this.Heading = string.Format(Lemoon.Properties.Resources.TranslatePage, GlobalizationService.GetLanguageName(site.LanguageCode));
                     }
 
                     if (!string.IsNullOrEmpty(Request.QueryString["originallanguage"]))
@@ -200,14 +200,14 @@ namespace Sysazo.Lemoon.Admin._Content
 
                 default:
                     preview.Visible = true;
-                    this.Heading = string.Format(Properties.Resources.EditPage, _currentContentType.DisplayName);
+                    this.Heading = string.Format(Lemoon.Properties.Resources.EditPage, _currentContentType.DisplayName);
                     savedraft.Visible = true;
                     preview.Visible = true;
 
                     // System files should not be edited
                     if (Content.ContentType.Section != ContentSection.Content || !Content.ContentType.Section.HasValue)
                     {
-                        throw new HttpException(403, Properties.Resources.WrongTypeException);
+                        throw new HttpException(403, Lemoon.Properties.Resources.WrongTypeException);
                     }
 
                     bool hasLoadedType = Content.ContentType.IsLoaded;
@@ -218,7 +218,7 @@ namespace Sysazo.Lemoon.Admin._Content
 
                     if (status == ContentStatus.Locked)
                     {
-                        throw new HttpException(401, Properties.Resources.CheckedOutException);
+                        throw new HttpException(401, Lemoon.Properties.Resources.CheckedOutException);
                     }
                     break;
             }
@@ -240,14 +240,14 @@ namespace Sysazo.Lemoon.Admin._Content
                 {
                     if (!_currentContent.IsLocked)
                     {
-                        SetMessage(Properties.Resources.Info_LockedForEdit, "info", 3000);
+                        SetMessage(Lemoon.Properties.Resources.Info_LockedForEdit, "info", 3000);
                     }
                     contentEdit = ContentService.Lock(_currentContent.ID, _languageID);
                 }
                 else
                 {
                     discard.Visible = true;
-                    discard.OnClientClick = string.Format("if (!window.confirm('{0}')) {{ return false; }} else {{ LemoonForm.setCancelConfirm(true); }}", Properties.Resources.ConfirmCancelAndUndoChanges);
+                    discard.OnClientClick = string.Format("if (!window.confirm('{0}')) {{ return false; }} else {{ LemoonForm.setCancelConfirm(true); }}", Lemoon.Properties.Resources.ConfirmCancelAndUndoChanges);
                 }
 
                 if (contentEdit != null)
@@ -291,7 +291,7 @@ namespace Sysazo.Lemoon.Admin._Content
             {
                 foreach (Web.UI.Admin.WebControls.MenuItem item in ((PageBase)this.Page).TabStrip.Items)
                 {
-                    if (item.Text == Properties.Resources.Content)
+                    if (item.Text == Lemoon.Properties.Resources.Content)
                     {
                         item.HasErrors = true;
                     }
@@ -304,7 +304,7 @@ namespace Sysazo.Lemoon.Admin._Content
             Save(true);
 
             discard.Visible = true;
-            discard.OnClientClick = string.Format("if (!window.confirm('{0}')) {{ return false; }} else {{ LemoonForm.setCancelConfirm(true); }}", Properties.Resources.ConfirmCancelAndUndoChanges);
+            discard.OnClientClick = string.Format("if (!window.confirm('{0}')) {{ return false; }} else {{ LemoonForm.setCancelConfirm(true); }}", Lemoon.Properties.Resources.ConfirmCancelAndUndoChanges);
         }
 
         public void publish_Click(object sender, EventArgs e)
@@ -328,7 +328,7 @@ if (popup == null || typeof(popup) == 'undefined') {{
 else {{
     popup.focus();
 }}
-", ResolveUrl("~/"), _currentContent.LanguageID, _currentContent.Slug, Properties.Resources.DisablePopupBlockerPreview), true);
+", ResolveUrl("~/"), _currentContent.LanguageID, _currentContent.Slug, Lemoon.Properties.Resources.DisablePopupBlockerPreview), true);
             }
         }
 
@@ -394,7 +394,7 @@ else {{
                 return true;
             }
 
-            SetMessage(Properties.Resources.ValidationError, "alert", 5000);
+            SetMessage(Lemoon.Properties.Resources.ValidationError, "alert", 5000);
             return false;
         }
 
@@ -525,7 +525,7 @@ else {{
                 }
                 else
                 {
-                    SetMessage(Properties.Resources.DraftSavedMessage, "info", 3000);
+                    SetMessage(Lemoon.Properties.Resources.DraftSavedMessage, "info", 3000);
                 }
             }
             catch (ValidationException ex)
@@ -607,7 +607,7 @@ else {{
                 }
             }
 
-            SetMessage(Properties.Resources.ValidationError, "alert", 5000);
+            SetMessage(Lemoon.Properties.Resources.ValidationError, "alert", 5000);
         }
 
         private string GetTitleName(ContentType contentType)
@@ -619,12 +619,12 @@ else {{
                 var render = prop.Attributes.OfType<RenderAttribute>().FirstOrDefault();
                 if (render == null)
                 {
-                    return Properties.Resources.Title;
+                    return Lemoon.Properties.Resources.Title;
                 }
-                return render.GetName() ?? Properties.Resources.Title;
+                return render.GetName() ?? Lemoon.Properties.Resources.Title;
             }
 
-            return Properties.Resources.Title;
+            return Lemoon.Properties.Resources.Title;
         }
 
         private string GetTitleDesc(Type type)

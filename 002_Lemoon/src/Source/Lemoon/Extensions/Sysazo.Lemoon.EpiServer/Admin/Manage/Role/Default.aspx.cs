@@ -70,7 +70,7 @@ namespace Sysazo.Lemoon.Admin.Manage._Role
             if (roleList.Count == 0)
                 roles.Controls.Add(new LiteralControl(String.Format(@"<tr><td colspan=""4"">{0}</td></tr>", Resources.NoResults)));
 
-            name.Text = Resources.NameWithItems.NamedFormat(new { count = roleList.TotalItemCount });
+            name.Text = Resources.NameWithItems.NamedFormat(new { items = roleList.TotalItemCount });
         }
 
         protected void Roles_ItemDataBound(object sender, RepeaterItemEventArgs e)

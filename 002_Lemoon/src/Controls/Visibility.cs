@@ -74,7 +74,7 @@ namespace Sysazo.Lemoon.Admin.Controls
 				{
 					new ListItem<string>(string.Format(Resources.Default, text), null),
 					new ListItem<string>(Resources.Yes, PersistanceHelper.ConvertToString(DisplayInMenu.AutoInclude)),
-					new ListItem<string>(Resources.No, PersistanceHelper.ConvertToString(DisplayInMenu.Disabled)),
+					new ListItem<string>(Resources.No, PersistanceHelper.ConvertToString(DisplayInMenu.Never)),
 					new ListItem<string>(Resources.DisplayInMenu_MenuOnly, PersistanceHelper.ConvertToString(DisplayInMenu.MenuOnly)),
 					new ListItem<string>(Resources.DisplayInMenu_SitemapOnly, PersistanceHelper.ConvertToString(DisplayInMenu.SitemapOnly))
 				};
@@ -119,7 +119,7 @@ namespace Sysazo.Lemoon.Admin.Controls
 		    else if ((content.DisplayInMenuInternal & DisplayInMenu.SitemapOnly) == DisplayInMenu.SitemapOnly)
 		        showinmenu.Value = PersistanceHelper.ConvertToString(DisplayInMenu.SitemapOnly);
 		    else
-			    showinmenu.Value = PersistanceHelper.ConvertToString(DisplayInMenu.Disabled);            
+			    showinmenu.Value = PersistanceHelper.ConvertToString(DisplayInMenu.Never);            
 
 			searchable.Value = PersistanceHelper.ConvertToString(content.IsSearchableInternal);
 			visible.Value = content.IsPublished;
@@ -131,7 +131,7 @@ namespace Sysazo.Lemoon.Admin.Controls
 		public void SetVisibility(Content content)
 		{
 			var displayInMenu = PersistanceHelper.ConvertFromString<DisplayInMenu?>(showinmenu.Value);
-			content.DisplayInMenuInternal = displayInMenu == null ? (DisplayInMenu?)null : displayInMenu | (content.ContentType.DisplayInMenu & DisplayInMenu.AppendToMenu);
+			content.DisplayInMenuInternal = displayInMenu == null ? (DisplayInMenu?)null : displayInMenu | (content.ContentType.DisplayInMenu & DisplayInMenu.ShowAlways);
 			
 			content.IsSearchableInternal = PersistanceHelper.ConvertFromString<bool?>(searchable.Value);
 			content.IsPublished = visible.Value;

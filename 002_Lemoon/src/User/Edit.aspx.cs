@@ -345,7 +345,7 @@ namespace Sysazo.Lemoon.Admin.Manage._User
                     entry.EntityType = Core.Security.EntityType.Policy;
                     entries.Add(entry);
 
-                    PermissionService.SetAccessControlList(Core.Security.EntityType.Policy, (int)policy, entries, Core.Model.RecursionMethod.Descendants);
+                    PermissionService.SetAccessControlList(Core.Security.EntityType.Policy, (int)policy, entries, Core.Model.RecursionMethod.ItemAndDescendants);
 
                 }
             }

@@ -253,7 +253,7 @@ namespace Sysazo.Core.Services
                         ace.EntityID = source.ID;
                     }   
 
-                    pemissionService.SetAccessControlList(EntityType.Content, source.ID, accessControlList, RecursionMethod.None);
+                    pemissionService.SetAccessControlList(EntityType.Content, source.ID, accessControlList, RecursionMethod.ItemOnly);
                 }
 
                 _tagService.Set(source, tags);
@@ -797,7 +797,7 @@ namespace Sysazo.Core.Services
 
         public List<Content> GetSitemap(int siteID, int languageID, int? depth)
         {
-            return GetSitemap(siteID, languageID, depth, DisplayInMenu.Sitemap);
+            return GetSitemap(siteID, languageID, depth, DisplayInMenu.SitemapOnly);
         }
 
         /// <summary>
@@ -1068,7 +1068,7 @@ namespace Sysazo.Core.Services
                 ace.EntityID = source.ID;
             }   
 
-            pemissionService.SetAccessControlList(EntityType.Content, source.ID, accessControlList, RecursionMethod.Cascade);
+            pemissionService.SetAccessControlList(EntityType.Content, source.ID, accessControlList, RecursionMethod.ItemAndDescendants);
 
             Content content = _contentRepository.Get(sourceID, SysazoContext.Current.Site.LanguageID);
 
@@ -1976,10 +1976,10 @@ namespace Sysazo.Core.Services
 
             // Ignore check if requested document or folder is allowed to fallback.
             bool supportsLanguageFallback =
-                (SysazoContext.Current.RequestLocation != RequestLocation.Public) ||
-                (content is Document && (SysazoContext.Current.Site.FallbackMode & FallbackMode.Document) == FallbackMode.Document) ||
-                (content is Folder && (SysazoContext.Current.Site.FallbackMode & FallbackMode.Folder) == FallbackMode.Folder) ||
-                (SysazoContext.Current.Site.FallbackMode & FallbackMode.OnlyType) == FallbackMode.OnlyType;
+                (SysazoContext.Current.RequestLocation != RequestLocation.NotSpecified) ||
+                (content is Document && (SysazoContext.Current.Site.FallbackMode & FallbackMode.LanguageBinary) == FallbackMode.LanguageBinary) ||
+                (content is Folder && (SysazoContext.Current.Site.FallbackMode & FallbackMode.LanguageContainer) == FallbackMode.LanguageContainer) ||
+                (SysazoContext.Current.Site.FallbackMode & FallbackMode.LanguageContent) == FallbackMode.LanguageContent;
 
             if (content.LanguageID != SysazoContext.Current.Site.LanguageID && !supportsLanguageFallback)
             {

@@ -392,7 +392,7 @@ namespace Sysazo.Lemoon.Api
 
             if (content != null)
             {
-                Session["Lemoon.Preview"] = PreviewMode.Content;
+                Session["Lemoon.Preview"] = PreviewMode.Preview;
                 Session["Lemoon.Preview.ID"] = contentID;
                 Session["Lemoon.Preview.Language"] = languageID;
 
@@ -548,7 +548,7 @@ namespace Sysazo.Lemoon.Api
             {
                 sites = _siteService.GetAll().Where(x => x.ID != -1).ToList().Count,
                 contents = _contentService.GetCount(ContentSection.Content),
-                filearchive = _contentService.GetCount(ContentSection.File),
+                filearchive = _contentService.GetCount(ContentSection.Files),
                 users = userQuery.Count == null ? 0 : (int)userQuery.Count,
                 roles = roleQuery.Count == null ? 0 : (int)roleQuery.Count,
                 comments = _commentService.GetCount()

@@ -43,7 +43,7 @@ namespace Sysazo.Lemoon.Admin.Controls
 			query.SearchNonSearchable = null;
 			query.SearchUnPublished = null;
 			query.LanguageMode = LanguageMode.ExcludeUntranslated;
-			query.DisplayInMenu = DisplayInMenu.All;
+			query.DisplayInMenu = DisplayInMenu.Always;
 			query.InvertDisplayInMenu = true;
 			query.ContentSection = ContentSection.Content;
 			Items = ContentService.Search(query);

@@ -54,7 +54,7 @@ namespace Sysazo.Lemoon.Admin.Controls
 			CommentStatus? styleStatus = null;
 			switch (status)
 			{
-				case "p": pending.Attributes.Add("class", "selected"); styleStatus = CommentStatus.Unapproved; break;
+				case "p": pending.Attributes.Add("class", "selected"); styleStatus = CommentStatus.Pending; break;
 				case "a": approved.Attributes.Add("class", "selected"); styleStatus = CommentStatus.Approved; break;
 				case "r": rejected.Attributes.Add("class", "selected"); styleStatus = CommentStatus.Rejected; break;
 				case "f": flagged.Attributes.Add("class", "selected"); styleStatus = CommentStatus.Flagged; break;
@@ -91,7 +91,7 @@ namespace Sysazo.Lemoon.Admin.Controls
 
 			Items = CommentService.Search(search);
 
-			if ((Content.Commenting == Commenting.None) && (Items.Count == 0))
+			if ((Content.Commenting == Commenting.Disabled) && (Items.Count == 0))
 			{
 				this.Visible = false;
 			}

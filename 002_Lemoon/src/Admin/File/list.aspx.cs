@@ -105,7 +105,7 @@ namespace Sysazo.Lemoon.Admin._File
 			query.SearchNonSearchable = null;
 			query.SearchUnPublished = status;
 			query.LanguageMode = LanguageMode.Shared | LanguageMode.CurrentLanguage;
-			query.ContentSection = ContentSection.Document;
+			query.ContentSection = ContentSection.Files;
 			
 			if (!string.IsNullOrEmpty(_contentType))
 				query.ContentTypes.Add(_contentType);
@@ -160,7 +160,7 @@ namespace Sysazo.Lemoon.Admin._File
 
 			this.ctList.Items.Add(new System.Web.UI.WebControls.ListItem(Properties.Resources.AllContentTypes, ""));
 
-			foreach (var ct in ContentTypeService.Get(ContentSection.Document))
+			foreach (var ct in ContentTypeService.Get(ContentSection.Files))
 			{
 				var li = new System.Web.UI.WebControls.ListItem(ct.DisplayName, ct.ID);
 				if (_contentType == ct.ID)

@@ -112,8 +112,8 @@ namespace Sysazo.Lemoon.Admin.Popups
 			base.OnInit(e);
 
 			// Check access and set language
-			if (SelectedSite == null || (Content == null && Request.QueryString["id"] != null) || (Content != null && Content.Site.ID != SiteService.SharedID && Content.Site.ID != SelectedSite.ID) || ((Content != null && Content.ContentType.Section != ContentSection.Site) && Tab == "site") ||
-			    ((Content != null && Content.ContentType.Section == ContentSection.Site) && Tab == "files") || (LanguageID > 0 && SelectedSite.LanguageID != LanguageID))
+			if (SelectedSite == null || (Content == null && Request.QueryString["id"] != null) || (Content != null && Content.Site.ID != SiteService.SharedID && Content.Site.ID != SelectedSite.ID) || ((Content != null && Content.ContentType.Section != ContentSection.Content) && Tab == "site") ||
+			    ((Content != null && Content.ContentType.Section == ContentSection.Content) && Tab == "files") || (LanguageID > 0 && SelectedSite.LanguageID != LanguageID))
 			{
 				var site = SelectedSite ?? this.Site;
 				if (Request.QueryString["site"] == SiteService.SharedID.ToString())

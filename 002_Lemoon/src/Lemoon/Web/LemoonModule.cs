@@ -428,7 +428,7 @@ namespace Sysazo.Lemoon.Web
 
                 if (site != null && _siteService.Filter(site) == null)
                 {
-                    _log.InfoFormat("{0}: {1} [{2}]", FilterReason.SiteNotAuthorized, site.SystemName, site.LanguageCode);
+                    _log.InfoFormat("{0}: {1} [{2}]", FilterReason.Unauthorized, site.SystemName, site.LanguageCode);
                     throw new HttpException(404, "Not Found");
                 }
             }
@@ -524,13 +524,13 @@ namespace Sysazo.Lemoon.Web
                 if (HttpContext.Current.Session != null && HttpContext.Current.Session[PreviewModeCookie] != null)
                 {
                     PreviewMode mode = (PreviewMode)HttpContext.Current.Session[PreviewModeCookie];
-                    if (mode == PreviewMode.Id || mode == PreviewMode.Database)
+                    if (mode == PreviewMode.Preview || mode == PreviewMode.PreviewDraft)
                     {
                         SysazoContext.Current.Preview.Mode = mode;
                         SysazoContext.Current.Preview.ID = HttpContext.Current.Session[PreviewContentCookie] as int?;
                         SysazoContext.Current.Preview.LanguageID = HttpContext.Current.Session[PreviewLanguageCookie] as int?;
                     }
-                    else if (mode == PreviewMode.Timemachine)
+                    else if (mode == PreviewMode.PreviewSite)
                     {
                         SysazoContext.Current.Preview.Mode = mode;
                         SysazoContext.Current.Preview.LanguageID = HttpContext.Current.Session[PreviewLanguageCookie] as int?;
@@ -566,7 +566,7 @@ namespace Sysazo.Lemoon.Web
                     content = RouteHelper.GetByPathInternal(SysazoContext.Current.Site, path);
 
                     var filter = _contentService.TryFilter(content);
-                    if (filter != FilterReason.NotFiltered)
+                    if (filter != FilterReason.None)
                     {
                         _log.DebugFormat("{0}: /{1}", filter, slug);
                         throw new HttpException(404, "Not Found");

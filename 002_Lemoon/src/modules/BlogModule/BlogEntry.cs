@@ -11,7 +11,7 @@ namespace Sysazo.Lemoon.Modules.BlogModule
   /// </summary>
   [Author("Sysazo Software")]
   [Render(Name = "BlogEntry_Name", Description = "BlogEntry_Description", ResourceType = typeof(Properties.Resources))]
-  [DefaultValues("IsSearchable", true, "DisplayInMenu", DisplayInMenu.CurrentContext, "IsEnabled", true, "Template", "~/Lemoon/Templates/BlogEntryTemplate.aspx", "Commenting", Commenting.InformationOnly, "IsTaggingEnabled", true)]
+  [DefaultValues("IsSearchable", true, "DisplayInMenu", DisplayInMenu.Never, "IsEnabled", true, "Template", "~/Lemoon/Templates/BlogEntryTemplate.aspx", "Commenting", Commenting.ReadOnly, "IsTaggingEnabled", true)]
   [Icon("blog-entry")]
   [System.Serializable()]
   public class BlogEntry : Content

@@ -11,7 +11,7 @@ namespace Sysazo.Lemoon.Modules.FormModule
 {
     [Author("Sysazo Software")]
     [Icon("form")]
-    [DefaultValues("IsEnabled", true, "Template", "~/Lemoon/Templates/FormTemplate.aspx", "IsSearchable", true, "Commenting", Commenting.None, "DisplayInMenu", DisplayInMenu.Always, "AllowedChildren", new[] { "Sysazo.Lemoon.Modules.CoreModule.Page", "Sysazo.Lemoon.Modules.CoreModule.Link", "Sysazo.Lemoon.Modules.FormModule.FormHolder", "Sysazo.Lemoon.Modules.BlogModule.Blog" })]
+    [DefaultValues("IsEnabled", true, "Template", "~/Lemoon/Templates/FormTemplate.aspx", "IsSearchable", true, "Commenting", Commenting.Disabled, "DisplayInMenu", DisplayInMenu.Always, "AllowedChildren", new[] { "Sysazo.Lemoon.Modules.CoreModule.Page", "Sysazo.Lemoon.Modules.CoreModule.Link", "Sysazo.Lemoon.Modules.FormModule.FormHolder", "Sysazo.Lemoon.Modules.BlogModule.Blog" })]
     [Render(ResourceType = typeof(Resources), Name = "FormHolder_Name", Description = "FormHolder_Description")]
     [Serializable]
     public class FormHolder : Content

@@ -129,12 +129,12 @@ namespace Sysazo.Lemoon.Admin.Manage._Content
                 }
                 commenting.SelectedIndex = 0;
 
-                category.Visible = (_contentType.Section == ContentSection.Page);
-                allowedChildrenContainer.Visible = (_contentType.Section == ContentSection.Page);
+                category.Visible = (_contentType.Section == ContentSection.Content);
+                allowedChildrenContainer.Visible = (_contentType.Section == ContentSection.Content);
 
                 if(category.Visible)
                 {
-                    AddContentTypes(_contentType.Section ?? ContentSection.Page);
+                    AddContentTypes(_contentType.Section ?? ContentSection.Content);
 
                     if (_contentType.AllowedChildren.IsNullOrEmpty())
                         category.Value = "0";
@@ -191,8 +191,8 @@ namespace Sysazo.Lemoon.Admin.Manage._Content
 
         private List<ContentType> GetContentTypes(ContentSection section)
         {
-            if(section == ContentSection.Page)
-                return ContentTypeService.Get(ContentSection.Page).Where(x => (!typeof(Modules.FormModule.FormContent).IsAssignableFrom(x.Type))).ToList(); 
+            if(section == ContentSection.Content)
+                return ContentTypeService.Get(ContentSection.Content).Where(x => (!typeof(Modules.FormModule.FormContent).IsAssignableFrom(x.Type))).ToList(); 
 
             return ContentTypeService.Get(section);
         }
@@ -204,7 +204,7 @@ namespace Sysazo.Lemoon.Admin.Manage._Content
 
             if (Page.IsValid && contentType != null)
             {
-                contentType.DisplayInMenu = (DisplayInMenu) ((displayinmenu.Value ? 1 : 0) | (displayintree.Value ? 2 : 0)) | (displayinsitemap.Value ? DisplayInMenu.DisplayInSiteMap : DisplayInMenu.NotVisible);
+                contentType.DisplayInMenu = (DisplayInMenu) ((displayinmenu.Value ? 1 : 0) | (displayintree.Value ? 2 : 0)) | (displayinsitemap.Value ? DisplayInMenu.SitemapOnly : DisplayInMenu.Never);
 
                 contentType.IsEnabled = enabled.Value;
                 contentType.IsSearchable = indexed.Value;

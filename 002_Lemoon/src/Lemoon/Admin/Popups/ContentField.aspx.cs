@@ -229,7 +229,7 @@ namespace Sysazo.Lemoon.Admin.Popups
             if (Tab == "result")
             {
                 query.Text = Query;
-                query.ContentSection = IsFolderPicker ? ContentSection.FileArchive : ContentSection.SitePages;
+                query.ContentSection = IsFolderPicker ? ContentSection.FileArchive : ContentSection.Content;
                 if (!query.Text.EndsWith("*"))
                     query.Text = query.Text + "*";
 
@@ -252,8 +252,8 @@ namespace Sysazo.Lemoon.Admin.Popups
                     tree.SelectedID = SelectedContent.ID;
                 }
                 
-                query.ContentSection = ContentSection.SitePages;
-                query.DisplayInMenu = DisplayInMenu.Hidden;
+                query.ContentSection = ContentSection.Content;
+                query.DisplayInMenu = DisplayInMenu.Never;
                 query.InvertDisplayInMenu = true;
        
                 if (SelectedContent == null)

@@ -20,7 +20,7 @@ namespace Sysazo.Lemoon.Web.UI.Admin.WebControls
 	{
 		public ContentsField()
 		{
-			Pickers = ContentSection.Contents | ContentSection.Folders | ContentSection.Files;
+			Pickers = ContentSection.Content | ContentSection.Folders | ContentSection.Files;
 		}
 
 		public override string ClientValue
@@ -210,7 +210,7 @@ $('.field.picker.multi option').each(function() {
 		protected override void Render(HtmlTextWriter writer)
 		{
 			string fieldPickers = "content";
-			if ((Pickers & ContentSection.Contents) == ContentSection.Contents)
+			if ((Pickers & ContentSection.Content) == ContentSection.Content)
 				fieldPickers = "content";
 			else if ((Pickers & ContentSection.Folders) == ContentSection.Folders)
 				fieldPickers = "folder";
@@ -237,7 +237,7 @@ $('.field.picker.multi option').each(function() {
 			writer.WriteAttribute("class", "picker-icons");
 			writer.Write('>');
 
-			if ((Pickers & ContentSection.Contents) == ContentSection.Contents)
+			if ((Pickers & ContentSection.Content) == ContentSection.Content)
 			{
 				writer.AddAttribute(HtmlTextWriterAttribute.Class, "icon-12 content open-picker");
 				writer.AddAttribute(HtmlTextWriterAttribute.Title, Resources.ClickToSelect);

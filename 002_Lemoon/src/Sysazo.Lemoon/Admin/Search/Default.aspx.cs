@@ -186,7 +186,7 @@ namespace Sysazo.Lemoon.Admin.Search
 
 					if (content != null)
 					{
-						if ((searchFiles && content.ContentType.Section == ContentSection.File) || (!searchFiles && content.ContentType.Section != ContentSection.File))
+						if ((searchFiles && content.ContentType.Section == ContentSection.Files) || (!searchFiles && content.ContentType.Section != ContentSection.Files))
 							results.Add(content);
 					}
 				}
@@ -208,7 +208,7 @@ namespace Sysazo.Lemoon.Admin.Search
 
 					if (content != null)
 					{
-						if ((searchFiles && content.ContentType.Section == ContentSection.File) || (!searchFiles && content.ContentType.Section != ContentSection.File))
+						if ((searchFiles && content.ContentType.Section == ContentSection.Files) || (!searchFiles && content.ContentType.Section != ContentSection.Files))
 							results.Add(content);
 					}
 				}
@@ -221,7 +221,7 @@ namespace Sysazo.Lemoon.Admin.Search
 			{
 				var phrase = searchPhrase.Split(':')[1];
 				var query = new ContentQuery();
-				query.ContentSection = searchFiles ? ContentSection.File : ContentSection.Normal;
+				query.ContentSection = searchFiles ? ContentSection.Files : ContentSection.Content;
 				query.ContentTypes.Add(phrase);
 				query.LanguageID = null;
 				query.PageIndex = pageIndex;
@@ -234,7 +234,7 @@ namespace Sysazo.Lemoon.Admin.Search
 
 			var query1 = new ContentQuery();
 			query1.LanguageID = (!_globalSearch ? (int?)Site.LanguageID : null);
-			query1.ContentSection = (searchFiles ? ContentSection.File : ContentSection.Normal);
+			query1.ContentSection = (searchFiles ? ContentSection.Files : ContentSection.Content);
 			query1.Text = searchPhrase;
 			query1.PageIndex = pageIndex;
 			query1.PageSize = _pageSize;

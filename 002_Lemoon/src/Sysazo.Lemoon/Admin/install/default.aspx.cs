@@ -35,7 +35,7 @@ namespace Sysazo.Lemoon.Admin.Install
 
             Installed = ServiceLocator.Get<SetupService>().IsInstalled();
             Checks = BootStrapper.GetInstallationChecks();
-            Passed = Checks.All(x => x.Status == CheckStatus.Ok); 
+            Passed = Checks.All(x => x.Status == CheckStatus.Passed); 
      
             if (Installed || Passed)
             {

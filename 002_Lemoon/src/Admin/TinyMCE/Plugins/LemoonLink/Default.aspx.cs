@@ -141,8 +141,8 @@ namespace Sysazo.Lemoon.Admin.TinyMCE.Plugins.LemoonLink
       {
         var content = RouteHelper.GetByUrlInternal(Href);
 
-        if (content != null && (!content.DisplayInMenu.Has(DisplayInMenu.Navigation)))
-          content = content.Ancestors.LastOrDefault(x => (x.DisplayInMenu.Has(DisplayInMenu.Navigation)));
+        if (content != null && (!content.DisplayInMenu.Has(DisplayInMenu.ShowAlways)))
+          content = content.Ancestors.LastOrDefault(x => (x.DisplayInMenu.Has(DisplayInMenu.ShowAlways)));
 
         if (content != null)
           Response.Redirect("default.aspx?" + ToQueryString(Params.Where(x => (x.Key != "site") && (x.Key != "lid") && (x.Key != "id")), "site", content.LanguageID, "id", content.ID), true);
@@ -258,8 +258,8 @@ namespace Sysazo.Lemoon.Admin.TinyMCE.Plugins.LemoonLink
         if (SelectedContent != null)
           tree.SelectedID = SelectedContent.ID;
 
-        query.ContentSection = (Tab == "files") ? ContentSection.Document : ContentSection.Content;
-        query.DisplayInMenu = DisplayInMenu.Navigation;
+        query.ContentSection = (Tab == "files") ? ContentSection.Files : ContentSection.Content;
+        query.DisplayInMenu = DisplayInMenu.ShowAlways;
         query.InvertDisplayInMenu = true;
 
         if (SelectedContent == null)

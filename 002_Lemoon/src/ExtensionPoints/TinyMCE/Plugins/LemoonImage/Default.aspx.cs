@@ -198,9 +198,9 @@ namespace Sysazo.Lemoon.Admin.TinyMCE.Plugins.LemoonImage
             if (Src != null && SelectedSite == null)
             {
                 Content current = ContentService.GetBySlug(StringHelper.RightAfterLast(Src, "/"));
-                if (current != null && current.DisplayInMenu.Has(ContentMenu.Active) == false)
+                if (current != null && current.DisplayInMenu.Has(DisplayInMenu.ShowAlways) == false)
                 {
-                    current = current.Ancestors.LastOrDefault(x => x.DisplayInMenu.Has(ContentMenu.Active));
+                    current = current.Ancestors.LastOrDefault(x => x.DisplayInMenu.Has(DisplayInMenu.ShowAlways));
                 }
                 if (current != null)
                     Response.Redirect("default.aspx?" + ToQueryString(Params.Where(x => x.Key != "site" && x.Key != "lid" && x.Key != "id"), "site", current.LanguageID, "id", current.ID), true);
@@ -210,8 +210,8 @@ namespace Sysazo.Lemoon.Admin.TinyMCE.Plugins.LemoonImage
             if (SelectedSite == null
                 || (Content == null && Request.QueryString["id"] != null)
                 || (Content != null && Content.Site.ID != SiteService.SharedID && Content.Site.ID != SelectedSite.ID)
-                || (Content != null && Content.ContentType.Section != ContentSection.Site && Tab == "site")
-                || (Content != null && Content.ContentType.Section == ContentSection.Site && Tab == "files")
+                || (Content != null && Content.ContentType.Section != ContentSection.Content && Tab == "site")
+                || (Content != null && Content.ContentType.Section == ContentSection.Content && Tab == "files")
                 || (LanguageID > 0 && SelectedSite.LanguageID != LanguageID))
             {
                 Site site = SelectedSite ?? Site;
@@ -344,7 +344,7 @@ namespace Sysazo.Lemoon.Admin.TinyMCE.Plugins.LemoonImage
             query.SearchUnPublished = null;
             query.PageIndex = pagenumbers.PageIndex;
             query.PageSize = pagesizer.PageSize;
-            query.ContentSection = ContentSection.File;
+            query.ContentSection = ContentSection.Files;
             if (Tab == "result")
             {
                 query.Text = Query;

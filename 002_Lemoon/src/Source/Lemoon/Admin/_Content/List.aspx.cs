@@ -108,7 +108,7 @@ namespace Sysazo.Lemoon.Admin._Content {
 				SearchNonSearchable = null,
 				SearchUnPublished = searchUnpublished,
 				LanguageMode = languageMode,
-				ContentSection = ContentSection.Page
+				ContentSection = ContentSection.Content
 			};
 
 			if (string.IsNullOrEmpty(_contentType)) {
@@ -160,7 +160,7 @@ namespace Sysazo.Lemoon.Admin._Content {
 
 			ctList.Items.Add(new ListItem(Resources.AllContentTypes, ""));
 
-			foreach (ContentType ct in ContentTypeService.Get(ContentSection.Page).Where(x => !typeof(FormContent).IsAssignableFrom(x.Type))) {
+			foreach (ContentType ct in ContentTypeService.Get(ContentSection.Content).Where(x => !typeof(FormContent).IsAssignableFrom(x.Type))) {
 				var i = new ListItem(ct.DisplayName, ct.ID);
 
 				if (_contentType == ct.ID) {

@@ -117,7 +117,7 @@ namespace Sysazo.Lemoon.Admin._Content
         void AddContentTypes()
         {
             string selected = String.Empty;
-            var contentTypes = ContentTypeService.Get(ContentSection.Public).Where(x => x.IsEnabled && !typeof(Modules.FormModule.FormContent).IsAssignableFrom(x.Type)).ToList();
+            var contentTypes = ContentTypeService.Get(ContentSection.Content).Where(x => x.IsEnabled && !typeof(Modules.FormModule.FormContent).IsAssignableFrom(x.Type)).ToList();
 
             foreach (ContentType ct in contentTypes)
             {

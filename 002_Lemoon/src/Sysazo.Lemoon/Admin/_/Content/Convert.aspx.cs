@@ -45,13 +45,13 @@ namespace Sysazo.Lemoon.Admin._Content
                     var plugin = PluginService.Get<AllowedChildrenPlugin>();
 
                     contentTypes = plugin.GetAllowedChildren(parent)
-                        .Where(x => x.IsEnabled && x.IsLoaded && !x.IsAbstract && x.Section == ContentSection.Public)
+                        .Where(x => x.IsEnabled && x.IsLoaded && !x.IsAbstract && x.Section == ContentSection.Content)
                         .ToList();
                 }
             }
             else
             {
-                contentTypes = ContentTypeService.Get(ContentSection.Public).Where(x => x.IsEnabled && !typeof(FormContent).IsAssignableFrom(x.Type)).ToList();
+                contentTypes = ContentTypeService.Get(ContentSection.Content).Where(x => x.IsEnabled && !typeof(FormContent).IsAssignableFrom(x.Type)).ToList();
             }
 
             var list = new List<ListItem<string>>();

@@ -776,7 +776,7 @@ namespace Sysazo.Lemoon.Helpers
                 ace.EntityID = contentID;
             }
 
-            ps.SetAccessControlList(EntityType.Content, contentID, inheritedList, RecursionMethod.None);
+            ps.SetAccessControlList(EntityType.Content, contentID, inheritedList, RecursionMethod.ItemOnly);
         }
 
         #endregion
@@ -872,9 +872,9 @@ namespace Sysazo.Lemoon.Helpers
     {
         internal static Boolean IsLemoonRequest(this SysazoContext context)
         {
-            return context.RequestLocation != RequestLocation.Global
+            return context.RequestLocation != RequestLocation.StaticFile
                 && context.RequestLocation != RequestLocation.Unknown
-                && context.RequestLocation != RequestLocation.Invalid;
+                && context.RequestLocation != RequestLocation.EmbeddedResource;
         }
     }
 }

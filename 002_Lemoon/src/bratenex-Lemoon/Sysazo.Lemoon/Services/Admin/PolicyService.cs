@@ -72,7 +72,7 @@ namespace Sysazo.Lemoon.Services
             List<AccessControlEntry> acls = new List<AccessControlEntry>();
             acls.Add(new AccessControlEntry() { AllowMask = AccessMask.Execute, DenyMask = AccessMask.None, RoleID = roleID, EntityType = EntityType.Service, EntityID = policy.GetHashCode() });
 
-            _permissionService.SetAccessControlList(EntityType.Service, policy.GetHashCode(), acls, RecursionMethod.None);
+            _permissionService.SetAccessControlList(EntityType.Service, policy.GetHashCode(), acls, RecursionMethod.ItemOnly);
         }
     }
 }

@@ -51,7 +51,7 @@ namespace Sysazo.Lemoon.Services
 
         internal bool IsInstalled()
         {
-            return BootStrapper.InstallationState == InstallationState.Completed;
+            return BootStrapper.InstallationState == InstallationState.Complete;
         }
 
         internal bool IsConfigured()
@@ -66,7 +66,7 @@ namespace Sysazo.Lemoon.Services
             try
             {
                 _log.Info("Setup started");
-                if (BootStrapper.InstallationState == InstallationState.Completed)
+                if (BootStrapper.InstallationState == InstallationState.Complete)
                 {
                     using (TransactionScope transaction = new TransactionScope())
                     {

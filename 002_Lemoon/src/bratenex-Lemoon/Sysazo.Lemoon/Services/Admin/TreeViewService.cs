@@ -217,7 +217,7 @@ namespace Sysazo.Lemoon.Services
         {
             // if not folder (unit) type in a tree meant for files/images
             // if folder (unit) in content/page then exclude
-            if (fileArchive && content.ContentType.Section != ContentSection.Files || !fileArchive && content.ContentType.Section != ContentSection.Site)
+            if (fileArchive && content.ContentType.Section != ContentSection.Folders || !fileArchive && content.ContentType.Section != ContentSection.Content)
                 return null;
 
             // Included in menu?

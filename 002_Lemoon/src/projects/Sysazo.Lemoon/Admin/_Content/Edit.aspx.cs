@@ -316,7 +316,7 @@ namespace Sysazo.Lemoon.Admin._Content
         {
             if (Save(true))
             {
-                Session["Lemoon.Preview"] = PreviewMode.Draft;
+                Session["Lemoon.Preview"] = PreviewMode.PreviewDraft;
                 Session["Lemoon.Preview.ID"] = _currentID;
                 Session["Lemoon.Preview.Language"] = _languageID;
 

@@ -10,7 +10,7 @@ namespace Sysazo.Lemoon.Modules.CoreModule {
     [Icon("content")]
     [Render(Name = "Page_Name", Description = "Page_Description", ResourceType = typeof(Resources))]
     [Author("Sysazo Software")]
-    [DefaultValues("IsEnabled", true, "IsSearchable", true, "DisplayInMenu", DisplayInMenu.Child | DisplayInMenu.Sibling,
+    [DefaultValues("IsEnabled", true, "IsSearchable", true, "DisplayInMenu", DisplayInMenu.Always,
         "Template", "~/Lemoon/Templates/PageTemplate.aspx",
         "AllowedChildren", new string[] { "Sysazo.Lemoon.Modules.CoreModule.Page", "Sysazo.Lemoon.Modules.CoreModule.Link", "Sysazo.Lemoon.Modules.BlogModule.Blog", "Sysazo.Lemoon.Modules.FormModule.FormHolder" })]
 

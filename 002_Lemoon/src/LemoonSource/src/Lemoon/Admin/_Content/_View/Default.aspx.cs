@@ -25,7 +25,7 @@ namespace Sysazo.Lemoon.Admin._Content._View
 			_content = content;
 			fields.Text = GetView();
 
-			if (!Content.DisplayInMenu.HasFlag(DisplayInMenu.Unreferenced))
+			if (!Content.DisplayInMenu.HasFlag(DisplayInMenu.ShowAlways))
 			{
 				back.HRef = Content.Parent.AdminUrl();
 				back.Text = String.Concat("<span class=\"icon-12 grey arrow-left\"></span>", String.Format(Resources.BackToParent, HttpUtility.HtmlEncode(Content.Parent.MenuTitle())));

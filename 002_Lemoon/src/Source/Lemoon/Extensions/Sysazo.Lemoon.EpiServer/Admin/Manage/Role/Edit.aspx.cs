@@ -236,7 +236,7 @@ namespace Sysazo.Lemoon.Admin.Manage._Role
                     accessControlEntry.EntityID = new int?((Int32)policy);
                     accessControlEntry.EntityType = EntityType.Role;
                     accessControlList.Add(accessControlEntry);
-                    PermissionService.SetAccessControlList(EntityType.Role, (Int32)policy, accessControlList, RecursionMethod.Parent);
+                    PermissionService.SetAccessControlList(EntityType.Role, (Int32)policy, accessControlList, RecursionMethod.ItemOnly);
                 }
             }
         }

@@ -9,7 +9,6 @@ using Sysazo.Core.Collections;
 using Sysazo.Core.Model;
 using Sysazo.Lemoon.Web.UI;
 using Sysazo.Lemoon.Helpers;
-using Sysazo.Core.Data;
 
 namespace Sysazo.Lemoon.Admin.Controls
 {

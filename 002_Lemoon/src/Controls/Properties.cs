@@ -7,8 +7,6 @@ using System.Web.UI.WebControls;
 using Sysazo.Core.Validation;
 using Sysazo.Lemoon.Web.UI;
 using Sysazo.Core.Model;
-using Sysazo.Core.Resources;
-using Sysazo.Core.Data;
 using Sysazo.Lemoon.Helpers;
 using System.Web.UI.HtmlControls;
 using Sysazo.Lemoon.Web.UI.WebControls;

@@ -7,7 +7,6 @@ using Sysazo.Lemoon.Web.UI;
 using Sysazo.Core.Model;
 using Sysazo.Core.Validation;
 using Sysazo.Lemoon.Helpers;
-using Sysazo.Core.Data;
 using Sysazo.Lemoon.Properties;
 using Sysazo.Lemoon.Web.UI.Admin;
 

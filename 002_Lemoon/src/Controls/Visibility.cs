@@ -7,7 +7,6 @@ using System.Web.UI.WebControls;
 using Sysazo.Core;
 using Sysazo.Core.Model;
 using Sysazo.Core.Validation;
-using Sysazo.Core.Data;
 using Sysazo.Core.Helpers;
 using Sysazo.Lemoon.Web.UI;
 using Sysazo.Lemoon.Helpers;

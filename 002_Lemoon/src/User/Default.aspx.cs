@@ -13,7 +13,6 @@ using Sysazo.Lemoon.Helpers;
 using Sysazo.Core.Model;
 using Sysazo.Core.Collections;
 using Sysazo.Core.Security;
-using Sysazo.Lemoon.Extensions.PageProcessor;
 using Sysazo.Lemoon.Services;
 using Sysazo.Lemoon.Web.UI.Admin.WebControls;
 using Sysazo.Core.Helpers;

@@ -313,7 +313,7 @@ namespace Sysazo.Lemoon.Admin.Manage._User
                 policyControl = PageHelper.FindControlRecursive(Page, "policy" + (int)policy);
                 if (policyControl != null)
                 {
-                    entries = PermissionService.GetAccessControlList(Core.Security.EntityType.Policy, (int)policy);
+                    entries = PermissionService.GetAccessControlList(Core.Security.EntityType.Service, (int)policy);
 
                     foreach (AccessControlEntry existentry in entries)
                     {
@@ -332,20 +332,20 @@ namespace Sysazo.Lemoon.Admin.Manage._User
                             entry.DenyMask = Core.Security.AccessMask.None;
                             break;
                         case AllowDenyMask.Allow:
-                            entry.AllowMask = Core.Security.AccessMask.Allow;
+                            entry.AllowMask = Core.Security.AccessMask.Execute;
                             entry.DenyMask = Core.Security.AccessMask.None;
                             break;
                         case AllowDenyMask.Deny:
                             entry.AllowMask = Core.Security.AccessMask.None;
-                            entry.DenyMask = Core.Security.AccessMask.Allow;
+                            entry.DenyMask = Core.Security.AccessMask.Execute;
                             break;
                     }
                     entry.UserID = _user.ID;
                     entry.EntityID = (int)policy;
-                    entry.EntityType = Core.Security.EntityType.Policy;
+                    entry.EntityType = Core.Security.EntityType.Service;
                     entries.Add(entry);
 
-                    PermissionService.SetAccessControlList(Core.Security.EntityType.Policy, (int)policy, entries, Core.Model.RecursionMethod.ItemAndDescendants);
+                    PermissionService.SetAccessControlList(Core.Security.EntityType.Service, (int)policy, entries, Core.Model.RecursionMethod.ItemAndDescendants);
 
                 }
             }

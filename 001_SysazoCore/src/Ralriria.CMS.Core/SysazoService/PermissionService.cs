@@ -6,7 +6,6 @@ using System.Data;
 using System.Data.Common;
 using System.Linq;
 using Sysazo.Core.Helpers;
-using Sysazo.Core.Mail;
 using Sysazo.Core.Model;
 using Sysazo.Core.Repositories;
 using Sysazo.Core.Security;
@@ -64,7 +63,7 @@ namespace Sysazo.Core.Services {
             }
 
             if (user.IsAdmin) {
-                return new Permission(entityType, entityID, AccessMask.Read | AccessMask.Create | AccessMask.Modify | AccessMask.Delete | AccessMask.ChangePermissions);
+                return new Permission(entityType, entityID, AccessMask.Read | AccessMask.Create | AccessMask.Edit | AccessMask.Delete | AccessMask.Administer);
             }
 
             IList<Role> roles = user.Roles;

@@ -121,7 +121,7 @@ ORDER BY Count(*) DESC");
             if (SysazoContext.Current.User.ID == UserService.AnonymousID || !SysazoContext.Current.User.Identity.IsAuthenticated)
             {
                 var permissionService = ServiceLocator.Get<PermissionService>();
-                var globalMask = permissionService.GetPermission(SysazoContext.Current.User.ID, EntityType.Global).AccessMask;
+                var globalMask = permissionService.GetPermission(SysazoContext.Current.User.ID, EntityType.Content, null).AccessMask;
                 joins.Add(@"LEFT JOIN (
   SELECT EntityID, CAST(CASE WHEN MAX(DenyMask & 1) = 1 THEN 0 ELSE Max(AllowMask & 1) END + CASE WHEN MAX(DenyMask & 2) = 2 THEN 0 ELSE Max(AllowMask & 2) END + CASE WHEN MAX(DenyMask & 4) = 4 THEN 0 ELSE Max(AllowMask & 4) END + CASE WHEN MAX(DenyMask & 8) = 8 THEN 0 ELSE Max(AllowMask & 8) END + CASE WHEN MAX(DenyMask & 16) = 16 THEN 0 ELSE Max(AllowMask & 16) END + CASE WHEN MAX(DenyMask & 32) = 32 THEN 0 ELSE Max(AllowMask & 32) END + CASE WHEN MAX(DenyMask & 64) = 64 THEN 0 ELSE Max(AllowMask & 64) END + CASE WHEN MAX(DenyMask & 128) = 128 THEN 0 ELSE Max(AllowMask & 128) END AS tinyint) AS AccessMask
   FROM dbo.AccessControlEntry 
@@ -138,7 +138,7 @@ ORDER BY Count(*) DESC");
             if (!SysazoContext.Current.User.IsAdmin)
             {
                 var permissionService = ServiceLocator.Get<PermissionService>();
-                var globalMask = permissionService.GetPermission(SysazoContext.Current.User.ID, EntityType.Global).AccessMask;
+                var globalMask = permissionService.GetPermission(SysazoContext.Current.User.ID, EntityType.Content, null).AccessMask;
                 joins.Add(@"LEFT JOIN (
   SELECT EntityID, CAST(CASE WHEN MAX(DenyMask & 1) = 1 THEN 0 ELSE Max(AllowMask & 1) END + CASE WHEN MAX(DenyMask & 2) = 2 THEN 0 ELSE Max(AllowMask & 2) END + CASE WHEN MAX(DenyMask & 4) = 4 THEN 0 ELSE Max(AllowMask & 4) END + CASE WHEN MAX(DenyMask & 8) = 8 THEN 0 ELSE Max(AllowMask & 8) END + CASE WHEN MAX(DenyMask & 16) = 16 THEN 0 ELSE Max(AllowMask & 16) END + CASE WHEN MAX(DenyMask & 32) = 32 THEN 0 ELSE Max(AllowMask & 32) END + CASE WHEN MAX(DenyMask & 64) = 64 THEN 0 ELSE Max(AllowMask & 64) END + CASE WHEN MAX(DenyMask & 128) = 128 THEN 0 ELSE Max(AllowMask & 128) END AS tinyint) AS AccessMask
   FROM dbo.AccessControlEntry 

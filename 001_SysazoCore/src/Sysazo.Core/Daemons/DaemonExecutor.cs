@@ -4,7 +4,6 @@ using System.Security.Principal;
 using Sysazo.Core.Configuration;
 using Sysazo.Core.Model;
 using Sysazo.Core.Services;
-using Sysazo.Core.Web.Routing;
 using System.Threading;
 using log4net;
 

@@ -5,7 +5,6 @@ using System.Web.Script.Serialization;
 
 using Sysazo.Core.Properties;
 using Sysazo.Core.Services;
-using Sysazo.Core.Web.Tags;
 
 namespace Sysazo.Core.Model
 {

@@ -1,7 +1,6 @@
 using System;
 using Sysazo.Core.Collections;
 using Sysazo.Core.Daemons;
-using Sysazo.Core.Model.Web;
 using System.ComponentModel.DataAnnotations;
 
 namespace Sysazo.Core.Model

@@ -2,12 +2,7 @@ using System;
 using System.Linq.Expressions;
 using System.Web.Script.Serialization;
 using Sysazo.Core.Helpers;
-using Sysazo.Core.Resources;
-using Sysazo.Core.Runtime;
 using Sysazo.Core.Services;
-using Sysazo.Core.Web;
-using Sysazo.Core.Web.Http;
-using Sysazo.Core.Web.Controllers;
 
 namespace Sysazo.Core.Model
 {

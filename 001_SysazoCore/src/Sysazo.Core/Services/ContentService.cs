@@ -75,9 +75,9 @@ namespace Sysazo.Core.Services
 
         private void CheckEditPermission(Content content)
         {
-            if (!_permissionService.HasPermission(AccessMask.Write, content.Permission))
+            if (!_permissionService.HasPermission(AccessMask.Edit, content.Permission))
             {
-                throw new PermissionException(EntityType.Content, content.ID, AccessMask.Write);
+                throw new PermissionException(EntityType.Content, content.ID, AccessMask.Edit);
             }
         }
 

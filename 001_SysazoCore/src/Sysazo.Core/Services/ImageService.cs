@@ -10,7 +10,6 @@ using log4net;
 using Sysazo.Core.Helpers;
 using Sysazo.Core.Imaging;
 using Sysazo.Core.Model;
-using Sysazo.Core.Model.FileSystem;
 
 namespace Sysazo.Core.Services {
 	public class ImageService {

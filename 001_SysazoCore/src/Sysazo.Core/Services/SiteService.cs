@@ -130,7 +130,7 @@ namespace Sysazo.Core.Services
 
         public void SetBindings(int siteID, int? languageID, List<Binding> bindings)
         {
-            if (!_permissionService.HasPermission(EntityType.Site, null, AccessMask.Administration))
+            if (!_permissionService.HasPermission(EntityType.Site, null, AccessMask.Administer))
             {
                 throw new PermissionException(EntityType.Site, null, AccessMask.Create);
             }
@@ -333,7 +333,7 @@ namespace Sysazo.Core.Services
 
         public void SetDefault(int id)
         {
-            if (!_permissionService.HasPermission(EntityType.Site, null, AccessMask.Administration))
+            if (!_permissionService.HasPermission(EntityType.Site, null, AccessMask.Administer))
             {
                 throw new PermissionException(EntityType.Site, null, AccessMask.Create);
             }
@@ -349,7 +349,7 @@ namespace Sysazo.Core.Services
         /// </summary>
         public void Update(Site site)
         {
-            if (!_permissionService.HasPermission(EntityType.Site, null, AccessMask.Administration))
+            if (!_permissionService.HasPermission(EntityType.Site, null, AccessMask.Administer))
             {
                 throw new PermissionException(EntityType.Site, null, AccessMask.Create);
             }

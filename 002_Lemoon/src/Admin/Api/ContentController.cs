@@ -842,7 +842,7 @@ namespace Sysazo.Lemoon.Api
                     if (content == null)
                     {
                         // check create permissions at root
-                        if (!_permissionService.HasPermission(EntityType.Language, languageID, AccessMask.Create))
+                        if (!_permissionService.HasPermission(EntityType.Site, languageID, AccessMask.Create))
                         {
                             return Json(new JsonResponse { Status = "error", Message = Resources.NoCreatePermissionOnDestination });
                         }
@@ -869,7 +869,7 @@ namespace Sysazo.Lemoon.Api
                     if (content == null)
                     {
                         // check create permissions at root
-                        if (!_permissionService.HasPermission(EntityType.Language, languageID, AccessMask.Create))
+                        if (!_permissionService.HasPermission(EntityType.Site, languageID, AccessMask.Create))
                         {
                             return Json(new JsonResponse { Status = "error", Message = Resources.NoCreatePermissionOnDestination });
                         }

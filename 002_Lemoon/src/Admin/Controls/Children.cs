@@ -42,7 +42,7 @@ namespace Sysazo.Lemoon.Admin.Controls
 			query.PageSize = pagesizer.PageSize;
 			query.SearchNonSearchable = null;
 			query.SearchUnPublished = null;
-			query.LanguageMode = LanguageMode.ExcludeUntranslated;
+			query.LanguageMode = LanguageMode.Always;
 			query.DisplayInMenu = DisplayInMenu.Always;
 			query.InvertDisplayInMenu = true;
 			query.ContentSection = ContentSection.Content;
@@ -65,7 +65,7 @@ namespace Sysazo.Lemoon.Admin.Controls
 
 		protected bool HasEdit(Content item)
 		{
-			if (PermissionService.HasPermission(EntityType.Content, item.ID, AccessMask.Administrate))
+			if (PermissionService.HasPermission(EntityType.Content, item.ID, AccessMask.Administer))
 			{
 				if (item.IsLocked)
 				{

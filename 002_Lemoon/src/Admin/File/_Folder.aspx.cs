@@ -5,7 +5,6 @@ using Sysazo.Core;
 using Sysazo.Lemoon.Web.UI;
 using Sysazo.Lemoon.Web.UI.Admin.WebControls;
 using Sysazo.Core.Configuration;
-using Sysazo.Core.Data;
 using Sysazo.Core.Helpers;
 using Sysazo.Core.Model;
 using Sysazo.Core.Services;
@@ -56,7 +55,7 @@ namespace Sysazo.Lemoon.Admin._File
 			this.Heading = Properties.Resources.EditFolder;
 
 			if (this._action != "add")
-				this.CheckAccess(this.Content, AccessMask.Update);
+				this.CheckAccess(this.Content, AccessMask.Edit);
 			else
 				this.Heading = Properties.Resources.CreateFolder;
 
@@ -66,7 +65,7 @@ namespace Sysazo.Lemoon.Admin._File
 				if (site == null)
 					site = this.Site;
 
-				this.CheckAccess(site, AccessMask.EditContentStructure);
+				this.CheckAccess(site, AccessMask.Create);
 
 				this.cancel.HRef = StringHelper.NamedFormat("~/admin/file/?lid={languageid}", new
 				{
@@ -74,7 +73,7 @@ namespace Sysazo.Lemoon.Admin._File
 				});
 			}
 			else
-				this.CheckAccess(this.Content, AccessMask.EditContentStructure);
+				this.CheckAccess(this.Content, AccessMask.Create);
 
 			this.TabStrip.Items.Add(new Web.UI.Admin.WebControls.MenuItem { Text = Properties.Resources.Edit, OnClick = "LemoonFieldset.ShowTab('edit', this);", IsSelected = true });
 			this.TabStrip.Items.Add(new Web.UI.Admin.WebControls.MenuItem { Text = Properties.Resources.Properties, OnClick = "LemoonFieldset.ShowTab('general', this);" });

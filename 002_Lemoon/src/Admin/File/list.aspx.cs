@@ -104,7 +104,7 @@ namespace Sysazo.Lemoon.Admin._File
 			query.PageSize = this.pagesizer.PageSize;
 			query.SearchNonSearchable = null;
 			query.SearchUnPublished = status;
-			query.LanguageMode = LanguageMode.Shared | LanguageMode.CurrentLanguage;
+			query.LanguageMode = LanguageMode.Fallback;
 			query.ContentSection = ContentSection.Files;
 			
 			if (!string.IsNullOrEmpty(_contentType))
@@ -185,7 +185,7 @@ namespace Sysazo.Lemoon.Admin._File
 
 		protected bool HasEdit(Content item)
 		{
-			if (this.PermissionService.HasPermission(EntityType.Content, item.ID, Sysazo.Core.Security.AccessMask.Update))
+			if (this.PermissionService.HasPermission(EntityType.Content, item.ID, Sysazo.Core.Security.AccessMask.Edit))
             {
                 if (item.IsLocked)
                 {

@@ -58,8 +58,8 @@ namespace Sysazo.Lemoon.Admin._File
 		{
 			if (this.Page.IsValid)
 			{
-				if (this.tree.SiteValue != null && !this.PermissionService.HasPermission(Core.Security.EntityType.Site, this.tree.SiteValue.ID, AccessMask.EditContentStructure) ||
-					this.tree.Value != null && !this.PermissionService.HasPermission(Core.Security.EntityType.Content, this.tree.Value.ID, Core.Security.AccessMask.EditContentStructure))
+				if (this.tree.SiteValue != null && !this.PermissionService.HasPermission(Core.Security.EntityType.Site, this.tree.SiteValue.ID, AccessMask.Create) ||
+					this.tree.Value != null && !this.PermissionService.HasPermission(Core.Security.EntityType.Content, this.tree.Value.ID, Core.Security.AccessMask.Create))
 				{
 					this.SetMessage(Properties.Resources.NoCreatePermissionOnDestination, "alert", 5000);
 					return;

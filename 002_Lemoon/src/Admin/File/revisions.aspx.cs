@@ -21,7 +21,7 @@ namespace Sysazo.Lemoon.Admin._File
 			base.OnInit(e);
 			this.CheckPolicy(Policy.Files);
 			this.CheckAccess(this.Content, AccessMask.Read);
-			this._editAccess = PermissionService.HasPermission(EntityType.Content, this.Content.ID, AccessMask.Update);
+			this._editAccess = PermissionService.HasPermission(EntityType.Content, this.Content.ID, AccessMask.Edit);
 			
 			this.MainMenu.Selected = "file";
 			BreadCrumbHelper.AddFileBreadCrumbItems(this.BreadCrumb);
@@ -64,7 +64,7 @@ namespace Sysazo.Lemoon.Admin._File
 
 		protected bool HasEdit(Content item)
 		{
-			if (this.PermissionService.HasPermission(EntityType.Content, item.ID, Sysazo.Core.Security.AccessMask.Update))
+			if (this.PermissionService.HasPermission(EntityType.Content, item.ID, Sysazo.Core.Security.AccessMask.Edit))
 			{
 				if (item.IsLocked)
 				{

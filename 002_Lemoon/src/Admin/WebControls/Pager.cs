@@ -58,7 +58,7 @@ namespace Sysazo.Lemoon.Web.UI.Admin.WebControls
                 writer.RenderBeginTag("em");
 
                 int from = List.PageIndex*List.PageSize + 1;
-                int to = List.PageIndex*List.PageSize + List.ItemCount;
+                int to = List.PageIndex*List.PageSize + List.Count;
                 int of = List.TotalItemCount;
 
                 if(of != 0)

@@ -182,7 +182,7 @@ namespace Sysazo.Lemoon.Admin.Popups
 			ContentQuery query = new ContentQuery();
 			Site languageSite = this.IsShared ? SiteService.GetShared() : SelectedSite;
 			query.LanguageID = languageSite.LanguageID;
-			query.LanguageMode = LanguageMode.Strict;
+			query.LanguageMode = LanguageMode.Always;
 			query.SearchNonSearchable = null;
 			query.SearchUnPublished = null;
 			query.PageIndex = pagenumbers.PageIndex;

@@ -8,7 +8,6 @@ using Sysazo.Lemoon.Web.UI.Admin.WebControls;
 using Sysazo.Lemoon.Properties;
 using Sysazo.Lemoon.Helpers;
 using Sysazo.Lemoon.Model;
-using Sysazo.Lemoon.Security;
 using Sysazo.Lemoon.Web.UI.WebControls;
 
 namespace Sysazo.Lemoon.Admin

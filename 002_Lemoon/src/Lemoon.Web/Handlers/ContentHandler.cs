@@ -2,7 +2,6 @@ using System.Web;
 using System.Web.SessionState;
 
 using Sysazo.Core;
-using Sysazo.Core.Runtime;
 
 namespace Sysazo.Lemoon.Web
 {

@@ -63,7 +63,7 @@ namespace Sysazo.Lemoon.Web
 			{
 				var contentQuery = new ContentQuery();
 				contentQuery.ParentID = settings.SyndicationRoot.ID;
-				contentQuery.LanguageMode = LanguageMode.SharedAndCurrent;
+				contentQuery.LanguageMode = LanguageMode.Fallback;
 				contentQuery.SearchNonSearchable = null;
 				contentQuery.PageSize = 25;
 				contentQuery.MinDepth = 1;
@@ -77,7 +77,7 @@ namespace Sysazo.Lemoon.Web
 			{
 				var contentQuery = new ContentQuery();
 				contentQuery.ParentID = settings.SyndicationRoot.ID;
-				contentQuery.LanguageMode = LanguageMode.SharedAndCurrent;
+				contentQuery.LanguageMode = LanguageMode.Fallback;
 				contentQuery.SearchNonSearchable = null;
 				contentQuery.PageSize = 25;
 				contentQuery.MinDepth = 1;
@@ -94,7 +94,7 @@ namespace Sysazo.Lemoon.Web
 				{
 					contentQuery.ParentID = settings.SyndicationRoot.ID;
 				}
-				contentQuery.LanguageMode = LanguageMode.SharedAndCurrent;
+				contentQuery.LanguageMode = LanguageMode.Fallback;
 				contentQuery.MinDepth = settings.MinDepth;
 				contentQuery.MaxDepth = settings.MaxDepth;
 				contentQuery.Text = settings.SearchPhrase;

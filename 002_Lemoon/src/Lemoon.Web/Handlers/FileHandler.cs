@@ -11,7 +11,6 @@ using log4net;
 
 using Sysazo.Core;
 using Sysazo.Core.Collections;
-using Sysazo.Core.Data;
 using Sysazo.Core.Helpers;
 using Sysazo.Core.Model;
 using Sysazo.Core.Search;

@@ -169,7 +169,7 @@ namespace Sysazo.Lemoon.Api {
 
 			// display content related to the parent language
 
-			query.LanguageMode = LanguageMode.Parent;
+			query.LanguageMode = LanguageMode.Always;
 			query.SearchNonSearchable = null; // do not alter the index
 
 			List<FileItem> output = new List<FileItem>();
@@ -223,7 +223,7 @@ namespace Sysazo.Lemoon.Api {
             MenuItem edit = new MenuItem() {
                                                     HRef = ("~/admin/file/folder.aspx?id=" + id.ToString()).ResolveUrl(), 
                                                     Text = Resources.Checkout, 
-                                                    Enabled = _permissionService.HasPermission(EntityType.Content, id, AccessMask.Update)
+                                                    Enabled = _permissionService.HasPermission(EntityType.Content, id, AccessMask.Edit)
             };
 
             MenuItem cut = new MenuItem() {
@@ -294,7 +294,7 @@ namespace Sysazo.Lemoon.Api {
 			MenuItem edit = new MenuItem() {
                                                 HRef = ("~/admin/file/edit.aspx?id=" + id.ToString()).ResolveUrl(), 
                                                 Text = Resources.Edit, 
-                                                Enabled = _permissionService.HasPermission(EntityType.Content, id, AccessMask.Update)
+                                                Enabled = _permissionService.HasPermission(EntityType.Content, id, AccessMask.Edit)
             };
             MenuItem delete = new MenuItem() {
                                                 Text = Resources.Delete, 

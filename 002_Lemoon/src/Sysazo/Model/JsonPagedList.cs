@@ -18,9 +18,9 @@ namespace Sysazo.Lemoon.Model
     {      
       this.Data = list;
 
-      this.IsFirstPage = list.IsFirstPage;
+      this.IsFirstPage = !list.HasPreviousPage;
 
-      this.IsLastPage = list.IsLastPage;
+      this.IsLastPage = !list.HasNextPage;
 
       this.HasPreviousPage = list.HasPreviousPage;
 

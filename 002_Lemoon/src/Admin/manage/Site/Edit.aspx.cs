@@ -23,8 +23,6 @@ using System.Collections.Generic;
 using Sysazo.Core;
 using Sysazo.Core.Model;
 using Sysazo.Core.Services;
-using Sysazo.Core.Services.Events;
-using Sysazo.Lemoon.Exceptions;
 using Sysazo.Lemoon.Modules;
 using Sysazo.Lemoon.Modules.CoreModule;
 

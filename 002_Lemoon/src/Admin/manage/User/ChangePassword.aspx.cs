@@ -1,7 +1,6 @@
 using System;
 using System.Web;
 using System.Web.UI;
-using Sysazo.Lemoon.Configuration;
 using Sysazo.Lemoon.Properties;
 using Sysazo.Lemoon.Web.UI.WebControls;
 using Sysazo.Lemoon.Web.UI.Admin;
@@ -15,7 +14,6 @@ using Button = Sysazo.Lemoon.Web.UI.Admin.WebControls.Button;
 using Sysazo.Core.Configuration;
 using Sysazo.Core.Model;
 using Sysazo.Core.Services;
-using Sysazo.Lemoon.Exceptions;
 
 namespace Sysazo.Lemoon.Admin.Manage._User
 {

@@ -220,7 +220,7 @@ namespace Sysazo.Lemoon.Admin.Popups
             var query = new ContentQuery();
             var site = IsShared ? SiteService.GetShared() : SelectedSite;
             query.LanguageID = site.LanguageID;
-            query.LanguageMode = LanguageMode.ReturnTranslationForCurrentLanguageIfExist;
+            query.LanguageMode = LanguageMode.Fallback;
             query.SearchNonSearchable = null;
             query.SearchUnPublished = null;
             query.PageIndex = pagenumbers.PageIndex;

@@ -41,9 +41,9 @@ namespace Sysazo.Lemoon.Admin._Content
 			if (int.TryParse(Request.QueryString["version"], out v))
 				version = v;
 
-			CheckAccess(Content, AccessMask.View);
+			CheckAccess(Content, AccessMask.Read);
 
-			_editAccess = PermissionService.HasPermission(EntityType.Node, Content.ID, AccessMask.Edit);
+			_editAccess = PermissionService.HasPermission(EntityType.Content, Content.ID, AccessMask.Edit);
 
 			Heading = Resources.View;
 			TabStrip.Items.Add(new MenuItem { Text = Resources.Revisions });

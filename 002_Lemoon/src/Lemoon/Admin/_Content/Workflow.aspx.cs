@@ -23,7 +23,7 @@ namespace Sysazo.Lemoon.Admin._Content
             base.OnInit(e);
 
             CheckPolicy(Policy.ManageWorkflow, true);
-            CheckAccess(Content, AccessMask.Update);
+            CheckAccess(Content, AccessMask.Edit);
 
             var plugin = PluginService.Get<WorkflowPlugin>();
             if (!plugin.IsEnabled)

@@ -113,9 +113,9 @@ namespace Sysazo.Lemoon.Admin._File
             // if lid is specified use it, else use Content.ID
             if (_languageID != 0)
             {
-                _createAccess = PermissionService.HasPermission(EntityType.File, _languageID, AccessMask.Create);
-                _editAccess = PermissionService.HasPermission(EntityType.File, _languageID, AccessMask.Edit);
-                _deleteAccess = PermissionService.HasPermission(EntityType.File, _languageID, AccessMask.Delete);
+                _createAccess = PermissionService.HasPermission(EntityType.Site, _languageID, AccessMask.Create);
+                _editAccess = PermissionService.HasPermission(EntityType.Site, _languageID, AccessMask.Edit);
+                _deleteAccess = PermissionService.HasPermission(EntityType.Site, _languageID, AccessMask.Delete);
             }
             else
             {
@@ -261,7 +261,7 @@ namespace Sysazo.Lemoon.Admin._File
                 _query += "*";
 
             query.Text = _query;
-            query.LanguageMode = LanguageMode.Current;
+            query.LanguageMode = LanguageMode.Always;
             query.PageIndex = pagenumbers.PageIndex;
             query.PageSize = pagesizer.PageSize;
             query.SearchNonSearchable = null;

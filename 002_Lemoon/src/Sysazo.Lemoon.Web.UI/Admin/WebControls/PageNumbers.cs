@@ -55,7 +55,7 @@ namespace Sysazo.Lemoon.Web.UI.Admin.WebControls
 
 		protected override void Render(HtmlTextWriter writer)
 		{
-			if (List != null && List.ItemCount > 0)
+			if (List != null && List.Count > 0)
 			{
 				writer.WriteBeginTag("div");
 				writer.WriteAttribute("class", "page-numbers");

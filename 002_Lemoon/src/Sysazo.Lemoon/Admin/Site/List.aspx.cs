@@ -5,7 +5,6 @@ using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using Sysazo.Core.Model;
 using Sysazo.Core.Services;
-using Sysazo.Lemoon.Data.Repositories;
 using Sysazo.Lemoon.Services;
 using Sysazo.Lemoon.Web.UI;
 using Sysazo.Lemoon.Web.UI.Admin;

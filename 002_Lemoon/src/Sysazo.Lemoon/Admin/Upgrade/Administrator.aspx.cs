@@ -6,7 +6,6 @@ using Sysazo.Core.Configuration;
 using Sysazo.Core.Helpers;
 using Sysazo.Core.Model;
 using Sysazo.Core.Services;
-using Sysazo.Lemoon.Configuration;
 using Sysazo.Lemoon.Helpers;
 using Sysazo.Lemoon.Services;
 using Sysazo.Lemoon.Web.UI.Admin;

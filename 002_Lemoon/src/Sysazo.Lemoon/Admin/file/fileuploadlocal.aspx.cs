@@ -29,7 +29,7 @@ namespace Sysazo.Lemoon.Admin._File
             base.OnInit(e);
 
             CheckPolicy(Policy.Files);
-            CheckAccess(Content, AccessMask.Write);
+            CheckAccess(Content, AccessMask.Edit);
 
             MainMenu.Selected = "file";
             BreadCrumbHelper.AddFileBreadCrumbItems(BreadCrumb);

@@ -6,7 +6,6 @@ using System.Web.Mvc;
 
 using Sysazo.Core;
 using Sysazo.Core.Collections;
-using Sysazo.Core.Data;
 using Sysazo.Core.Helpers;
 using Sysazo.Core.Model;
 using Sysazo.Core.Search;
@@ -14,7 +13,6 @@ using Sysazo.Core.Services;
 using Sysazo.Lemoon.Helpers;
 using Sysazo.Lemoon.Model;
 using Sysazo.Lemoon.Services;
-using Sysazo.Lemoon.Web.Mvc;
 
 namespace Sysazo.Lemoon.Api
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using Sysazo.Core.Objects.IO;
 using System.Web.UI;
 using System.ComponentModel.DataAnnotations;
 using Sysazo.Core.Helpers;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Sysazo.Core.Collections;
-using Sysazo.Core.Extensions;
 using Sysazo.Core.Helpers;
 using Sysazo.Core.Model;
 using Sysazo.Core.Search;
@@ -228,7 +227,7 @@ namespace Sysazo.Lemoon.Admin.TinyMCE.Plugins.LemoonLink
       var site = IsShared ? SiteService.GetShared() : SelectedSite;
 
       query.LanguageID = site.LanguageID;
-      query.LanguageMode = LanguageMode.ExcludeCurrentInherit;
+      query.LanguageMode = LanguageMode.Fallback;
       query.SearchNonSearchable = null;
       query.SearchUnPublished = null;
       query.PageIndex = pagenumbers.PageIndex;

@@ -10,7 +10,6 @@ using Sysazo.Lemoon.Web.UI.Admin;
 using Sysazo.Core;
 using Sysazo.Core.Helpers;
 using Sysazo.Core.Collections;
-using Sysazo.Core.Infrastructure;
 using Sysazo.Core.Model;
 using Sysazo.Core.Search;
 using Sysazo.Core.Services;
@@ -339,7 +338,7 @@ namespace Sysazo.Lemoon.Admin.TinyMCE.Plugins.LemoonImage
             ContentQuery query = new ContentQuery();
             Site site = IsShared ? SiteService.GetShared() : SelectedSite;
             query.LanguageID = site.LanguageID;
-            query.LanguageMode = LanguageMode.SelectedLanguageWithSiblingLanguage;
+            query.LanguageMode = LanguageMode.Fallback;
             query.SearchNonSearchable = null;
             query.SearchUnPublished = null;
             query.PageIndex = pagenumbers.PageIndex;

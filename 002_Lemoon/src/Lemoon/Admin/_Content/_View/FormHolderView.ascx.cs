@@ -23,7 +23,7 @@ namespace Sysazo.Lemoon.Admin._Content._View
     {
         private string _displayName = "Unknown";
         private string _query;
-        private LanguageMode _languageMode = LanguageMode.All;
+        private LanguageMode _languageMode = LanguageMode.AllTranslations;
         private ContentType _formContentType;
 
         protected global::Sysazo.Lemoon.Web.UI.WebControls.LabelField body;
@@ -88,11 +88,11 @@ namespace Sysazo.Lemoon.Admin._Content._View
             {
                 case "a":
                     this.allLanguages.Attributes.Add("class", "selected");
-                    _languageMode = LanguageMode.All;
+                    _languageMode = LanguageMode.AllTranslations;
                     break;
                 default:
                     this.currentLanguage.Attributes.Add("class", "selected");
-                    _languageMode = LanguageMode.Current;
+                    _languageMode = LanguageMode.Always;
                     break;
             }
 
@@ -105,7 +105,7 @@ namespace Sysazo.Lemoon.Admin._Content._View
             export.Text = Resources.ExportToExcel;
             removeAll.Text = Resources.RemoveFormResults;
             removeAll.OnClientClick = string.Format("return window.confirm('{0}');", Resources.ConfirmRemoveFormResults);
-            removeAll.Visible = PermissionService.HasPermission(EntityType.Content, Content.ID, AccessMask.Remove);
+            removeAll.Visible = PermissionService.HasPermission(EntityType.Content, Content.ID, AccessMask.Delete);
 
             Content formContent = null;
             try
@@ -231,7 +231,7 @@ namespace Sysazo.Lemoon.Admin._Content._View
                 td = new HtmlTableCell("td");
                 td.Attributes["class"] = "actions";
 
-                if (PermissionService.HasPermission(EntityType.Content, formContent.ID, AccessMask.Remove))
+                if (PermissionService.HasPermission(EntityType.Content, formContent.ID, AccessMask.Delete))
                 {
                     td.InnerHtml = string.Format("<a id=\"delete\" runat=\"server\" href=\"javascript:void(0);\" onclick=\"{0}\" title=\"{1}\"><span class=\"icon-12 recycle-bin\"></span></a>",
                         StringHelper.NamedFormat("if (!window.confirm('{phrase}')) {{ return false; }} else {{ deleteContent({id}, '{returnUrl}') }}", new { phrase = Resources.ConfirmTrashContent, id = formContent.ID, returnUrl = ContentHelper.AdminUrl(formContent) }),
@@ -459,7 +459,7 @@ namespace Sysazo.Lemoon.Admin._Content._View
             {
                 if (formHolder is FormContent)
                 {
-                    if (PermissionService.HasPermission(EntityType.Content, formHolder.ID, AccessMask.Remove))
+                    if (PermissionService.HasPermission(EntityType.Content, formHolder.ID, AccessMask.Delete))
                     {
                         ContentService.Delete(formHolder.ID);
                     }

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
-using Sysazo.Core.Event;
 using Sysazo.Core.Model;
 using Sysazo.Core.Services;
 using Sysazo.Lemoon.Model;

@@ -1,5 +1,4 @@
 using System;
-using Sysazo.Core.Event;
 using Sysazo.Core.Model;
 using Sysazo.Lemoon.Model;
 using Sysazo.Lemoon.Modules.WorkflowModule;

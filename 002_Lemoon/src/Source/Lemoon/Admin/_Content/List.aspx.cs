@@ -69,7 +69,7 @@ namespace Sysazo.Lemoon.Admin._Content {
 
 			MenuItem detailsView;
 			MenuItem summaryView;
-			LanguageMode languageMode = LanguageMode.All;
+			LanguageMode languageMode = LanguageMode.AllTranslations;
 			bool? searchUnpublished = null;
 
 			switch (_searchMode) {
@@ -83,15 +83,15 @@ namespace Sysazo.Lemoon.Admin._Content {
 					break;
 				case "t":
 					t.Attributes.Add("class", "selected");
-					languageMode = LanguageMode.Local;
+					languageMode = LanguageMode.Always;
 					break;
 				case "l":
 					l.Attributes.Add("class", "selected");
-					languageMode = LanguageMode.Shared;
+					languageMode = LanguageMode.NotTranslated;
 					break;
 				default:
 					g.Attributes.Add("class", "selected");
-					languageMode = LanguageMode.All;
+					languageMode = LanguageMode.AllTranslations;
 					break;
 			}
 
@@ -113,7 +113,7 @@ namespace Sysazo.Lemoon.Admin._Content {
 
 			if (string.IsNullOrEmpty(_contentType)) {
 				query.ContentTypes.Add(typeof(FormContent).FullName);
-				query.ContentTypeMode = ContentTypeMode.Exclude;
+				query.ContentTypeMode = ContentTypeMode.Include;
 				query.InvertContentTypes = true;
 			} else {
 				query.ContentTypes.Add(_contentType);

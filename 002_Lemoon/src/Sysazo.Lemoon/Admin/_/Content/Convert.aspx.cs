@@ -27,7 +27,7 @@ namespace Sysazo.Lemoon.Admin._Content
         {
             base.OnInit(e);
 
-            CheckAccess(Content, AccessMask.Update);
+            CheckAccess(Content, AccessMask.Edit);
 
             MainMenu.Selected = "site";
             Heading = Resources.ConvertContentType;

@@ -8,7 +8,6 @@ using Sysazo.Core;
 using Sysazo.Core.Configuration;
 using Sysazo.Core.Helpers;
 using Sysazo.Core.Model;
-using Sysazo.Core.Model.Constraints;
 using Sysazo.Core.Services;
 using Sysazo.Lemoon.Modules.CoreModule;
 using Sysazo.Lemoon.Properties;

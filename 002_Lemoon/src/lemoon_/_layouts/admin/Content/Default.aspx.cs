@@ -17,7 +17,6 @@ using Sysazo.Lemoon.Web.UI.Admin.WebControls;
 using Sysazo.Core.Model;
 using Sysazo.Core.Helpers;
 using Sysazo.Lemoon.Model;
-using Sysazo.Core.Logging;
 using Button = Sysazo.Lemoon.Web.UI.Admin.WebControls.Button;
 using HtmlButton = Sysazo.Lemoon.Web.UI.Admin.WebControls.HtmlButton;
 using LinkButton = Sysazo.Lemoon.Web.UI.Admin.WebControls.LinkButton;

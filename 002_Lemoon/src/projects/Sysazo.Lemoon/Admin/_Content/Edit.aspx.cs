@@ -9,7 +9,6 @@ using Sysazo.Core.Services;
 using Sysazo.Core.Validation;
 using Sysazo.Lemoon.Helpers;
 using Sysazo.Lemoon.Model;
-using Sysazo.Lemoon.Model.Extensions;
 using Sysazo.Lemoon.Modules.WorkflowModule;
 using Sysazo.Lemoon.Services;
 using Sysazo.Lemoon.Web.UI.Admin;

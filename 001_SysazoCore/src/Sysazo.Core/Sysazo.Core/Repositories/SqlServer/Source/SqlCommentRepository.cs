@@ -345,7 +345,7 @@ SELECT ID INTO #SubTree FROM SubTree";
       if (query.AccessMask != null)
       {
         var permissionService = ServiceLocator.Get<PermissionService>();
-        var globalMask = permissionService.GetPermission(query.UserID, EntityType.Content).AccessMask;
+        var globalMask = permissionService.GetPermission(query.UserID, EntityType.Content, null).AccessMask;
         if (query.UserID == UserService.AnonymousID)
         {
           joins.Add(@"LEFT JOIN (

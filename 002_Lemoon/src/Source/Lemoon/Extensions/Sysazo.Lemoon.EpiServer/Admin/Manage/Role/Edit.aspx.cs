@@ -207,7 +207,7 @@ namespace Sysazo.Lemoon.Admin.Manage._Role
                 control = this.Page.FindControlRecursive("policy" + (Int32)policy);
                 if (control != null)
                 {
-                    var accessControlList = this.PermissionService.GetAccessControlList(EntityType.Role, (Int32)policy);
+                    var accessControlList = this.PermissionService.GetAccessControlList(EntityType.Service, (Int32)policy);
                     foreach (AccessControlEntry current in accessControlList)
                     {
                         if (current.RoleID == _role.ID)
@@ -224,19 +224,19 @@ namespace Sysazo.Lemoon.Admin.Manage._Role
                             accessControlEntry.DenyMask = AccessMask.None;
                             break;
                         case Lemoon.Model.AllowDenyMask.Allow:
-                            accessControlEntry.AllowMask = AccessMask.Full;
+                            accessControlEntry.AllowMask = AccessMask.Execute;
                             accessControlEntry.DenyMask = AccessMask.None;
                             break;
                         case Lemoon.Model.AllowDenyMask.Deny:
                             accessControlEntry.AllowMask = AccessMask.None;
-                            accessControlEntry.DenyMask = AccessMask.Full;
+                            accessControlEntry.DenyMask = AccessMask.Execute;
                             break;
                     }
                     accessControlEntry.RoleID = new int?(_role.ID);
                     accessControlEntry.EntityID = new int?((Int32)policy);
-                    accessControlEntry.EntityType = EntityType.Role;
+                    accessControlEntry.EntityType = EntityType.Service;
                     accessControlList.Add(accessControlEntry);
-                    PermissionService.SetAccessControlList(EntityType.Role, (Int32)policy, accessControlList, RecursionMethod.ItemOnly);
+                    PermissionService.SetAccessControlList(EntityType.Service, (Int32)policy, accessControlList, RecursionMethod.ItemOnly);
                 }
             }
         }

@@ -1,0 +1,9 @@
+namespace Sysazo.Core.Daemons
+{
+    public enum DaemonStatus
+    {
+        Ready,
+        Running,
+        Failed
+    }
+}

@@ -130,13 +130,13 @@ AND ep.major_id IS NULL");
                 }
 
                 _log.Debug("Preparing database");
-                RunScript(SysazoContext.Current.ApplicationDirectory + @"App_Data\Scripts\Prepare.sql", false);
+                RunScript(SysazoContext.Current.ApplicationDirectory + @"App_Data/Scripts/Prepare.sql", false);
 
                 _log.Debug("Creating tables");
-                RunScript(SysazoContext.Current.ApplicationDirectory + @"App_Data\Scripts\Create.sql", false);
+                RunScript(SysazoContext.Current.ApplicationDirectory + @"App_Data/Scripts/Create.sql", false);
 
                 _log.Debug("Populating database");
-                RunScript(SysazoContext.Current.ApplicationDirectory + @"App_Data\Scripts\Populate.sql", false);
+                RunScript(SysazoContext.Current.ApplicationDirectory + @"App_Data/Scripts/Populate.sql", false);
             }
         }
 

@@ -108,6 +108,18 @@ namespace Sysazo.Lemoon.Web.UI.WebControls
             set;
         }
 
+        public bool ReadOnly
+        {
+            get { EnsureChildControls(); return _field.ReadOnly; }
+            set { EnsureChildControls(); _field.ReadOnly = value; }
+        }
+
+        public TextBoxMode TextMode
+        {
+            get { EnsureChildControls(); return _field.TextMode; }
+            set { EnsureChildControls(); _field.TextMode = value; }
+        }
+
         protected override void CreateChildControls()
         {
             this._field = new TextBox();

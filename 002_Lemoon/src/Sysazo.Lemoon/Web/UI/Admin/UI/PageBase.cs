@@ -30,7 +30,7 @@ namespace Sysazo.Lemoon.Web.UI.Admin
         {
             get
             {
-                Web.UI.Admin.MasterPageBase master = Master as Web.UI.Admin.MasterPageBase;
+                Web.UI.MasterPageBase master = Master as Web.UI.MasterPageBase;
 
                 if (master == null)
                 {
@@ -45,7 +45,7 @@ namespace Sysazo.Lemoon.Web.UI.Admin
         {
             get
             {
-                Web.UI.Admin.MasterPageBase master = Master as Web.UI.Admin.MasterPageBase;
+                Web.UI.MasterPageBase master = Master as Web.UI.MasterPageBase;
 
                 if (master == null)
                 {
@@ -60,7 +60,7 @@ namespace Sysazo.Lemoon.Web.UI.Admin
         {
             get
             {
-                Web.UI.Admin.MasterPageBase master = Master as Web.UI.Admin.MasterPageBase;
+                Web.UI.MasterPageBase master = Master as Web.UI.MasterPageBase;
 
                 if (master == null)
                 {
@@ -81,7 +81,7 @@ namespace Sysazo.Lemoon.Web.UI.Admin
         {
             get
             {
-                Web.UI.Admin.MasterPageBase master = Master as Web.UI.Admin.MasterPageBase;
+                Web.UI.MasterPageBase master = Master as Web.UI.MasterPageBase;
 
                 if (master == null)
                 {

@@ -70,7 +70,7 @@ namespace Sysazo.Lemoon.Admin
           else
             SetMessage(Resources.LoginFailed, "alert", 5000);
         }
-        else if (!PolicyService.HasPolicy(user, Policy.EditorialLogin) && !CollectionHelper.IsNullOrEmpty(UserService.GetAdministrators(0, 0)))
+        else if (!PolicyService.HasPolicy(user, Policy.EditorialLogin) && !CollectionHelper.IsNullOrEmpty(UserService.GetAdministrators(0, 0, null)))
         {
           SetMessage(Resources.LoginPolicyRestriction, "alert", 5000);
         }

@@ -9,6 +9,7 @@ using Sysazo.Core.Collections;
 using Sysazo.Core.Model;
 using Sysazo.Lemoon.Web.UI;
 using Sysazo.Lemoon.Helpers;
+using Content = Sysazo.Core.Model.Content;
 
 namespace Sysazo.Lemoon.Admin.Controls
 {

@@ -13,6 +13,8 @@ using Sysazo.Lemoon.Web.UI.WebControls;
 using Sysazo.Lemoon.Properties;
 using Sysazo.Lemoon.Web.UI.Admin;
 using Sysazo.Core.Helpers;
+using Content = Sysazo.Core.Model.Content;
+using PageBase = Sysazo.Lemoon.Web.UI.Admin.PageBase;
 
 namespace Sysazo.Lemoon.Admin.Controls
 {
@@ -100,7 +102,7 @@ namespace Sysazo.Lemoon.Admin.Controls
 			commenting.Value = PersistanceHelper.ConvertToString(contentType.Commenting);
 		}
 
-		public void LoadProperties(Content content, bool loadForTranslate)
+		public void LoadProperties(Content content, bool loadForTranslate = false)
 		{
 			if (!loadForTranslate)
 			{

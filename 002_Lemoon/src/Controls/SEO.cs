@@ -9,6 +9,8 @@ using Sysazo.Core.Validation;
 using Sysazo.Lemoon.Helpers;
 using Sysazo.Lemoon.Properties;
 using Sysazo.Lemoon.Web.UI.Admin;
+using Content = Sysazo.Core.Model.Content;
+using PageBase = Sysazo.Lemoon.Web.UI.Admin.PageBase;
 
 namespace Sysazo.Lemoon.Admin.Controls
 {

@@ -13,6 +13,8 @@ using Sysazo.Lemoon.Helpers;
 using Sysazo.Lemoon.Web.UI.Admin;
 using Sysazo.Lemoon.Properties;
 using Sysazo.Lemoon.Web.UI.WebControls;
+using Content = Sysazo.Core.Model.Content;
+using PageBase = Sysazo.Lemoon.Web.UI.Admin.PageBase;
 
 namespace Sysazo.Lemoon.Admin.Controls
 {

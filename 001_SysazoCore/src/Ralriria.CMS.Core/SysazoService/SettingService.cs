@@ -63,7 +63,7 @@ namespace Sysazo.Core.Services {
         /// <param name="siteID">ID of the site whose settings to return, or null for system settings.</param>
         /// <param name="systemSetting">True to return system settings.</param>
         /// <returns>A dictionary containing the settings of specified type.</returns>
-        public Dictionary<string, PersistedValue> Get(int? siteID, bool systemSetting) {
+        public Dictionary<string, PersistedValue> Get(int? siteID, bool systemSetting = false) {
             return _settingRepository.Get(siteID, systemSetting);
         }
 

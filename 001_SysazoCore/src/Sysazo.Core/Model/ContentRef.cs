@@ -7,7 +7,7 @@ namespace Sysazo.Core.Model
 {
     /// <summary>
     /// A reference to a content item in a language. With ID null and LanguageID set it refers to the root of that site language.
-    /// The stored key is "ID:LanguageID" (either part may be empty).
+    /// The stored key is "ID/LanguageID" (either part may be empty).
     /// </summary>
     [Serializable]
     public class ContentRef : IRef, IDeepCloneable
@@ -61,10 +61,10 @@ namespace Sysazo.Core.Model
 
         public string Key
         {
-            get { return PersistanceHelper.ConvertToString(ID) + ":" + PersistanceHelper.ConvertToString(LanguageID); }
+            get { return PersistanceHelper.ConvertToString(ID) + "/" + PersistanceHelper.ConvertToString(LanguageID); }
             set
             {
-                var parts = (value ?? String.Empty).Split(':');
+                var parts = (value ?? String.Empty).Split('/');
                 ID = PersistanceHelper.ConvertFromString<int?>(parts[0]);
                 LanguageID = parts.Length > 1 ? PersistanceHelper.ConvertFromString<int?>(parts[1]) : null;
             }

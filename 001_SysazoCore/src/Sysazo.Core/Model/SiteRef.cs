@@ -28,6 +28,14 @@ namespace Sysazo.Core.Model
             }
         }
 
+        /// <summary>
+        /// The language of the referenced site: the same number as ID.
+        /// </summary>
+        public int? LanguageID
+        {
+            get { return ID; }
+        }
+
         [ScriptIgnore]
         public Site Value
         {

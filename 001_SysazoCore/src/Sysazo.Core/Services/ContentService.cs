@@ -447,7 +447,7 @@ namespace Sysazo.Core.Services
         /// <param name="languageID">The id of the language to get.</param>
         /// <param name="version">The version to get.</param>
         /// <returns>The content item with the specified version or current version if version is not specified.</returns>
-        internal Content GetInternal(int id, int languageID, int? version)
+        internal Content GetInternal(int id, int languageID, int? version = null)
         {
             Content content = null;
 
@@ -571,7 +571,7 @@ namespace Sysazo.Core.Services
             return Get(id.Value, languageID);
         }
 
-        internal Content GetBySlugInternal(string slug, int languageID, int? version)
+        internal Content GetBySlugInternal(string slug, int languageID, int? version = null)
         {
             int? id = GetID(slug, languageID);
 

@@ -161,7 +161,7 @@ namespace Sysazo.Core.Services
             _cacheService.OnBindingsSet();
         }
 
-        public List<Binding> GetBindings(int siteID, int? languageID)
+        public List<Binding> GetBindings(int siteID, int? languageID = null)
         {
             return GetAllBindings().Where(b => b.SiteID == siteID && b.LanguageID == languageID).ToList();
         }

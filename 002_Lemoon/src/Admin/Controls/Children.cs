@@ -6,6 +6,7 @@ using Sysazo.Core.Search;
 using Sysazo.Core.Security;
 using Sysazo.Core.Services;
 using Sysazo.Lemoon.Helpers;
+using Content = Sysazo.Core.Model.Content;
 
 namespace Sysazo.Lemoon.Admin.Controls
 {

@@ -12,6 +12,7 @@ using Sysazo.Core.Security;
 using System.Web.UI.WebControls;
 using System.Web.UI;
 using System.Web.UI.HtmlControls;
+using Content = Sysazo.Core.Model.Content;
 
 
 namespace Sysazo.Lemoon.Admin._File

@@ -52,7 +52,7 @@ namespace Sysazo.Lemoon.Helpers
             return url;
         }
 
-        internal static string ResolveEditUrl(ContentType type, bool create, int languageID)
+        internal static string ResolveEditUrl(ContentType type, bool create, int languageID = 0)
         {
             if (languageID == 0)
             {

@@ -146,7 +146,7 @@ namespace Sysazo.Lemoon.Web
                             var activeDirectoryDaemon = _daemonService.Get<ActiveDirectoryDaemon>();
                             if (activeDirectoryDaemon.AutoImport)
                             {
-                                user = userService.SynchronizeUser(username);
+                                user = userService.SynchronizeUser(username, null);
                             }
                         }
                     }
@@ -215,7 +215,7 @@ namespace Sysazo.Lemoon.Web
 
                 if (SysazoConfiguration.Current.WindowsAuthentication)
                 {
-                    if (SysazoContext.Current.User.Identity.IsAuthenticated && CollectionHelper.IsNullOrEmpty<User>(_userService.GetAdministrators(0, 0)))
+                    if (SysazoContext.Current.User.Identity.IsAuthenticated && CollectionHelper.IsNullOrEmpty<User>(_userService.GetAdministrators(0, 0, null)))
                     {
                         HttpContext.Current.Response.Redirect("~/admin/upgrade/administrator.aspx?ReturnUrl=" + HttpUtility.UrlEncode(HttpContext.Current.Request.Url.PathAndQuery), true);
                         return;

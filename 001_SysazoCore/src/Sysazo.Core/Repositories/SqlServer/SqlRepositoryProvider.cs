@@ -9,6 +9,7 @@ using System.Text;
 using log4net;
 using Microsoft.Practices.EnterpriseLibrary.Data;
 using Unity;
+using Unity.Lifetime;
 using Sysazo.Core.Helpers;
 using Sysazo.Core.Model;
 using Sysazo.Core.Properties;

@@ -14,6 +14,7 @@ using Sysazo.Lemoon.Web.UI.WebControls;
 
 using Sysazo.Core;
 using Sysazo.Core.Helpers;
+using MenuItem = Sysazo.Lemoon.Web.UI.Admin.WebControls.MenuItem;
 
 namespace Sysazo.Lemoon.Admin.Manage._Site
 {

@@ -21,6 +21,7 @@ using Sysazo.Core.Repositories;
 using Sysazo.Core.Search;
 using Sysazo.Core.Services;
 using Sysazo.Lemoon.Web.UI.WebControls;
+using MenuItem = Sysazo.Lemoon.Web.UI.Admin.WebControls.MenuItem;
 
 namespace Sysazo.Lemoon.Admin.Manage._System
 {

@@ -11,6 +11,7 @@ using Sysazo.Lemoon.Properties;
 using Sysazo.Lemoon.Web.UI.Admin;
 using Sysazo.Lemoon.Web.UI.Admin.WebControls;
 using Sysazo.Core.Security;
+using Content = Sysazo.Core.Model.Content;
 using Panel = Sysazo.Lemoon.Web.UI.Admin.WebControls.Panel;
 using MenuItem = Sysazo.Lemoon.Web.UI.Admin.WebControls.MenuItem;
 

@@ -9,6 +9,7 @@ using Sysazo.Lemoon.Web.UI.Admin.WebControls;
 using Sysazo.Lemoon.Web.UI.WebControls;
 using System;
 using System.Linq;
+using PageBase = Sysazo.Lemoon.Web.UI.Admin.PageBase;
 
 namespace Sysazo.Lemoon.Admin._Content
 {

@@ -9,6 +9,7 @@ using Sysazo.Core.Services;
 using Sysazo.Lemoon.Model;
 using Sysazo.Lemoon.Web.UI.Admin;
 using Sysazo.Lemoon.Web.UI.Admin.WebControls;
+using MenuItem = Sysazo.Lemoon.Web.UI.Admin.WebControls.MenuItem;
 using Res = Sysazo.Lemoon.Properties.Resources;
 
 namespace Sysazo.Lemoon.Admin.Manage._Daemon

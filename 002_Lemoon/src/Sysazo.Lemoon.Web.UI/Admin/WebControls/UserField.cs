@@ -9,6 +9,7 @@ using Sysazo.Core.Model;
 using Sysazo.Lemoon.Model;
 using Sysazo.Lemoon.Properties;
 using Sysazo.Lemoon.Web.UI.WebControls;
+using HiddenField = System.Web.UI.WebControls.HiddenField;
 
 namespace Sysazo.Lemoon.Web.UI.Admin.WebControls
 {

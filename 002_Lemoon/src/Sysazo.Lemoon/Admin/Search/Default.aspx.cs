@@ -12,6 +12,7 @@ using Sysazo.Lemoon.Web.UI;
 using Sysazo.Lemoon.Web.UI.Admin;
 using Sysazo.Lemoon.Web.UI.Admin.WebControls;
 using Content = Sysazo.Core.Model.Content;
+using PageBase = Sysazo.Lemoon.Web.UI.Admin.PageBase;
 
 
 namespace Sysazo.Lemoon.Admin.Search

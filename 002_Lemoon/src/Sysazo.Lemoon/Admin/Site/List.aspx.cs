@@ -11,6 +11,7 @@ using Sysazo.Lemoon.Web.UI.Admin;
 using Sysazo.Lemoon.Web.UI.Admin.WebControls;
 using Sysazo.Core.Helpers;
 using MenuItem = Sysazo.Lemoon.Web.UI.Admin.WebControls.MenuItem;
+using PageBase = Sysazo.Lemoon.Web.UI.Admin.PageBase;
 
 namespace Sysazo.Lemoon.Admin._Site
 {

@@ -13,6 +13,7 @@ using Sysazo.Core.Helpers;
 using Sysazo.Core.Search;
 using Sysazo.Lemoon.Model;
 using Sysazo.Lemoon.Helpers;
+using Content = Sysazo.Core.Model.Content;
 using WebFormUI = Sysazo.Lemoon.Web.UI;
 using WebFormUIAdmin = Sysazo.Lemoon.Web.UI.Admin;
 using WebFormUIAdminWebControls = Sysazo.Lemoon.Web.UI.Admin.WebControls;

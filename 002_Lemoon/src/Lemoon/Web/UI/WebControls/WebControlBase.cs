@@ -7,6 +7,7 @@ namespace Sysazo.Lemoon.Web.UI.WebControls
     using Sysazo.Core.Services;
     using Sysazo.Lemoon.Model;
     using Sysazo.Lemoon.Services;
+    using Content = Sysazo.Core.Model.Content;
 
     public class WebControlBase : WebControl, IContextComponent, IContextComponent<Content>, IServiceComponent
     {

@@ -97,7 +97,7 @@ namespace Sysazo.Lemoon.Admin.Manage._User
             {
                 foreach (var value in Request.Form.GetValues("useritem"))
                 {
-                    UserService.SynchronizeUser(value);
+                    UserService.SynchronizeUser(value, null);
                     nb++;
                 }
             }

@@ -14,7 +14,9 @@ using Sysazo.Lemoon.Properties;
 using Sysazo.Lemoon.Web.UI;
 using Sysazo.Lemoon.Web.UI.Admin;
 using Sysazo.Lemoon.Web.UI.Admin.WebControls;
+using Content = Sysazo.Core.Model.Content;
 using MenuItem = Sysazo.Lemoon.Web.UI.Admin.WebControls.MenuItem;
+using PageBase = Sysazo.Lemoon.Web.UI.Admin.PageBase;
 
 namespace Sysazo.Lemoon.Admin._Content {
 	public partial class List : PageBase {

@@ -409,7 +409,7 @@ namespace Sysazo.Lemoon.Helpers
         /// <param name="forceSwitch">Determines whether the URL should be preceded by a ~lid tag as set in includeHost.</param>
         /// <param name="fromSite">(can be null)</param>
         /// <returns></returns>
-        internal static String Url(this Content content, Boolean includePath, Boolean includeHost, Boolean forceSwitch, Site fromSite)
+        internal static String Url(this Content content, Boolean includePath, Boolean includeHost, Boolean forceSwitch, Site fromSite = null)
         {
             String url = content.UrlPrefix(ref includeHost, forceSwitch, fromSite);
 
@@ -541,7 +541,7 @@ namespace Sysazo.Lemoon.Helpers
         /// </summary>
         /// <param name="size">The size.</param>
         /// <returns></returns>
-        internal static String ThumbUrl(this Document file, Int32 size, Boolean forceSwitch, Site fromSite)
+        internal static String ThumbUrl(this Document file, Int32 size, Boolean forceSwitch, Site fromSite = null)
         {
 
             Boolean dummy = false;
@@ -567,7 +567,7 @@ namespace Sysazo.Lemoon.Helpers
         /// <param name="width">The width.</param>
         /// <param name="height">The height.</param>
         /// <returns></returns>
-        internal static String ThumbUrl(this Document file, Int32 width, Int32 height, Boolean forceSwitch, Site fromSite)
+        internal static String ThumbUrl(this Document file, Int32 width, Int32 height, Boolean forceSwitch, Site fromSite = null)
         {
             Boolean dummy = false;
             String s = file.UrlPrefix(ref dummy, forceSwitch, fromSite);
@@ -596,7 +596,7 @@ namespace Sysazo.Lemoon.Helpers
         /// <param name="width">The width.</param>
         /// <param name="height">The height.</param>
         /// <returns></returns>
-        internal static String ThumbUrl(this Document file, Int32 x, Int32 y, Int32 width, Int32 height, Boolean forceSwitch, Site fromSite)
+        internal static String ThumbUrl(this Document file, Int32 x, Int32 y, Int32 width, Int32 height, Boolean forceSwitch, Site fromSite = null)
         {
             Boolean dummy = false;
             String s = file.UrlPrefix(ref dummy, forceSwitch, fromSite);

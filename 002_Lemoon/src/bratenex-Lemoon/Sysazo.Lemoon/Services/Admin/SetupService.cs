@@ -151,7 +151,7 @@ namespace Sysazo.Lemoon.Services
                             homeUnit.LanguageIDInternal = siteRoot.LanguageID;
                             homeUnit.DisplayInMenuInternal = (DisplayInMenu)7;
                             homeUnit.IsPublished = true;
-                            _contentService.Update(homeUnit, raiseAfterUpdated: false);
+                            _contentService.Update(homeUnit);
                         }
                         else
                         {

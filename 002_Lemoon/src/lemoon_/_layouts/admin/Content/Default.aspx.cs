@@ -21,6 +21,7 @@ using Button = Sysazo.Lemoon.Web.UI.Admin.WebControls.Button;
 using HtmlButton = Sysazo.Lemoon.Web.UI.Admin.WebControls.HtmlButton;
 using LinkButton = Sysazo.Lemoon.Web.UI.Admin.WebControls.LinkButton;
 using MenuItem = Sysazo.Lemoon.Web.UI.Admin.WebControls.MenuItem;
+using PageBase = Sysazo.Lemoon.Web.UI.Admin.PageBase;
 using TreeView = Sysazo.Lemoon.Web.UI.Admin.WebControls.TreeView;
 
 namespace Sysazo.Lemoon.Admin._Content

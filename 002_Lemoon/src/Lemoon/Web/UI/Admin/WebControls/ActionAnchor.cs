@@ -36,11 +36,11 @@ namespace Sysazo.Lemoon.Web.UI.Admin.WebControls
                 {
                     if (!String.IsNullOrEmpty(this.OnClientClick))
                     {
-                        page.AddShortcut(this.Shortcut, String.Format("{0}", OnClientClick));
+                        PageHelper.AddShortcut(page, this.Shortcut, String.Format("{0}", OnClientClick));
                     }
                     else
                     {
-                        page.AddShortcut(this.Shortcut, String.Format("document.location.href = '{0}';", this.HRef));
+                        PageHelper.AddShortcut(page, this.Shortcut, String.Format("document.location.href = '{0}';", this.HRef));
                     }
                 }
             }

@@ -48,7 +48,7 @@ namespace Sysazo.Lemoon.Web.UI.Admin.WebControls
                 var page = this.Page as PageBase;
                 if (page != null)
                 {
-                    page.AddShortcut(this.Shortcut, String.Format("document.location.href = '{0}';", this.HRef));
+                    PageHelper.AddShortcut(page, this.Shortcut, String.Format("document.location.href = '{0}';", this.HRef));
                 }
             }
         }

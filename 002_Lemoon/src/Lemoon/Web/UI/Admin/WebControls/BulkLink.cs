@@ -27,7 +27,7 @@ namespace Sysazo.Lemoon.Web.UI.Admin.WebControls
                 var page = this.Page as PageBase;
                 if (page != null)
                 {
-                    page.AddShortcut(this.Shortcut, this.Attributes["onclick"] + ";");
+                    PageHelper.AddShortcut(page, this.Shortcut, this.Attributes["onclick"] + ";");
                 }
             }
         }

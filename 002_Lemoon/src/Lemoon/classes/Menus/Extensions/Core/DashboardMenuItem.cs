@@ -6,7 +6,7 @@ using Sysazo.Lemoon.Properties;
 
 namespace Sysazo.Lemoon.Menus {
     [Serializable]
-    [DefaultValues("Link", "~/admin/default.aspx", "Policy", Policy.Dashboard)]
+    [DefaultValues("Link", "~/admin/default.aspx", "Policy", Model.Policy.Dashboard)]
     [Render(Name = "Menu_Dashboard_Name", ResourceType = typeof(Resources), Weight = 10)]
     [Icon("dashboard")]
     public class DashboardMenuItem : MenuItemExtension {

@@ -6,7 +6,7 @@ using Sysazo.Lemoon.Properties;
 
 namespace Sysazo.Lemoon.Menus {
     [Serializable]
-    [DefaultValues("Link", "~/admin/file/default.aspx", "Policy", Policy.Files)]
+    [DefaultValues("Link", "~/admin/file/default.aspx", "Policy", Model.Policy.Files)]
     [Render(Name = "Menu_Files_Name", ResourceType = typeof(Resources), Weight = 30)]
     [Icon("file")]
 

@@ -6,7 +6,7 @@ using Sysazo.Lemoon.Properties;
 
 namespace Sysazo.Lemoon.Menus {
     [Serializable]
-    [DefaultValues("Link", "~/admin/manage/default.aspx", "Policy", Policy.Manage)]
+    [DefaultValues("Link", "~/admin/manage/default.aspx", "Policy", Model.Policy.Manage)]
     [Render(Name = "Menu_Manage_Name", ResourceType = typeof(Resources), Weight = 40)]
     [Icon("manage")]
     public class ManageMenuItem : MenuItemExtension {

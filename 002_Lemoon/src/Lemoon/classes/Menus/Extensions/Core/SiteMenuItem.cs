@@ -7,7 +7,7 @@ using Sysazo.Lemoon.Properties;
 
 namespace Sysazo.Lemoon.Menus {
     [Serializable]
-    [DefaultValues("Link", "~/admin/content/default.aspx", "Policy", Policy.Content)]
+    [DefaultValues("Link", "~/admin/content/default.aspx", "Policy", Model.Policy.Content)]
     [Render(Name = "Menu_Site_Name", ResourceType = typeof(Resources), Weight = 20)]
     [Icon("site")]
     public class SiteMenuItem : MenuItemExtension {

@@ -8,6 +8,8 @@ using Sysazo.Lemoon.Model;
 using Sysazo.Lemoon.Properties;
 using Sysazo.Lemoon.Web.UI.Admin;
 using Sysazo.Lemoon.Web.UI.Admin.WebControls;
+using LinkButton = System.Web.UI.WebControls.LinkButton;
+using MenuItem = Sysazo.Lemoon.Web.UI.Admin.WebControls.MenuItem;
 
 namespace Sysazo.Lemoon.Admin.Manage._Plugin
 {

@@ -9,6 +9,8 @@ using Sysazo.Lemoon.Properties;
 using Sysazo.Lemoon.Web.UI;
 using Sysazo.Lemoon.Web.UI.Admin;
 using Sysazo.Lemoon.Web.UI.Admin.WebControls;
+using Content = Sysazo.Core.Model.Content;
+using PageBase = Sysazo.Lemoon.Web.UI.Admin.PageBase;
 
 namespace Sysazo.Lemoon.Admin.Controls
 {

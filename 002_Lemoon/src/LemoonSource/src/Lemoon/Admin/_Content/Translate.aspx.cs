@@ -11,6 +11,7 @@ using Sysazo.Lemoon.Services;
 using Sysazo.Lemoon.Web.UI.Admin;
 using Sysazo.Lemoon.Web.UI.Admin.WebControls;
 using Sysazo.Lemoon.Web.UI.WebControls;
+using Content = Sysazo.Core.Model.Content;
 
 namespace Sysazo.Lemoon.Admin._Content
 {
@@ -25,7 +26,7 @@ namespace Sysazo.Lemoon.Admin._Content
 		{
 			base.OnInit(e);
 			CheckPolicy(Policy.Content);
-			CheckAccess(Sysazo.Lemoon.Web.PageBase.Content, AccessMask.Administer);
+			CheckAccess(Content, AccessMask.Administer);
 
 			MainMenu.Selected = "site";
 
@@ -87,7 +88,7 @@ namespace Sysazo.Lemoon.Admin._Content
 						((HtmlAnchor)e.Item.FindControl("title")).Disabled = true;
 						((HtmlAnchor)e.Item.FindControl("operation")).Attributes["title"] = Resources.AddTranslation;
 						((HtmlAnchor)e.Item.FindControl("operation")).InnerHtml = "<span class=\"icon-12 add\"></span>";
-						((HtmlAnchor)e.Item.FindControl("operation")).HRef = PathHelper.ParseUrl(Sysazo.Lemoon.Web.PageBase.Content, Sysazo.Core.Helpers.StringHelper.NamedFormat("~/admin/content/edit.aspx?action=translate&id={id}&l={language}&originallanguage={originallanguageid}", new { id, language = item.LanguageID, originallanguageid = this.Site.LanguageID }));
+						((HtmlAnchor)e.Item.FindControl("operation")).HRef = PathHelper.ParseUrl(Content, Sysazo.Core.Helpers.StringHelper.NamedFormat("~/admin/content/edit.aspx?action=translate&id={id}&l={language}&originallanguage={originallanguageid}", new { id, language = item.LanguageID, originallanguageid = this.Site.LanguageID }));
 					}
 				}
 			}

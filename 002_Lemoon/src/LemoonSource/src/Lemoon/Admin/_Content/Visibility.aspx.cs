@@ -21,14 +21,14 @@ namespace Sysazo.Lemoon.Admin._Content
 		protected override void OnPreInit(EventArgs e)
 		{
 			base.OnPreInit(e);
-			PageHelper.CheckPageAccess(this, Sysazo.Lemoon.Web.PageBase.Content, false);
+			PageHelper.CheckPageAccess(this, Content, false);
 		}
 
 		protected override void OnInit(EventArgs e)
 		{
 			base.OnInit(e);
 			CheckPolicy(Policy.Content);
-			CheckAccess(Sysazo.Lemoon.Web.PageBase.Content, AccessMask.Administer);
+			CheckAccess(Content, AccessMask.Administer);
 
 			MainMenu.Selected = "site";
 

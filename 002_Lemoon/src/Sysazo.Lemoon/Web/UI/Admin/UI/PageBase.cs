@@ -127,7 +127,7 @@ namespace Sysazo.Lemoon.Web.UI.Admin
         /// <param name="message">Alert message</param>
         /// <param name="type">Message type</param>
         /// <param name="delay">Delay</param>
-        public void SetMessage(string message, string type, int delay)
+        public void SetMessage(string message, string type, int delay = 5000)
         {
             if (message == null)
             {

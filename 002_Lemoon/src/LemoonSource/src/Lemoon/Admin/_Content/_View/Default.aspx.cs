@@ -10,6 +10,7 @@ using Sysazo.Core.Model;
 using Sysazo.Lemoon.Helpers;
 using Sysazo.Lemoon.Properties;
 using Sysazo.Lemoon.Web.UI.Admin;
+using Content = Sysazo.Core.Model.Content;
 
 namespace Sysazo.Lemoon.Admin._Content._View
 {

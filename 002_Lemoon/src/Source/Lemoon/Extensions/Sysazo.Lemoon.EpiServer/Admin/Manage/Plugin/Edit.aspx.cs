@@ -84,7 +84,7 @@ namespace Sysazo.Lemoon.Admin.Manage._Plugin
             }
             else
             {
-                SetMessage(Resources.ValidationError, type: "alert", displayTime: 5000);
+                SetMessage(Resources.ValidationError, type: "alert", delay: 5000);
             }
         }
     }

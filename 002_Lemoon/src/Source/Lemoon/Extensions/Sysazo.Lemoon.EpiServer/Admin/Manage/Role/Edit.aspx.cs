@@ -15,6 +15,7 @@ using Sysazo.Lemoon.Web.UI;
 using Sysazo.Lemoon.Web.UI.Admin;
 using Sysazo.Lemoon.Web.UI.Admin.WebControls;
 using Sysazo.Lemoon.Web.UI.WebControls;
+using PageBase = Sysazo.Lemoon.Web.UI.Admin.PageBase;
 
 namespace Sysazo.Lemoon.Admin.Manage._Role
 {

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.ComponentModel.DataAnnotations;
 using System.Security.Principal;
 using System.Web.Script.Serialization;
@@ -13,7 +14,7 @@ namespace Sysazo.Core.Model
     /// the others from a membership provider.
     /// </summary>
     [Serializable]
-    public class User
+    public class User : IPrincipal
     {
         private IList<Role> _roles;
 
@@ -72,6 +73,11 @@ namespace Sysazo.Core.Model
         {
             get { return _roles ?? (_roles = ServiceLocator.Get<UserService>().GetRolesByUser(ID)); }
             set { _roles = value; }
+        }
+
+        public bool IsInRole(string role)
+        {
+            return Roles.Any(x => x.Name == role);
         }
 
         public string DisplayName

@@ -10,6 +10,7 @@ using Sysazo.Core.Model;
 using Sysazo.Core.Services;
 using Sysazo.Core.Security;
 using Sysazo.Core.Search;
+using Sysazo.Lemoon.Model;
 using Model = Sysazo.Core.Model;
 
 namespace Sysazo.Lemoon.Admin._File
@@ -61,7 +62,7 @@ namespace Sysazo.Lemoon.Admin._File
 
 			if (this._languageID != 0)
 			{
-				Model.Site site = this.SiteService.Get(this._languageID);
+				Core.Model.Site site = this.SiteService.Get(this._languageID);
 				if (site == null)
 					site = this.Site;
 

@@ -14,6 +14,7 @@ using Sysazo.Core.Search;
 using Sysazo.Core.Services;
 using Sysazo.Lemoon.Helpers;
 using Sysazo.Lemoon.Modules;
+using CoreModule = Sysazo.Lemoon.Modules.CoreModule;
 
 namespace Sysazo.Lemoon.Web
 {
@@ -73,7 +74,7 @@ namespace Sysazo.Lemoon.Web
 				var contents = _contentService.Search(contentQuery);
 				contents.ForEach(x => AddContent(items, x, settings.ShowFull, true));
 			}
-			else if (settings.FeedType == CoreModule.FeedType.NewPages)
+			else if (settings.FeedType == CoreModule.FeedType.Creates)
 			{
 				var contentQuery = new ContentQuery();
 				contentQuery.ParentID = settings.SyndicationRoot.ID;

@@ -27,7 +27,7 @@ namespace Sysazo.Lemoon.Helpers
             return result;
         }
 
-        internal static string ResolveUrl(string url)
+        internal static string ResolveUrl(this string url)
         {
             if (string.IsNullOrEmpty(url)) return null;
             if (url.StartsWith("~"))

@@ -23,6 +23,7 @@ using Sysazo.Lemoon.Model;
 using Sysazo.Lemoon.Modules.CoreModule;
 using Sysazo.Lemoon.Services;
 using Sysazo.Lemoon.Web.Routing;
+using Page = System.Web.UI.Page;
 
 namespace Sysazo.Lemoon.Web
 {

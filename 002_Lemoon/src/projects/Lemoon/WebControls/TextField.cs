@@ -150,6 +150,7 @@ namespace Sysazo.Lemoon.Web.UI.WebControls
             this._min.ID = "min";
             this._min.ControlToValidate = _field.ID;
             this._min.EnableClientScript = false;
+            this._min.Enabled = false;
             this._min.InitialValue = this.MinLength > 0 ? new string('*', this.MinLength) : null;
             this.Controls.Add(this._min);
 
@@ -157,6 +158,7 @@ namespace Sysazo.Lemoon.Web.UI.WebControls
             this._max.ID = "max";
             this._max.ControlToValidate = _field.ID;
             this._max.EnableClientScript = false;
+            this._max.Enabled = false;
             this._max.InitialValue = _field.MaxLength < int.MaxValue ? new string('0', _field.MaxLength + 1) : null;
             this.Controls.Add(this._max);
 
@@ -164,6 +166,7 @@ namespace Sysazo.Lemoon.Web.UI.WebControls
             this._regex.ID = "regex";
             this._regex.ControlToValidate = _field.ID;
             this._regex.EnableClientScript = false;
+            this._regex.Enabled = false;
             this.Controls.Add(this._regex);
         }
 

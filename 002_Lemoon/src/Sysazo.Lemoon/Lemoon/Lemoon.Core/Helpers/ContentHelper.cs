@@ -321,7 +321,7 @@ namespace Sysazo.Lemoon.Helpers
                 url = content.Url(true, false, true, null).Replace("/~", "/$") + "/feed";
                 content.LanguageIDInternal = preservedLanguageID;
 
-                if (type != FeedType.RSS) url += "?type=" + type.ToString().ToLower();
+                if (type != FeedType.Creates) url += "?type=" + type.ToString().ToLower();
             }
 
             return url;

@@ -1,0 +1,17 @@
+using System;
+using System.Collections.Generic;
+
+namespace Sysazo.Lemoon.Web.UI.WebControls
+{
+    /// <summary>
+    /// A form field that lets the user pick among list items.
+    /// </summary>
+    public interface IListField<T>
+    {
+        List<ListItem<T>> Items { get; }
+
+        bool AutoPostBack { get; set; }
+
+        event EventHandler SelectedIndexChanged;
+    }
+}

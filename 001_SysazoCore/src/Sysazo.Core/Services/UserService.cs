@@ -458,7 +458,7 @@ namespace Sysazo.Core.Services
 			}
 			//Create membership User
 			else {
-				MembershipProvider provider = Membership.Providers[user.ProviderName];
+				MembershipProvider provider = Membership.Providers[user.ProviderName ?? Membership.Provider.Name];
 
 				MembershipCreateStatus status;
 				MembershipUser membershipUser = provider.CreateUser( user.Username, password, user.Email, null, null, user.IsApproved, null, out status );

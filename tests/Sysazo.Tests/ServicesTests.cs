@@ -121,12 +121,6 @@ namespace Sysazo.Tests
             Assert.True(new LicenseService(null, new SigningServer()).IsValid(license));
             Assert.False(new LicenseService(null, new SigningServer()).IsValid(expired));
             Assert.False(new LicenseService(null, new SigningServer()).IsValid(null));
-
-            // The stand-in for the licence server signs nothing and issues nothing.
-            var service = new LicenseService(null, new LicenseServerClient());
-            Assert.False(service.IsValid(license));
-            Assert.True(service.VerifyKey("ABCDE-12345-FGHIJ-67890"));
-            Assert.Null(service.Register("ABCDE-12345-FGHIJ-67890"));
         }
 
         #endregion

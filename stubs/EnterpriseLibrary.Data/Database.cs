@@ -1,19 +1,13 @@
 // Stand-in for Microsoft.Practices.EnterpriseLibrary.Data.Database (Enterprise Library Data Access Application Block):
 // commands over the ADO.NET provider named by the connection string's providerName.
 using System;
-using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
-using System.Transactions;
 
 namespace Microsoft.Practices.EnterpriseLibrary.Data
 {
     public class Database
     {
-        // Inside a TransactionScope all commands of one connection string share one connection,
-        // closed when the transaction completes (as Enterprise Library's TransactionScopeConnections).
-        private static readonly Dictionary<Transaction, Dictionary<string, DbConnection>> _transactionConnections = new Dictionary<Transaction, Dictionary<string, DbConnection>>();
-
         private readonly string _connectionString;
         private readonly DbProviderFactory _factory;
 
@@ -21,16 +15,6 @@ namespace Microsoft.Practices.EnterpriseLibrary.Data
         {
             _connectionString = connectionString;
             _factory = factory;
-        }
-
-        public string ConnectionString
-        {
-            get { return _connectionString; }
-        }
-
-        public DbProviderFactory DbProviderFactory
-        {
-            get { return _factory; }
         }
 
         public virtual DbConnection CreateConnection()
@@ -58,7 +42,7 @@ namespace Microsoft.Practices.EnterpriseLibrary.Data
         public void AddInParameter(DbCommand command, string name, DbType dbType, object value)
         {
             DbParameter parameter = _factory.CreateParameter();
-            parameter.ParameterName = BuildParameterName(name);
+            parameter.ParameterName = name;
             parameter.DbType = dbType;
             parameter.Direction = ParameterDirection.Input;
             parameter.Value = value ?? DBNull.Value;
@@ -67,18 +51,11 @@ namespace Microsoft.Practices.EnterpriseLibrary.Data
 
         public void SetParameterValue(DbCommand command, string parameterName, object value)
         {
-            command.Parameters[BuildParameterName(parameterName)].Value = value ?? DBNull.Value;
+            command.Parameters[parameterName].Value = value ?? DBNull.Value;
         }
 
         public virtual IDataReader ExecuteReader(DbCommand command)
         {
-            DbConnection shared = GetTransactionConnection();
-            if (shared != null)
-            {
-                command.Connection = shared;
-                return command.ExecuteReader();
-            }
-
             DbConnection connection = CreateConnection();
             try
             {
@@ -103,22 +80,9 @@ namespace Microsoft.Practices.EnterpriseLibrary.Data
             return Execute(command, c => c.ExecuteScalar());
         }
 
-        public virtual object ExecuteScalar(string storedProcedureName, params object[] parameterValues)
+        public virtual object ExecuteScalar(string storedProcedureName)
         {
-            DbCommand command = GetStoredProcCommand(storedProcedureName);
-            foreach (object value in parameterValues)
-            {
-                DbParameter parameter = _factory.CreateParameter();
-                parameter.Value = value ?? DBNull.Value;
-                command.Parameters.Add(parameter);
-            }
-
-            return ExecuteScalar(command);
-        }
-
-        protected virtual string BuildParameterName(string name)
-        {
-            return name;
+            return ExecuteScalar(GetStoredProcCommand(storedProcedureName));
         }
 
         private DbCommand CreateCommand(CommandType commandType, string commandText)
@@ -131,67 +95,11 @@ namespace Microsoft.Practices.EnterpriseLibrary.Data
 
         private T Execute<T>(DbCommand command, Func<DbCommand, T> execute)
         {
-            DbConnection shared = GetTransactionConnection();
-            if (shared != null)
-            {
-                command.Connection = shared;
-                return execute(command);
-            }
-
             using (DbConnection connection = CreateConnection())
             {
                 connection.Open();
                 command.Connection = connection;
                 return execute(command);
-            }
-        }
-
-        private DbConnection GetTransactionConnection()
-        {
-            Transaction transaction = Transaction.Current;
-            if (transaction == null)
-            {
-                return null;
-            }
-
-            lock (_transactionConnections)
-            {
-                Dictionary<string, DbConnection> connections;
-                if (!_transactionConnections.TryGetValue(transaction, out connections))
-                {
-                    connections = new Dictionary<string, DbConnection>();
-                    _transactionConnections.Add(transaction, connections);
-                    transaction.TransactionCompleted += OnTransactionCompleted;
-                }
-
-                DbConnection connection;
-                if (!connections.TryGetValue(_connectionString, out connection))
-                {
-                    connection = CreateConnection();
-                    connection.Open();
-                    connections.Add(_connectionString, connection);
-                }
-
-                return connection;
-            }
-        }
-
-        private static void OnTransactionCompleted(object sender, TransactionEventArgs e)
-        {
-            Dictionary<string, DbConnection> connections;
-            lock (_transactionConnections)
-            {
-                if (!_transactionConnections.TryGetValue(e.Transaction, out connections))
-                {
-                    return;
-                }
-
-                _transactionConnections.Remove(e.Transaction);
-            }
-
-            foreach (DbConnection connection in connections.Values)
-            {
-                connection.Dispose();
             }
         }
     }

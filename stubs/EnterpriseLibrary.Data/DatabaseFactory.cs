@@ -1,7 +1,6 @@
 // Stand-in for Microsoft.Practices.EnterpriseLibrary.Data.DatabaseFactory (Enterprise Library Data Access Application Block).
 using System.Configuration;
 using System.Data.Common;
-using Microsoft.Practices.EnterpriseLibrary.Data.Sql;
 
 namespace Microsoft.Practices.EnterpriseLibrary.Data
 {
@@ -33,14 +32,7 @@ namespace Microsoft.Practices.EnterpriseLibrary.Data
 
         private static Database Create(ConnectionStringSettings settings)
         {
-            string providerName = string.IsNullOrEmpty(settings.ProviderName) ? "System.Data.SqlClient" : settings.ProviderName;
-            DbProviderFactory factory = DbProviderFactories.GetFactory(providerName);
-            if (providerName == "System.Data.SqlClient")
-            {
-                return new SqlDatabase(settings.ConnectionString, factory);
-            }
-
-            return new Database(settings.ConnectionString, factory);
+            return new Database(settings.ConnectionString, DbProviderFactories.GetFactory(settings.ProviderName));
         }
     }
 }

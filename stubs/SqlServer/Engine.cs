@@ -13,7 +13,6 @@ namespace SqlServer
         private readonly SqliteConnection _db;
         private readonly Dictionary<string, object> _vars;
         private Dictionary<string, string> _columnTypes;
-        private bool _returned;
 
         public Engine(SqliteConnection db, Dictionary<string, object> vars)
         {
@@ -28,7 +27,6 @@ namespace SqlServer
         {
             foreach (var statement in statements)
             {
-                if (_returned) yield break;
                 foreach (var result in Run(statement))
                 {
                     yield return result;
@@ -46,35 +44,6 @@ namespace SqlServer
                 yield break;
             }
 
-            var condition = statement as IfStmt;
-            if (condition != null)
-            {
-                var test = new List<Tok> { new Tok(TokKind.Id, "SELECT"), new Tok(TokKind.Id, "CASE"), new Tok(TokKind.Id, "WHEN") };
-                test.AddRange(condition.Condition);
-                test.AddRange(TSql.Tokenize("THEN 1 ELSE 0 END"));
-                var branch = Convert.ToInt64(Scalar(test)) == 1 ? condition.Then : condition.Else;
-                if (branch != null)
-                {
-                    foreach (var result in Run(branch)) yield return result;
-                }
-
-                yield break;
-            }
-
-            var block = statement as BlockStmt;
-            if (block != null)
-            {
-                foreach (var result in Run(block.Body)) yield return result;
-                yield break;
-            }
-
-            var set = statement as SetVarStmt;
-            if (set != null)
-            {
-                _vars[set.Name.ToLowerInvariant()] = set.Expr == null ? DBNull.Value : Scalar(new[] { new Tok(TokKind.Id, "SELECT") }.Concat(set.Expr).ToList());
-                yield break;
-            }
-
             var exec = statement as ExecStmt;
             if (exec != null)
             {
@@ -85,19 +54,14 @@ namespace SqlServer
             var proc = statement as ProcStmt;
             if (proc != null)
             {
-                NonQuery("CREATE TABLE IF NOT EXISTS __Procedure (Name TEXT PRIMARY KEY COLLATE NOCASE, Parameters TEXT, Body TEXT)");
-                using (var command = new SqliteCommand("INSERT OR REPLACE INTO __Procedure (Name, Parameters, Body) VALUES (@n, @p, @b)", _db))
+                NonQuery("CREATE TABLE IF NOT EXISTS __Procedure (Name TEXT PRIMARY KEY COLLATE NOCASE, Body TEXT)");
+                using (var command = new SqliteCommand("INSERT OR REPLACE INTO __Procedure (Name, Body) VALUES (@n, @b)", _db))
                 {
                     command.Parameters.Add(new SqliteParameter("@n", proc.Name));
-                    command.Parameters.Add(new SqliteParameter("@p", proc.Parameters));
                     command.Parameters.Add(new SqliteParameter("@b", proc.Body));
                     command.ExecuteNonQuery();
                 }
-
-                yield break;
             }
-
-            if (statement is ReturnStmt) _returned = true;
         }
 
         private IEnumerable<ResultSet> Exec(ExecStmt exec)
@@ -109,65 +73,26 @@ namespace SqlServer
                 yield break;
             }
 
-            if (exec.Name.StartsWith("sp_", StringComparison.OrdinalIgnoreCase)) yield break;
-
-            string parameters = null, body = null;
+            object body = null;
             if (Convert.ToInt64(Scalar(TSql.Tokenize("SELECT COUNT(*) FROM sqlite_master WHERE name = '__Procedure'"))) > 0)
             {
-                using (var command = new SqliteCommand("SELECT Parameters, Body FROM __Procedure WHERE Name = @n", _db))
+                using (var command = new SqliteCommand("SELECT Body FROM __Procedure WHERE Name = @n", _db))
                 {
                     command.Parameters.Add(new SqliteParameter("@n", exec.Name));
-                    using (var reader = command.ExecuteReader())
-                    {
-                        if (reader.Read())
-                        {
-                            parameters = reader.GetString(0);
-                            body = reader.GetString(1);
-                        }
-                    }
+                    body = command.ExecuteScalar();
                 }
             }
 
             if (body == null) throw new SqlServerException("Could not find stored procedure '" + exec.Name + "'.");
 
-            var names = parameters.Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries);
-            var vars = new Dictionary<string, object>();
-            foreach (var name in names)
-            {
-                int eq = name.IndexOf('=');
-                vars[(eq < 0 ? name : name.Substring(0, eq)).ToLowerInvariant()] = eq < 0 ? DBNull.Value : Scalar(TSql.Tokenize("SELECT " + name.Substring(eq + 1)));
-            }
-
-            for (int i = 0; i < exec.Args.Count; i++)
-            {
-                string name = exec.Args[i].Key ?? (i < names.Length ? names[i].Split('=')[0] : "@" + i);
-                vars[name.ToLowerInvariant()] = Scalar(new[] { new Tok(TokKind.Id, "SELECT") }.Concat(exec.Args[i].Value).ToList());
-            }
-
-            var engine = new Engine(_db, vars);
-            foreach (var result in engine.Run(TSql.Parse(body))) yield return result;
-            if (engine.RecordsAffected >= 0) RecordsAffected = Math.Max(RecordsAffected, 0) + engine.RecordsAffected;
+            var engine = new Engine(_db, new Dictionary<string, object>());
+            foreach (var result in engine.Run(TSql.Parse((string)body))) yield return result;
         }
 
         private ResultSet Execute(List<Tok> toks)
         {
             var translated = new Translator(this).Translate(toks);
-            if (translated == null) return null;
             if (translated.ReturnsRows) return Reader(translated.Sql, translated.Types);
-
-            if (translated.Assign != null)
-            {
-                using (var command = Command(translated.Sql))
-                using (var reader = command.ExecuteReader())
-                {
-                    while (reader.Read())
-                    {
-                        for (int i = 0; i < translated.Assign.Count; i++) _vars[translated.Assign[i]] = reader.GetValue(i);
-                    }
-                }
-
-                return null;
-            }
 
             int count = NonQuery(translated.Sql);
             foreach (var after in translated.After) NonQuery(after);

@@ -1,14 +1,12 @@
-// Stand-ins for SQL Server built-ins SQLite lacks: xml .value()/.exist(), full-text rank, .WRITE, binary casts,
-// DATALENGTH, NEWID and SERVERPROPERTY.
+// Stand-ins for SQL Server built-ins SQLite lacks: xml .value(), full-text rank, .WRITE, binary casts,
+// DATALENGTH and SERVERPROPERTY.
 using System;
-using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
-using System.Xml;
 using System.Xml.XPath;
 using Mono.Data.Sqlite;
 
@@ -41,7 +39,7 @@ namespace SqlServer
             return value == null || value is DBNull ? null : value is byte[] ? Encoding.UTF8.GetString((byte[])value) : Convert.ToString(value, CultureInfo.InvariantCulture);
         }
 
-        // xml_value(xml, xpath, type[, '@name', value]...): the first node's value, or NULL
+        // xml_value(xml, xpath[, '@name', value]...): the first node's value, or NULL
         [SqliteFunction(Name = "xml_value", Arguments = -1, FuncType = FunctionType.Scalar)]
         public sealed class XmlValue : SqliteFunction
         {
@@ -51,34 +49,14 @@ namespace SqlServer
                 if (string.IsNullOrEmpty(xml)) return DBNull.Value;
 
                 string xpath = Text(args[1]);
-                for (int i = 3; i + 1 < args.Length; i += 2)
+                for (int i = 2; i + 1 < args.Length; i += 2)
                 {
                     string name = Regex.Escape(Text(args[i]));
                     xpath = Regex.Replace(xpath, @"sql:variable\(\s*[""']" + name + @"[""']\s*\)", m => Literal(Text(args[i + 1]) ?? string.Empty), RegexOptions.IgnoreCase);
                 }
 
-                var navigator = new XPathDocument(new StringReader(xml)).CreateNavigator();
-                object result = navigator.Evaluate(xpath);
-                string value;
-                var nodes = result as XPathNodeIterator;
-                if (nodes != null)
-                {
-                    if (!nodes.MoveNext()) return Text(args[2]) == "bit" ? (object)0L : DBNull.Value;
-                    if (Text(args[2]) == "bit") return 1L;
-                    value = nodes.Current.Value;
-                }
-                else
-                {
-                    value = Convert.ToString(result, CultureInfo.InvariantCulture);
-                }
-
-                switch (Regex.Replace(Text(args[2]) ?? string.Empty, @"\(.*", string.Empty).Trim().ToLowerInvariant())
-                {
-                    case "int": case "bigint": case "smallint": case "tinyint": return long.Parse(value, CultureInfo.InvariantCulture);
-                    case "bit": return value == "1" || value == "true" ? 1L : 0L;
-                    case "float": case "real": case "decimal": case "numeric": return double.Parse(value, CultureInfo.InvariantCulture);
-                    default: return value;
-                }
+                XPathNodeIterator nodes = new XPathDocument(new StringReader(xml)).CreateNavigator().Select(xpath);
+                return nodes.MoveNext() ? (object)nodes.Current.Value : DBNull.Value;
             }
 
             private static string Literal(string s)
@@ -86,15 +64,6 @@ namespace SqlServer
                 if (!s.Contains("\"")) return "\"" + s + "\"";
                 if (!s.Contains("'")) return "'" + s + "'";
                 return "concat(\"" + s.Replace("\"", "\", '\"', \"") + "\")";
-            }
-        }
-
-        [SqliteFunction(Name = "xml_exist", Arguments = -1, FuncType = FunctionType.Scalar)]
-        public sealed class XmlExist : SqliteFunction
-        {
-            public override object Invoke(object[] args)
-            {
-                return Text(args[0]) == null ? DBNull.Value : new XmlValue().Invoke(args);
             }
         }
 
@@ -155,17 +124,7 @@ namespace SqlServer
         {
             public override object Invoke(object[] args)
             {
-                if (args[0] is DBNull) return DBNull.Value;
-                return args[0] is string ? ((string)args[0]).Length * 2L : (long)Binary(args[0]).Length;
-            }
-        }
-
-        [SqliteFunction(Name = "newid", Arguments = 0, FuncType = FunctionType.Scalar)]
-        public sealed class NewId : SqliteFunction
-        {
-            public override object Invoke(object[] args)
-            {
-                return Guid.NewGuid().ToString("D");
+                return args[0] is DBNull ? DBNull.Value : (object)(long)Binary(args[0]).Length;
             }
         }
 
@@ -180,7 +139,6 @@ namespace SqlServer
                     case "productlevel": return "SQLite " + SqliteConnection.SQLiteVersion;
                     case "edition": return "SQL Server stand-in on SQLite";
                     case "isfulltextinstalled": return 1L;
-                    case "collation": return "SQL_Latin1_General_CP1_CI_AS";
                     default: return DBNull.Value;
                 }
             }
@@ -202,16 +160,24 @@ namespace SqlServer
         }
     }
 
-    // CONTAINS conditions: words, "phrases", "prefix*", AND, OR, AND NOT, NEAR, FORMSOF(INFLECTIONAL, ...).
+    // CONTAINS conditions as the code forms them (FullTextSearch.NormalForm): "phrase" AND "prefix*" AND ...
     internal static class FullText
     {
-        private static readonly ConcurrentDictionary<string, Func<Words, int>> _conditions = new ConcurrentDictionary<string, Func<Words, int>>();
-        private static readonly Regex Token = new Regex(@"""(?<phrase>[^""]*)""|(?<op>[()&|!~,])|(?<word>[^\s()&|!~,""]+)");
+        private static readonly Regex Phrase = new Regex(@"""(?<phrase>[^""]*)""");
 
+        // Every phrase must occur; the rank grows with their occurrences.
         public static int Rank(string text, string condition)
         {
             var words = new Words(text);
-            int hits = _conditions.GetOrAdd(condition, Compile)(words);
+            int hits = 0;
+            foreach (Match m in Phrase.Matches(condition))
+            {
+                var phrase = Term(m.Groups["phrase"].Value);
+                int count = phrase.Length == 0 ? 0 : words.Count(phrase);
+                if (count == 0) return 0;
+                hits += count;
+            }
+
             return hits == 0 ? 0 : Math.Max(1, Math.Min(1000, hits * 1000 / Math.Max(1, words.List.Count)));
         }
 
@@ -244,98 +210,11 @@ namespace SqlServer
             }
         }
 
-        private static Func<Words, int> Compile(string condition)
-        {
-            var tokens = new List<string>();
-            foreach (Match m in Token.Matches(condition))
-            {
-                tokens.Add(m.Groups["phrase"].Success ? "\"" + m.Groups["phrase"].Value : m.Value);
-            }
-
-            int p = 0;
-            return Or(tokens, ref p);
-        }
-
-        private static bool Is(List<string> t, int p, params string[] values)
-        {
-            return p < t.Count && values.Any(v => string.Equals(t[p], v, StringComparison.OrdinalIgnoreCase));
-        }
-
-        private static Func<Words, int> Or(List<string> t, ref int p)
-        {
-            var left = And(t, ref p);
-            while (Is(t, p, "OR", "|"))
-            {
-                p++;
-                var a = left;
-                var b = And(t, ref p);
-                left = w => a(w) + b(w);
-            }
-
-            return left;
-        }
-
-        private static Func<Words, int> And(List<string> t, ref int p)
-        {
-            var left = Primary(t, ref p);
-            while (p < t.Count && !Is(t, p, "OR", "|", ")", ","))
-            {
-                bool not = false;
-                if (Is(t, p, "AND", "&", "NEAR", "~")) p++;
-                if (Is(t, p, "NOT", "!")) { not = true; p++; }
-                var a = left;
-                var b = Primary(t, ref p);
-                left = not ? (Func<Words, int>)(w => b(w) == 0 ? a(w) : 0) : w => { int x = a(w), y = b(w); return x == 0 || y == 0 ? 0 : x + y; };
-            }
-
-            return left;
-        }
-
-        private static Func<Words, int> Primary(List<string> t, ref int p)
-        {
-            if (p >= t.Count) return w => 0;
-            string tok = t[p++];
-            if (tok == "(")
-            {
-                var inner = Or(t, ref p);
-                if (Is(t, p, ")")) p++;
-                return inner;
-            }
-
-            if (string.Equals(tok, "FORMSOF", StringComparison.OrdinalIgnoreCase) && Is(t, p, "("))
-            {
-                // FORMSOF(INFLECTIONAL, a, b): any form of the words (same stem)
-                p += 2;
-                var forms = new List<Func<Words, int>>();
-                while (p < t.Count && !Is(t, p, ")"))
-                {
-                    if (!Is(t, p, ",")) forms.Add(Term(Stem(t[p].TrimStart('"')) + "*"));
-                    p++;
-                }
-
-                p++;
-                return w => forms.Sum(f => f(w));
-            }
-
-            return Term(tok.TrimStart('"'));
-        }
-
-        private static Func<Words, int> Term(string text)
+        private static string[] Term(string text)
         {
             var phrase = Regex.Matches(text.ToLowerInvariant(), @"[\p{L}\p{N}_]+\*?").Cast<Match>().Select(m => m.Value).ToArray();
             if (text.TrimEnd().EndsWith("*") && phrase.Length > 0 && !phrase[phrase.Length - 1].EndsWith("*")) phrase[phrase.Length - 1] += "*";
-            return phrase.Length == 0 ? (Func<Words, int>)(w => 0) : w => w.Count(phrase);
-        }
-
-        private static string Stem(string word)
-        {
-            word = word.ToLowerInvariant().TrimEnd('*');
-            foreach (var suffix in new[] { "ing", "ed", "es", "s" })
-            {
-                if (word.Length > suffix.Length + 2 && word.EndsWith(suffix)) return word.Substring(0, word.Length - suffix.Length);
-            }
-
-            return word;
+            return phrase;
         }
     }
 }

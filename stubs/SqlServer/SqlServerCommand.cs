@@ -15,7 +15,6 @@ namespace SqlServer
         public override DbCommand CreateCommand() { return new SqlServerCommand(); }
         public override DbConnection CreateConnection() { return new SqlServerConnection(); }
         public override DbParameter CreateParameter() { return new SqlServerParameter(); }
-        public override DbConnectionStringBuilder CreateConnectionStringBuilder() { return new DbConnectionStringBuilder(); }
     }
 
     public sealed class SqlServerCommand : DbCommand
@@ -47,16 +46,14 @@ namespace SqlServer
 
             // Parameters and variables share one name space, without the case of the names.
             var vars = new Dictionary<string, object>();
-            int position = 0;
             foreach (SqlServerParameter parameter in _parameters)
             {
-                string name = string.IsNullOrEmpty(parameter.ParameterName) ? "@" + position : parameter.ParameterName;
+                string name = parameter.ParameterName;
                 vars[(name[0] == '@' ? name : "@" + name).ToLowerInvariant()] = parameter.Value;
-                position++;
             }
 
             var statements = CommandType == CommandType.StoredProcedure
-                ? new List<Stmt> { new ExecStmt { Name = TSql.ObjectName(CommandText.Trim()), Args = vars.Select(x => new KeyValuePair<string, List<Tok>>(x.Key.StartsWith("@") && char.IsDigit(x.Key[1]) ? null : x.Key, new List<Tok> { new Tok(TokKind.Param, x.Key) })).ToList() } }
+                ? new List<Stmt> { new ExecStmt { Name = TSql.ObjectName(CommandText.Trim()) } }
                 : TSql.Parse(CommandText);
             var engine = new Engine(connection.Sqlite, vars);
             return new SqlServerDataReader(connection, engine, engine.Run(statements), behavior);

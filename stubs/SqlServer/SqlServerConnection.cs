@@ -1,5 +1,5 @@
 // Stand-in for System.Data.SqlClient.SqlConnection: a SQLite database file named by the connection string
-// ("Data Source=|DataDirectory|Lemoon.db" or AttachDbFilename=...), taking part in System.Transactions by itself.
+// ("Data Source=|DataDirectory|Lemoon.db"), taking part in System.Transactions by itself.
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -21,15 +21,6 @@ namespace SqlServer
         static SqlServerConnection()
         {
             Functions.Register();
-        }
-
-        public SqlServerConnection()
-        {
-        }
-
-        public SqlServerConnection(string connectionString)
-        {
-            _connectionString = connectionString;
         }
 
         public override string ConnectionString
@@ -73,7 +64,7 @@ namespace SqlServer
             {
                 var builder = new DbConnectionStringBuilder { ConnectionString = _connectionString };
                 object file;
-                if (!builder.TryGetValue("AttachDbFilename", out file) && !builder.TryGetValue("Data Source", out file)) throw new InvalidOperationException("The connection string names no database file.");
+                if (!builder.TryGetValue("Data Source", out file)) throw new InvalidOperationException("The connection string names no database file.");
                 string name = (string)file;
                 if (name.StartsWith("|DataDirectory|", StringComparison.OrdinalIgnoreCase))
                 {
@@ -85,20 +76,10 @@ namespace SqlServer
             }
         }
 
-        private bool Enlist
-        {
-            get
-            {
-                var builder = new DbConnectionStringBuilder { ConnectionString = _connectionString };
-                object enlist;
-                return !builder.TryGetValue("Enlist", out enlist) || !string.Equals((string)enlist, "false", StringComparison.OrdinalIgnoreCase);
-            }
-        }
-
         public override void Open()
         {
             if (_state == ConnectionState.Open) throw new InvalidOperationException("The connection is already open.");
-            Transaction transaction = Enlist ? Transaction.Current : null;
+            Transaction transaction = Transaction.Current;
             _database = transaction == null ? new SharedDatabase(FileName) : SharedDatabase.Enlisted(transaction, FileName);
             _state = ConnectionState.Open;
         }
@@ -129,7 +110,7 @@ namespace SqlServer
 
         protected override DbTransaction BeginDbTransaction(IsolationLevel isolationLevel)
         {
-            return new SqlServerTransaction(this, isolationLevel);
+            throw new NotSupportedException();
         }
 
         protected override DbCommand CreateDbCommand()
@@ -245,47 +226,6 @@ namespace SqlServer
             public void InDoubt(Enlistment enlistment)
             {
                 enlistment.Done();
-            }
-        }
-    }
-
-    public sealed class SqlServerTransaction : DbTransaction
-    {
-        private readonly SqlServerConnection _connection;
-        private readonly IsolationLevel _isolationLevel;
-
-        internal SqlServerTransaction(SqlServerConnection connection, IsolationLevel isolationLevel)
-        {
-            _connection = connection;
-            _isolationLevel = isolationLevel;
-            Run("BEGIN IMMEDIATE");
-        }
-
-        public override IsolationLevel IsolationLevel
-        {
-            get { return _isolationLevel; }
-        }
-
-        protected override DbConnection DbConnection
-        {
-            get { return _connection; }
-        }
-
-        public override void Commit()
-        {
-            Run("COMMIT");
-        }
-
-        public override void Rollback()
-        {
-            Run("ROLLBACK");
-        }
-
-        private void Run(string sql)
-        {
-            using (var command = new SqliteCommand(sql, _connection.Sqlite))
-            {
-                command.ExecuteNonQuery();
             }
         }
     }

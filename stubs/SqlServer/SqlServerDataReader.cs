@@ -101,13 +101,10 @@ namespace SqlServer
                 case "smallint": return typeof(short);
                 case "tinyint": return typeof(byte);
                 case "bit": return typeof(bool);
-                case "datetime": case "datetime2": case "date": case "smalldatetime": return typeof(DateTime);
+                case "datetime": return typeof(DateTime);
                 case "uniqueidentifier": return typeof(Guid);
-                case "char": case "varchar": case "nchar": case "nvarchar": case "text": case "ntext": case "xml": case "sysname": return typeof(string);
-                case "binary": case "varbinary": case "image": case "blob": return typeof(byte[]);
-                case "decimal": case "numeric": case "money": return typeof(decimal);
-                case "float": return typeof(double);
-                case "real": return typeof(float);
+                case "char": case "varchar": case "nvarchar": case "xml": return typeof(string);
+                case "varbinary": return typeof(byte[]);
                 default: return null;
             }
         }

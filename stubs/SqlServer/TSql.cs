@@ -2,7 +2,6 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.Linq;
 using System.Text;
 
 namespace SqlServer
@@ -62,34 +61,14 @@ namespace SqlServer
         public List<Tok> Toks;
     }
 
-    internal sealed class IfStmt : Stmt
-    {
-        public List<Tok> Condition;
-        public Stmt Then;
-        public Stmt Else;
-    }
-
-    internal sealed class BlockStmt : Stmt
-    {
-        public List<Stmt> Body = new List<Stmt>();
-    }
-
-    internal sealed class SetVarStmt : Stmt
-    {
-        public string Name;
-        public List<Tok> Expr;
-    }
-
     internal sealed class ExecStmt : Stmt
     {
         public string Name;
-        public List<KeyValuePair<string, List<Tok>>> Args = new List<KeyValuePair<string, List<Tok>>>();
     }
 
     internal sealed class ProcStmt : Stmt
     {
         public string Name;
-        public string Parameters;
         public string Body;
     }
 
@@ -97,16 +76,11 @@ namespace SqlServer
     {
     }
 
-    internal sealed class ReturnStmt : Stmt
-    {
-    }
-
     internal static class TSql
     {
         private static readonly HashSet<string> Starts = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
         {
-            "SELECT", "INSERT", "UPDATE", "DELETE", "WITH", "CREATE", "DROP", "ALTER", "DECLARE", "SET", "IF", "ELSE", "END",
-            "BEGIN", "EXEC", "EXECUTE", "PRINT", "RETURN", "TRUNCATE", "USE", "GRANT", "COMMIT", "ROLLBACK", "MERGE", "GO"
+            "SELECT", "INSERT", "UPDATE", "DELETE", "WITH", "CREATE", "SET", "EXEC"
         };
 
         public static List<Tok> Tokenize(string sql)
@@ -124,17 +98,6 @@ namespace SqlServer
                 else if (c == '-' && i + 1 < n && sql[i + 1] == '-')
                 {
                     while (i < n && sql[i] != '\n') i++;
-                }
-                else if (c == '/' && i + 1 < n && sql[i + 1] == '*')
-                {
-                    int depth = 0;
-                    do
-                    {
-                        if (sql[i] == '/' && i + 1 < n && sql[i + 1] == '*') { depth++; i += 2; }
-                        else if (sql[i] == '*' && i + 1 < n && sql[i + 1] == '/') { depth--; i += 2; }
-                        else i++;
-                    }
-                    while (i < n && depth > 0);
                 }
                 else if (c == '\'' || ((c == 'N' || c == 'n') && i + 1 < n && sql[i + 1] == '\''))
                 {
@@ -161,20 +124,9 @@ namespace SqlServer
                     }
                     list.Add(new Tok(TokKind.QId, b.ToString(), start));
                 }
-                else if (c == '0' && i + 1 < n && (sql[i + 1] == 'x' || sql[i + 1] == 'X'))
-                {
-                    i += 2;
-                    while (i < n && Uri.IsHexDigit(sql[i])) i++;
-                    list.Add(new Tok(TokKind.Raw, "X'" + sql.Substring(start + 2, i - start - 2) + "'", start));
-                }
                 else if (char.IsDigit(c) || (c == '.' && i + 1 < n && char.IsDigit(sql[i + 1])))
                 {
                     while (i < n && (char.IsDigit(sql[i]) || sql[i] == '.')) i++;
-                    if (i < n && (sql[i] == 'e' || sql[i] == 'E') && i + 1 < n && (char.IsDigit(sql[i + 1]) || sql[i + 1] == '-' || sql[i + 1] == '+'))
-                    {
-                        i += 2;
-                        while (i < n && char.IsDigit(sql[i])) i++;
-                    }
                     list.Add(new Tok(TokKind.Num, sql.Substring(start, i - start), start));
                 }
                 else if (c == '@' || c == '#' || c == '_' || char.IsLetter(c))
@@ -187,10 +139,10 @@ namespace SqlServer
                 else
                 {
                     string two = i + 1 < n ? sql.Substring(i, 2) : null;
-                    if (two == "<=" || two == ">=" || two == "<>" || two == "!=" || two == "!<" || two == "!>" || two == "||")
+                    if (two == "<=" || two == ">=" || two == "<>")
                     {
                         i += 2;
-                        list.Add(new Tok(TokKind.Op, two == "!=" ? "<>" : two == "!<" ? ">=" : two == "!>" ? "<=" : two, start));
+                        list.Add(new Tok(TokKind.Op, two, start));
                     }
                     else
                     {
@@ -228,7 +180,7 @@ namespace SqlServer
         }
 
         // Splits t[from, to) at top-level commas.
-        public static List<List<Tok>> Split(List<Tok> t, int from, int to, string separator = ",")
+        public static List<List<Tok>> Split(List<Tok> t, int from, int to)
         {
             var parts = new List<List<Tok>>();
             var current = new List<Tok>();
@@ -237,7 +189,7 @@ namespace SqlServer
             {
                 if (t[i].IsOp("(")) depth++;
                 else if (t[i].IsOp(")")) depth--;
-                if (depth == 0 && t[i].IsOp(separator))
+                if (depth == 0 && t[i].IsOp(","))
                 {
                     parts.Add(current);
                     current = new List<Tok>();
@@ -290,129 +242,37 @@ namespace SqlServer
             {
                 Skip();
                 Tok k = T[P];
-                if (k.Is("IF"))
+                if (k.Is("CREATE"))
                 {
-                    int end = End(P + 1, "IF");
-                    var stmt = new IfStmt { Condition = T.GetRange(P + 1, end - P - 1) };
-                    P = end;
-                    stmt.Then = Statement();
-                    Skip();
-                    if (At(P, "ELSE"))
+                    if (At(P + 1, "PROCEDURE"))
                     {
-                        P++;
-                        stmt.Else = Statement();
-                    }
-
-                    return stmt;
-                }
-
-                if (k.Is("BEGIN") && !At(P + 1, "TRAN") && !At(P + 1, "TRANSACTION"))
-                {
-                    var block = new BlockStmt();
-                    P++;
-                    while (Skip() && !T[P].Is("END"))
-                    {
-                        block.Body.Add(Statement());
-                    }
-
-                    P++;
-                    return block;
-                }
-
-                if (k.Is("DECLARE"))
-                {
-                    int end = End(P + 1, "DECLARE");
-                    var block = new BlockStmt();
-                    foreach (var part in Split(T, P + 1, end))
-                    {
-                        int eq = part.FindIndex(x => x.IsOp("="));
-                        block.Body.Add(new SetVarStmt { Name = part[0].Text, Expr = eq < 0 ? null : part.GetRange(eq + 1, part.Count - eq - 1) });
-                    }
-
-                    P = end;
-                    return block;
-                }
-
-                if (k.Is("SET") && P + 2 < T.Count && T[P + 1].Kind == TokKind.Param && T[P + 2].IsOp("="))
-                {
-                    int end = End(P + 3, "SETVAR");
-                    var stmt = new SetVarStmt { Name = T[P + 1].Text, Expr = T.GetRange(P + 3, end - P - 3) };
-                    P = end;
-                    return stmt;
-                }
-
-                if (k.Is("EXEC") || k.Is("EXECUTE"))
-                {
-                    int end = End(P + 1, "EXEC");
-                    int i = P + 1;
-                    if (i + 1 < end && T[i].Kind == TokKind.Param && T[i + 1].IsOp("=")) i += 2;
-                    var stmt = new ExecStmt();
-                    var name = new StringBuilder();
-                    for (; i < end && (T[i].IsName || T[i].IsOp(".")); i++) name.Append(T[i].Kind == TokKind.Op ? "." : T[i].Text);
-                    stmt.Name = ObjectName(name.ToString());
-                    if (i < end)
-                    {
-                        foreach (var arg in Split(T, i, end))
-                        {
-                            bool named = arg.Count > 2 && arg[0].Kind == TokKind.Param && arg[1].IsOp("=");
-                            stmt.Args.Add(new KeyValuePair<string, List<Tok>>(named ? arg[0].Text : null, named ? arg.GetRange(2, arg.Count - 2) : arg));
-                        }
-                    }
-
-                    P = end;
-                    return stmt;
-                }
-
-                if (k.Is("CREATE") || (k.Is("ALTER") && !At(P + 1, "TABLE")))
-                {
-                    int i = P + 1;
-                    if (At(i, "OR") && At(i + 1, "ALTER")) i += 2;
-                    if (At(i, "PROC") || At(i, "PROCEDURE"))
-                    {
-                        int @as = i + 1;
+                        int @as = P + 2;
                         while (@as < T.Count && !T[@as].Is("AS")) @as++;
-                        int nameEnd = i + 1;
                         var name = new StringBuilder();
-                        for (; nameEnd < @as && (T[nameEnd].IsName || T[nameEnd].IsOp(".")); nameEnd++) name.Append(T[nameEnd].Kind == TokKind.Op ? "." : T[nameEnd].Text);
-                        var parameters = new List<string>();
-                        foreach (var part in Split(T, nameEnd, @as))
-                        {
-                            var p = part.Where(x => !x.IsOp("(") && !x.IsOp(")")).ToList();
-                            if (p.Count > 0 && p[0].Kind == TokKind.Param)
-                            {
-                                int eq = p.FindIndex(x => x.IsOp("="));
-                                parameters.Add(p[0].Text + (eq < 0 ? string.Empty : "=" + Join(p.Skip(eq + 1).Where(x => !x.Is("OUTPUT") && !x.Is("OUT")))));
-                            }
-                        }
-
+                        for (int i = P + 2; i < @as; i++) name.Append(T[i].Kind == TokKind.Op ? "." : T[i].Text);
                         P = T.Count;
-                        return new ProcStmt { Name = ObjectName(name.ToString()), Parameters = string.Join("\n", parameters), Body = @as + 1 < T.Count ? Source.Substring(T[@as + 1].Pos) : string.Empty };
+                        return new ProcStmt { Name = ObjectName(name.ToString()), Body = @as + 1 < T.Count ? Source.Substring(T[@as + 1].Pos) : string.Empty };
                     }
 
-                    if (At(i, "VIEW") || At(i, "FUNCTION") || At(i, "TRIGGER"))
+                    if (At(P + 1, "VIEW"))
                     {
                         var stmt = new SqlStmt { Toks = T.GetRange(P, T.Count - P) };
                         P = T.Count;
                         return stmt;
                     }
 
-                    if (At(i, "FULLTEXT") || k.Is("ALTER"))
+                    if (At(P + 1, "FULLTEXT"))
                     {
                         P = End(P + 1, "NOOP");
                         return new NoopStmt();
                     }
                 }
 
-                if (k.Is("PRINT") || k.Is("USE") || k.Is("GRANT") || k.Is("GO") || k.Is("SET") || (k.Is("DROP") && At(P + 1, "FULLTEXT")))
+                // SET IDENTITY_INSERT, EXEC sp_fulltext_database: nothing to do on SQLite
+                if (k.Is("SET") || k.Is("EXEC"))
                 {
                     P = End(P + 1, "NOOP");
                     return new NoopStmt();
-                }
-
-                if (k.Is("RETURN"))
-                {
-                    P = End(P + 1, "RETURN");
-                    return new ReturnStmt();
                 }
 
                 int e = End(P + 1, k.Upper);
@@ -442,24 +302,17 @@ namespace SqlServer
                     Tok previous = i > 0 ? T[i - 1] : null;
                     string kw = t.Upper;
                     if (kw == "WITH" && !(i + 2 < T.Count && T[i + 1].IsName && (T[i + 2].Is("AS") || T[i + 2].IsOp("(")))) continue;
-                    if (lead == "CREATE" || lead == "ALTER" || lead == "DROP")
-                    {
-                        if (kw == "WITH" || (lead == "ALTER" && (kw == "ALTER" || kw == "DROP")) || (previous != null && previous.Is("ON")) || (kw == "SELECT" && previous != null && previous.Is("AS"))) continue;
-                        return i;
-                    }
-
-                    if (lead == "IF" || lead == "NOOP" || lead == "DECLARE" || lead == "SETVAR" || lead == "EXEC" || lead == "RETURN") return i;
-                    if (!main && (kw == "SELECT" || kw == "INSERT" || kw == "UPDATE" || kw == "DELETE" || kw == "MERGE"))
+                    if (lead == "CREATE" || lead == "NOOP") return i;
+                    if (!main && (kw == "SELECT" || kw == "INSERT" || kw == "UPDATE" || kw == "DELETE"))
                     {
                         main = true;
                         lead = kw;
                         continue;
                     }
 
-                    if (kw == "SELECT" && previous != null && (previous.Is("UNION") || previous.Is("ALL") || previous.Is("EXCEPT") || previous.Is("INTERSECT"))) continue;
+                    if (kw == "SELECT" && previous != null && (previous.Is("UNION") || previous.Is("ALL"))) continue;
                     if (kw == "SELECT" && lead == "INSERT" && !rows) { rows = true; continue; }
                     if (kw == "SET" && lead == "UPDATE" && !set) { set = true; continue; }
-                    if ((kw == "DELETE" || kw == "UPDATE") && previous != null && previous.Is("ON")) continue;
                     return i;
                 }
 

@@ -12,7 +12,6 @@ namespace SqlServer
         public bool ReturnsRows;
         public bool IsDdl;
         public string[] Types;                  // SQL Server type of each result column, where known
-        public List<string> Assign;             // SELECT @a = x, @b = y
         public List<string> After = new List<string>();
     }
 
@@ -26,12 +25,7 @@ namespace SqlServer
     internal sealed class Translator
     {
         private static readonly Regex SqlVariable = new Regex(@"sql:variable\(\s*[""'](@\w+)[""']\s*\)", RegexOptions.IgnoreCase);
-        private static readonly HashSet<string> TextTypes = new HashSet<string>(StringComparer.OrdinalIgnoreCase) { "char", "varchar", "nchar", "nvarchar", "text", "ntext", "xml", "sysname", "uniqueidentifier" };
-        private static readonly HashSet<string> AllTypes = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
-        {
-            "int", "integer", "bigint", "smallint", "tinyint", "bit", "datetime", "datetime2", "date", "smalldatetime", "uniqueidentifier", "char", "varchar", "nchar",
-            "nvarchar", "text", "ntext", "xml", "sysname", "binary", "varbinary", "image", "decimal", "numeric", "float", "real", "money"
-        };
+        private static readonly HashSet<string> TextTypes = new HashSet<string>(StringComparer.OrdinalIgnoreCase) { "char", "varchar", "nvarchar", "xml", "uniqueidentifier" };
 
         private readonly ICatalog _catalog;
 
@@ -49,58 +43,11 @@ namespace SqlServer
             if (k.Is("CREATE"))
             {
                 result.IsDdl = true;
-                int i = 1;
-                if (t[i].Is("UNIQUE") || t[i].Is("CLUSTERED") || t[i].Is("NONCLUSTERED"))
-                {
-                    return CreateIndex(t, result);
-                }
+                if (t[1].Is("TABLE")) return CreateTable(t, result);
 
-                if (t[i].Is("INDEX")) return CreateIndex(t, result);
-                if (t[i].Is("TABLE")) return CreateTable(t, result);
-                if (t[i].Is("VIEW"))
-                {
-                    int @as = t.FindIndex(x => x.Is("AS"));
-                    result.Sql = TSql.Join(t.Take(@as + 1)) + " " + TSql.Join(Rewrite(t.GetRange(@as + 1, t.Count - @as - 1)));
-                    return result;
-                }
-
-                throw new NotSupportedException("The SQL Server stand-in does not support " + TSql.Join(t.Take(3)));
-            }
-
-            if (k.Is("ALTER"))
-            {
-                // ALTER TABLE x ADD col type: SQLite cannot add constraints later, those are left out.
-                result.IsDdl = true;
-                int add = t.FindIndex(x => x.Is("ADD"));
-                if (add < 0 || t[add + 1].Is("CONSTRAINT") || t[add + 1].Is("PRIMARY") || t[add + 1].Is("FOREIGN") || t[add + 1].Is("UNIQUE") || t[add + 1].Is("CHECK")) return null;
-                string table = t[2].ToString();
-                foreach (var column in TSql.Split(t, add + 1, t.Count))
-                {
-                    result.After.Add("ALTER TABLE " + table + " ADD COLUMN " + Column(column, null));
-                }
-
-                result.Sql = result.After[0];
-                result.After.RemoveAt(0);
-                return result;
-            }
-
-            if (k.Is("DROP"))
-            {
-                result.IsDdl = true;
-                int on = t.FindIndex(x => x.Is("ON"));
-                result.Sql = TSql.Join(on < 0 ? t : t.Take(on));
-                return result;
-            }
-
-            if (k.Is("TRUNCATE"))
-            {
-                result.Sql = "DELETE FROM " + TSql.Join(t.Skip(2));
-                return result;
-            }
-
-            if (k.Is("BEGIN") || k.Is("COMMIT") || k.Is("ROLLBACK"))
-            {
-                result.Sql = k.Upper;
+                // CREATE VIEW
+                int @as = t.FindIndex(x => x.Is("AS"));
+                result.Sql = TSql.Join(t.Take(@as + 1)) + " " + TSql.Join(Rewrite(t.GetRange(@as + 1, t.Count - @as - 1)));
                 return result;
             }
 
@@ -132,21 +79,8 @@ namespace SqlServer
                 }
                 else
                 {
-                    var items = SelectItems(t, main);
-                    if (items.Count > 0 && items[0].Count > 1 && items[0][0].Kind == TokKind.Param && items[0][1].IsOp("="))
-                    {
-                        result.Assign = new List<string>();
-                        foreach (var item in items)
-                        {
-                            result.Assign.Add(item[0].Text.ToLowerInvariant());
-                            t.RemoveRange(t.IndexOf(item[0]), 2);
-                        }
-                    }
-                    else
-                    {
-                        result.ReturnsRows = true;
-                        result.Types = items.Select(x => InferType(Expression(x), true)).ToArray();
-                    }
+                    result.ReturnsRows = true;
+                    result.Types = SelectItems(t, main).Select(x => InferType(Expression(x), true)).ToArray();
                 }
             }
             else if (verb.Is("DELETE"))
@@ -182,7 +116,7 @@ namespace SqlServer
 
         #region Tokens
 
-        // dbo., [type names], sys. views, @@functions, COLLATE
+        // dbo., sys. views, COLLATE
         private static List<Tok> Normalize(List<Tok> input)
         {
             var t = new List<Tok>();
@@ -195,22 +129,10 @@ namespace SqlServer
                     continue;
                 }
 
-                if (tok.Kind == TokKind.QId && AllTypes.Contains(tok.Text))
-                {
-                    tok = new Tok(TokKind.Id, tok.Text, tok.Pos);
-                }
-
                 if (tok.Is("sys") && i + 2 < input.Count && input[i + 1].IsOp("."))
                 {
                     t.Add(new Tok(TokKind.Raw, SystemView(input[i + 2].Text)));
                     i += 2;
-                    continue;
-                }
-
-                if (tok.Kind == TokKind.Param && tok.Text.StartsWith("@@"))
-                {
-                    string upper = tok.Upper;
-                    t.Add(new Tok(TokKind.Raw, upper == "@@IDENTITY" ? "last_insert_rowid()" : upper == "@@ROWCOUNT" ? "changes()" : upper == "@@VERSION" ? "serverproperty('ProductVersion')" : "0"));
                     continue;
                 }
 
@@ -228,17 +150,15 @@ namespace SqlServer
             return t;
         }
 
+        // sys.tables, and sys.extended_properties (empty)
         private static string SystemView(string name)
         {
-            const string Tables = "SELECT name, rowid AS object_id, 0 AS is_ms_shipped, CASE type WHEN 'view' THEN 'V' ELSE 'U' END AS type FROM sqlite_master WHERE type IN ('table', 'view') AND name NOT LIKE 'sqlite!_%' ESCAPE '!' AND name NOT LIKE '!_!_%' ESCAPE '!'";
-            switch (name.ToLowerInvariant())
+            if (name.Equals("tables", StringComparison.OrdinalIgnoreCase))
             {
-                case "tables": return "(" + Tables + " AND type = 'table')";
-                case "views": return "(" + Tables + " AND type = 'view')";
-                case "objects": return "(" + Tables + ")";
-                case "indexes": return "(SELECT name, rowid AS object_id FROM sqlite_master WHERE type = 'index')";
-                default: return "(SELECT 0 AS major_id, 0 AS minor_id, 0 AS class, '' AS name, NULL AS value, 0 AS object_id WHERE 0)";
+                return "(SELECT name, rowid AS object_id, 0 AS is_ms_shipped FROM sqlite_master WHERE type = 'table' AND name NOT LIKE 'sqlite!_%' ESCAPE '!' AND name NOT LIKE '!_!_%' ESCAPE '!')";
             }
+
+            return "(SELECT 0 AS major_id, 0 AS minor_id, 0 AS class, '' AS name WHERE 0)";
         }
 
         // The index of a keyword at the nesting depth of `start`, before any later statement part.
@@ -260,7 +180,7 @@ namespace SqlServer
         {
             int i = select + 1;
             if (t[i].Is("DISTINCT") || t[i].Is("ALL")) i++;
-            if (t[i].Is("TOP")) i += t[i + 1].IsOp("(") ? TSql.Match(t, i + 1) - i + 1 : 2;
+            if (t[i].Is("TOP")) i += 2;
             int end = i, depth = 0;
             for (; end < t.Count; end++)
             {
@@ -287,7 +207,7 @@ namespace SqlServer
             if (e.Count == 0) return null;
             if (e.Count == 1)
             {
-                if (e[0].Kind == TokKind.Num) return e[0].Text.Contains(".") ? "decimal" : "int";
+                if (e[0].Kind == TokKind.Num) return "int";
                 if (e[0].Kind == TokKind.Str) return "nvarchar";
             }
 
@@ -313,11 +233,9 @@ namespace SqlServer
                 {
                     case "CONVERT": return args[0][0].Text;
                     case "CAST": return args[0][args[0].FindLastIndex(x => x.Is("AS")) + 1].Text;
-                    case "COUNT": case "DATEPART": case "YEAR": case "MONTH": case "DAY": case "LEN": case "CHARINDEX": return "int";
-                    case "COUNT_BIG": case "ROW_NUMBER": case "RANK": case "DENSE_RANK": case "DATALENGTH": return "bigint";
-                    case "GETDATE": case "GETUTCDATE": return "datetime";
-                    case "NEWID": return "uniqueidentifier";
-                    case "SUM": case "MIN": case "MAX": case "AVG": case "ISNULL": case "COALESCE": case "ABS": case "ROUND":
+                    case "COUNT": case "DATEPART": return "int";
+                    case "ROW_NUMBER": case "DATALENGTH": return "bigint";
+                    case "SUM": case "MAX": case "ISNULL": case "COALESCE":
                         return InferType(args[0]);
                 }
             }
@@ -345,7 +263,7 @@ namespace SqlServer
 
         #region Expressions
 
-        // Functions, TOP, CONTAINSTABLE, xml methods, .WRITE and + on strings and binaries.
+        // Functions, TOP, CONTAINSTABLE, xml .value, .WRITE and + on binaries.
         private List<Tok> Rewrite(List<Tok> input)
         {
             var t = Top(new List<Tok>(input));
@@ -355,9 +273,9 @@ namespace SqlServer
                 Tok tok = t[i];
                 bool call = i + 1 < t.Count && t[i + 1].IsOp("(") && tok.Kind == TokKind.Id;
 
-                if (call && i > 0 && t[i - 1].IsOp(".") && (tok.Is("value") || tok.Is("exist") || tok.Is("WRITE")))
+                if (call && i > 0 && t[i - 1].IsOp(".") && (tok.Is("value") || tok.Is("WRITE")))
                 {
-                    // chain.value('xpath', 'type'), chain.exist('xpath'), column.WRITE(data, offset, length)
+                    // chain.value('xpath', 'type'), column.WRITE(data, offset, length)
                     int chainStart = o.Count - 1;
                     while (chainStart >= 1 && o[chainStart].IsOp(".") && o[chainStart - 1].IsName) chainStart -= 2;
                     chainStart++;
@@ -373,7 +291,7 @@ namespace SqlServer
                     else
                     {
                         string xpath = args[0][0].Text;
-                        var call2 = tok.Is("value") ? "xml_value(" + target + ", " + xpath + ", " + TSql.Join(args[1]) : "xml_exist(" + target + ", " + xpath + ", 'bit'";
+                        var call2 = "xml_value(" + target + ", " + xpath;
                         foreach (Match m in SqlVariable.Matches(xpath))
                         {
                             call2 += ", " + TSql.Quote(m.Groups[1].Value.ToLowerInvariant()) + ", " + m.Groups[1].Value.ToLowerInvariant();
@@ -398,12 +316,6 @@ namespace SqlServer
                     }
                 }
 
-                if (tok.Is("GETDATE") || tok.Is("CURRENT_TIMESTAMP"))
-                {
-                    o.Add(new Tok(TokKind.Raw, "strftime('%Y-%m-%d %H:%M:%f', 'now', 'localtime')"));
-                    continue;
-                }
-
                 o.Add(tok);
             }
 
@@ -412,20 +324,11 @@ namespace SqlServer
 
         private string Function(Tok name, List<Tok> t, int open, int close)
         {
-            Func<List<Tok>> all = () => Rewrite(t.GetRange(open + 1, close - open - 1));
-            Func<List<string>> args = () => TSql.Split(t, open + 1, close).Select(x => TSql.Join(Rewrite(x))).ToList();
             switch (name.Upper)
             {
                 case "SCOPE_IDENTITY": return "last_insert_rowid()";
-                case "ISNULL": return "ifnull(" + TSql.Join(all()) + ")";
-                case "GETDATE": case "SYSDATETIME": return "strftime('%Y-%m-%d %H:%M:%f', 'now', 'localtime')";
-                case "GETUTCDATE": case "SYSUTCDATETIME": return "strftime('%Y-%m-%d %H:%M:%f', 'now')";
-                case "LEN": return "length(rtrim(" + TSql.Join(all()) + "))";
-                case "CHARINDEX":
-                {
-                    var a = args();
-                    return "instr(" + a[1] + ", " + a[0] + ")";
-                }
+                case "ISNULL": return "ifnull(" + TSql.Join(Rewrite(t.GetRange(open + 1, close - open - 1))) + ")";
+                case "GETUTCDATE": return "strftime('%Y-%m-%d %H:%M:%f', 'now')";
 
                 case "CONVERT":
                 {
@@ -450,26 +353,6 @@ namespace SqlServer
                     return DatePart(parts[0][0].Text, TSql.Join(Rewrite(parts[1])));
                 }
 
-                case "YEAR": case "MONTH": case "DAY":
-                    return DatePart(name.Text, TSql.Join(all()));
-
-                case "DATEADD":
-                {
-                    var parts = TSql.Split(t, open + 1, close);
-                    string unit = Unit(parts[0][0].Text);
-                    return "strftime('%Y-%m-%d %H:%M:%f', " + TSql.Join(Rewrite(parts[2])) + ", (" + TSql.Join(Rewrite(parts[1])) + ") || ' " + unit + "')";
-                }
-
-                case "DATEDIFF":
-                {
-                    var parts = TSql.Split(t, open + 1, close);
-                    string unit = Unit(parts[0][0].Text);
-                    double factor = unit == "seconds" ? 86400 : unit == "minutes" ? 1440 : unit == "hours" ? 24 : 1;
-                    string days = "(julianday(" + TSql.Join(Rewrite(parts[2])) + ") - julianday(" + TSql.Join(Rewrite(parts[1])) + "))";
-                    if (unit == "years") return "(CAST(strftime('%Y', " + TSql.Join(Rewrite(parts[2])) + ") AS INTEGER) - CAST(strftime('%Y', " + TSql.Join(Rewrite(parts[1])) + ") AS INTEGER))";
-                    return "CAST(" + days + " * " + factor + " AS INTEGER)";
-                }
-
                 case "CONTAINSTABLE":
                 {
                     // CONTAINSTABLE(table, column, query [, LANGUAGE n]) -> ([Key], Rank) of the matching rows
@@ -485,31 +368,14 @@ namespace SqlServer
             return null;
         }
 
-        private static string Unit(string datepart)
-        {
-            switch (datepart.ToLowerInvariant())
-            {
-                case "year": case "yy": case "yyyy": return "years";
-                case "month": case "mm": case "m": return "months";
-                case "hour": case "hh": return "hours";
-                case "minute": case "mi": case "n": return "minutes";
-                case "second": case "ss": case "s": return "seconds";
-                default: return "days";
-            }
-        }
-
         private static string DatePart(string part, string expr)
         {
+            // DATEPART(YEAR | MONTH | DAY, x)
             string format;
             switch (part.ToLowerInvariant())
             {
-                case "year": case "yy": case "yyyy": format = "%Y"; break;
-                case "month": case "mm": case "m": format = "%m"; break;
-                case "hour": case "hh": format = "%H"; break;
-                case "minute": case "mi": case "n": format = "%M"; break;
-                case "second": case "ss": case "s": format = "%S"; break;
-                case "weekday": case "dw": return "(CAST(strftime('%w', " + expr + ") AS INTEGER) + 1)";
-                case "dayofyear": case "dy": case "y": format = "%j"; break;
+                case "year": format = "%Y"; break;
+                case "month": format = "%m"; break;
                 default: format = "%d"; break;
             }
 
@@ -518,19 +384,8 @@ namespace SqlServer
 
         private static string Cast(string expr, string type)
         {
-            switch (type.ToLowerInvariant())
-            {
-                case "int": case "integer": case "bigint": case "smallint": case "tinyint": case "bit":
-                    return "CAST(" + expr + " AS INTEGER)";
-                case "binary": case "varbinary": case "image":
-                    return "to_binary(" + expr + ")";
-                case "decimal": case "numeric": case "float": case "real": case "money":
-                    return "CAST(" + expr + " AS REAL)";
-                case "uniqueidentifier": case "datetime": case "datetime2": case "date": case "smalldatetime":
-                    return "(" + expr + ")";
-                default:
-                    return "CAST(" + expr + " AS TEXT)";
-            }
+            // int, tinyint, bit; binary, varbinary
+            return type.EndsWith("binary", StringComparison.OrdinalIgnoreCase) ? "to_binary(" + expr + ")" : "CAST(" + expr + " AS INTEGER)";
         }
 
         // SELECT TOP n ... -> SELECT ... LIMIT n (ordered by the ROW_NUMBER of the select, if it has no ORDER BY)
@@ -540,9 +395,8 @@ namespace SqlServer
             {
                 if (!t[i].Is("TOP") || !(t[i - 1].Is("SELECT") || t[i - 1].Is("DISTINCT") || t[i - 1].Is("ALL"))) continue;
 
-                int countEnd = t[i + 1].IsOp("(") ? TSql.Match(t, i + 1) : i + 1;
-                string count = TSql.Join(t.GetRange(i + 1, countEnd - i));
-                t.RemoveRange(i, countEnd - i + 1);
+                string count = t[i + 1].Text;
+                t.RemoveRange(i, 2);
 
                 int depth = 0, end = i;
                 bool ordered = false;
@@ -582,7 +436,7 @@ namespace SqlServer
             return -1;
         }
 
-        // a + 'text' -> a || 'text'; binary + binary -> bin_concat(a, b)
+        // binary + binary -> bin_concat(a, b)
         private static List<Tok> Concatenation(List<Tok> t)
         {
             for (int i = 1; i < t.Count - 1; i++)
@@ -598,10 +452,6 @@ namespace SqlServer
                     t.Insert(left, new Tok(TokKind.Raw, "bin_concat(" + TSql.Join(l) + ", " + TSql.Join(r) + ")"));
                     i = left;
                 }
-                else if (IsText(l) || IsText(r))
-                {
-                    t[i] = new Tok(TokKind.Op, "||");
-                }
             }
 
             return t;
@@ -609,12 +459,7 @@ namespace SqlServer
 
         private static bool IsBinary(List<Tok> e)
         {
-            return e.Count == 1 && e[0].Kind == TokKind.Raw && (e[0].Text.StartsWith("to_binary(") || e[0].Text.StartsWith("bin_concat(") || e[0].Text.StartsWith("X'"));
-        }
-
-        private static bool IsText(List<Tok> e)
-        {
-            return e.Count == 1 && (e[0].Kind == TokKind.Str || (e[0].Kind == TokKind.Raw && e[0].Text.StartsWith("CAST(") && e[0].Text.EndsWith(" AS TEXT)")));
+            return e.Count == 1 && e[0].Kind == TokKind.Raw && (e[0].Text.StartsWith("to_binary(") || e[0].Text.StartsWith("bin_concat("));
         }
 
         private static int OperandStart(List<Tok> t, int i)
@@ -657,7 +502,7 @@ namespace SqlServer
             int close = TSql.Match(t, open);
             var defs = TSql.Split(t, open + 1, close);
 
-            // The IDENTITY column becomes the row id; any other primary key a unique key.
+            // The IDENTITY column becomes the row id.
             string identity = null;
             long seed = 1;
             foreach (var def in defs)
@@ -666,11 +511,7 @@ namespace SqlServer
                 if (at > 0 && !def[0].Is("CONSTRAINT"))
                 {
                     identity = def[0].Text;
-                    if (at + 2 < def.Count && def[at + 1].IsOp("("))
-                    {
-                        bool negative = def[at + 2].IsOp("-");
-                        seed = long.Parse(def[at + (negative ? 3 : 2)].Text) * (negative ? -1 : 1);
-                    }
+                    if (at + 2 < def.Count && def[at + 1].IsOp("(")) seed = long.Parse(def[at + 2].Text);
                 }
             }
 
@@ -678,7 +519,7 @@ namespace SqlServer
             foreach (var def in defs)
             {
                 Tok first = def[0];
-                if (first.Is("CONSTRAINT") || first.Is("PRIMARY") || first.Is("UNIQUE") || first.Is("FOREIGN") || first.Is("CHECK") || first.Is("INDEX"))
+                if (first.Is("CONSTRAINT"))
                 {
                     string constraint = Constraint(def, identity);
                     if (constraint != null) columns.Add(constraint);
@@ -726,23 +567,9 @@ namespace SqlServer
                 {
                     if (i + 1 < def.Count && def[i + 1].IsOp("(")) i = TSql.Match(def, i + 1);
                 }
-                else if (tok.Is("PRIMARY"))
-                {
-                    i++;
-                    while (i + 1 < def.Count && (def[i + 1].Is("CLUSTERED") || def[i + 1].Is("NONCLUSTERED") || def[i + 1].Is("ASC") || def[i + 1].Is("DESC"))) i++;
-                    if (!isIdentity) o.Add(identity != null ? "UNIQUE" : "PRIMARY KEY");
-                    else if (o.Count > 2 && o[o.Count - 2] == "CONSTRAINT") o.RemoveRange(o.Count - 2, 2);
-                }
-                else if (tok.Is("CLUSTERED") || tok.Is("NONCLUSTERED") || tok.Is("ROWGUIDCOL") || tok.Is("SPARSE"))
-                {
-                }
-                else if (tok.Is("NOT") && i + 2 < def.Count && def[i + 1].Is("FOR") && def[i + 2].Is("REPLICATION"))
-                {
-                    i += 2;
-                }
                 else if (tok.Is("DEFAULT"))
                 {
-                    int end = def[i + 1].IsOp("(") ? TSql.Match(def, i + 1) : def[i + 1].IsOp("-") ? i + 2 : i + 1;
+                    int end = def[i + 1].IsOp("(") ? TSql.Match(def, i + 1) : i + 1;
                     var value = Rewrite(def.GetRange(i + 1, end - i));
                     o.Add("DEFAULT " + (value.Count == 1 && (value[0].Kind == TokKind.Num || value[0].Kind == TokKind.Str || value[0].Is("NULL")) ? value[0].ToString() : "(" + TSql.Join(value) + ")"));
                     i = end;
@@ -752,12 +579,6 @@ namespace SqlServer
                     o.Add("COLLATE NOCASE");
                     collate = true;
                     i++;
-                }
-                else if (tok.Is("CHECK") && i + 1 < def.Count && def[i + 1].IsOp("("))
-                {
-                    int end = TSql.Match(def, i + 1);
-                    o.Add("CHECK " + TSql.Join(Rewrite(def.GetRange(i + 1, end - i))));
-                    i = end;
                 }
                 else
                 {
@@ -771,44 +592,15 @@ namespace SqlServer
 
         private string Constraint(List<Tok> def, string identity)
         {
-            var o = new List<Tok>();
-            for (int i = 0; i < def.Count; i++)
-            {
-                Tok tok = def[i];
-                if (tok.Is("CLUSTERED") || tok.Is("NONCLUSTERED")) continue;
-                if (tok.Is("NOT") && i + 2 < def.Count && def[i + 1].Is("FOR") && def[i + 2].Is("REPLICATION")) { i += 2; continue; }
-                if (tok.Is("WITH") && i + 1 < def.Count && def[i + 1].IsOp("(")) { i = TSql.Match(def, i + 1); continue; }
-                if (tok.Is("ON") && i + 1 < def.Count && !def[i + 1].Is("DELETE") && !def[i + 1].Is("UPDATE")) { i++; continue; }
-                o.Add(tok);
-            }
-
-            int primary = o.FindIndex(x => x.Is("PRIMARY"));
+            // The primary key of the IDENTITY column is the row id already.
+            int primary = def.FindIndex(x => x.Is("PRIMARY"));
             if (primary >= 0 && identity != null)
             {
-                var keys = o.Skip(primary + 2).Where(x => x.IsName && !x.Is("ASC") && !x.Is("DESC")).ToList();
+                var keys = def.Skip(primary + 2).Where(x => x.IsName).ToList();
                 if (keys.Count == 1 && string.Equals(keys[0].Text, identity, StringComparison.OrdinalIgnoreCase)) return null;
-                o[primary] = new Tok(TokKind.Id, "UNIQUE");
-                o.RemoveAt(primary + 1);
             }
 
-            if (o.Count > 0 && o[0].Is("INDEX")) return null;
-            return TSql.Join(Rewrite(o));
-        }
-
-        private static Translated CreateIndex(List<Tok> t, Translated result)
-        {
-            var o = new List<Tok>();
-            for (int i = 0; i < t.Count; i++)
-            {
-                Tok tok = t[i];
-                if (tok.Is("CLUSTERED") || tok.Is("NONCLUSTERED")) continue;
-                if ((tok.Is("INCLUDE") || tok.Is("WITH")) && i + 1 < t.Count && t[i + 1].IsOp("(")) { i = TSql.Match(t, i + 1); continue; }
-                if (tok.Is("ON") && o.Any(x => x.IsOp(")"))) break;
-                o.Add(tok);
-            }
-
-            result.Sql = TSql.Join(o);
-            return result;
+            return TSql.Join(Rewrite(def));
         }
 
         #endregion

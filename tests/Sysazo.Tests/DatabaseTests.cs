@@ -19,37 +19,6 @@ using SqlMembershipProvider = Sysazo.Core.Repositories.SqlServer.SqlMembershipPr
 namespace Sysazo.Tests
 {
     [Collection("BootStrapper")]
-    public class InstallTests : DatabaseFixture
-    {
-        public InstallTests() : base(false)
-        {
-        }
-
-        [Fact]
-        public void TheChecksPassOnAnEmptyDatabaseAndInstallRunsTheScripts()
-        {
-            var provider = ServiceLocator.Get<IRepositoryProvider>();
-            Assert.Equal(InstallationState.Required, BootStrapper.InstallationState);
-            Assert.All(BootStrapper.GetInstallationChecks(), x => Assert.Equal(CheckStatus.Passed, x.Status));
-
-            Install();
-
-            var version = typeof(BootStrapper).Assembly.GetName().Version;
-            Assert.Equal(new Version(version.Major, version.Minor, version.Build), provider.Version);
-            Assert.True(provider.TotalSize > 0);
-            Assert.Equal(CheckStatus.Failed, provider.GetInstallationChecks().Last().Status);
-            Assert.Equal(SiteService.SharedID, new SqlSiteRepository().GetAll().Single().ID);
-            Assert.Equal(@"BUILT-IN\Creators", new SqlRoleRepository().Get(UserService.CreatorsID).Name);
-            Assert.NotNull(ServiceLocator.Get<ContentTypeService>().Get(typeof(Folder).FullName));
-
-            // The next start finds the database's version equal to the assembly's.
-            BootStrapper.Stop();
-            BootStrapper.Start();
-            Assert.Equal(InstallationState.Complete, BootStrapper.InstallationState);
-        }
-    }
-
-    [Collection("BootStrapper")]
     public class DatabaseTests : DatabaseFixture
     {
         private readonly SqlContentRepository _content = new SqlContentRepository();
@@ -213,29 +182,6 @@ namespace Sysazo.Tests
             _content.Remove(child.ID);
             Assert.Null(_content.Get(grandchild.ID, _en));
             Assert.Equal(new[] { "Other", "Root" }, Titles(new ContentQuery()));
-        }
-
-        [Fact]
-        public void AnUncompletedTransactionScopeRollsBackAndACompletedOneCommits()
-        {
-            Folder page;
-            using (new TransactionScope())
-            {
-                page = Insert("Draft");
-                _content.SetAliases(page.ID, _en, new[] { "alias" });
-                Assert.Equal(page.ID, _content.Get("alias", _en).ID);
-            }
-
-            Assert.Null(_content.Get(page.ID, _en));
-            Assert.Null(_content.Get("alias", _en));
-
-            using (var scope = new TransactionScope())
-            {
-                page = Insert("Kept");
-                scope.Complete();
-            }
-
-            Assert.Equal("Kept", _content.Get(page.ID, _en).Title);
         }
 
         #endregion

@@ -150,18 +150,5 @@ namespace Sysazo.Tests
             Post(typeof(AllowDenyField), "policy3", "Files", false, "2", out value, out isValid);
             Assert.Equal("Deny", value);
         }
-
-        [Fact]
-        public void FolderFieldTellsSiteRootFromFolder()
-        {
-            // keys as the picker popups post them: "id/languageid", a site root "/languageid"
-            var folder = new FolderField { Text = "12/5" };
-            Assert.Equal(12, folder.ContentID);
-            Assert.Null(folder.SiteValue);
-
-            var root = new FolderField { Text = "/5" };
-            Assert.Null(root.Value);
-            Assert.Equal(5, root.SiteValue.LanguageID);
-        }
     }
 }

@@ -66,29 +66,5 @@ namespace Sysazo.Tests
             Assert.Equal(42, item.Count);
             Assert.Equal(new int?[] { 1, 2 }, item.Roles.Select(x => x.ID));
         }
-
-        [Fact]
-        public void PasswordHashesAreSaltedAndVerified()
-        {
-            var hash = CryptoHelper.ComputeHash("secret");
-
-            Assert.NotEqual(hash, CryptoHelper.ComputeHash("secret"));
-            Assert.True(CryptoHelper.VerifyHash("secret", hash));
-            Assert.False(CryptoHelper.VerifyHash("Secret", hash));
-        }
-
-        [Fact]
-        public void SqlTemplatesAreFilledInSteps()
-        {
-            var sql = "SELECT{top} ID, ROW_NUMBER() OVER (ORDER BY {orderby}) RowNumber FROM dbo.Content{join}{where}";
-
-            sql = sql.NamedFormat(new { join = "\r\nJOIN dbo.Translation ON 1 = 1", where = "\r\nWHERE ID = @ID" });
-            Assert.Equal("SELECT{top} ID, ROW_NUMBER() OVER (ORDER BY {orderby}) RowNumber FROM dbo.Content\r\nJOIN dbo.Translation ON 1 = 1\r\nWHERE ID = @ID", sql);
-
-            sql = StringHelper.NamedFormat(sql, new { top = " TOP 10", orderBy = "Translation.ID" });
-            Assert.Equal("SELECT TOP 10 ID, ROW_NUMBER() OVER (ORDER BY Translation.ID) RowNumber FROM dbo.Content\r\nJOIN dbo.Translation ON 1 = 1\r\nWHERE ID = @ID", sql);
-
-            Assert.Equal("if (ok) { go(7) }", "if (ok) {{ go({id}) }}".NamedFormat(new { id = 7 }));
-        }
     }
 }

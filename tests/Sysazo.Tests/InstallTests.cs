@@ -7,6 +7,8 @@ using LicenseServer;
 using Microsoft.Practices.EnterpriseLibrary.Data;
 using Sysazo.Core;
 using Sysazo.Core.Model;
+using Sysazo.Core.Repositories;
+using Sysazo.Core.Repositories.SqlServer;
 using Sysazo.Core.Services;
 using Sysazo.Lemoon.Model;
 using Sysazo.Lemoon.Modules.CoreModule;
@@ -17,6 +19,37 @@ using SqlMembershipProvider = Sysazo.Core.Repositories.SqlServer.SqlMembershipPr
 
 namespace Sysazo.Tests
 {
+    [Collection("BootStrapper")]
+    public class InstallTests : DatabaseFixture
+    {
+        public InstallTests() : base(false)
+        {
+        }
+
+        [Fact]
+        public void TheChecksPassOnAnEmptyDatabaseAndInstallRunsTheScripts()
+        {
+            var provider = ServiceLocator.Get<IRepositoryProvider>();
+            Assert.Equal(InstallationState.Required, BootStrapper.InstallationState);
+            Assert.All(BootStrapper.GetInstallationChecks(), x => Assert.Equal(CheckStatus.Passed, x.Status));
+
+            Install();
+
+            var version = typeof(BootStrapper).Assembly.GetName().Version;
+            Assert.Equal(new Version(version.Major, version.Minor, version.Build), provider.Version);
+            Assert.True(provider.TotalSize > 0);
+            Assert.Equal(CheckStatus.Failed, provider.GetInstallationChecks().Last().Status);
+            Assert.Equal(SiteService.SharedID, new SqlSiteRepository().GetAll().Single().ID);
+            Assert.Equal(@"BUILT-IN\Creators", new SqlRoleRepository().Get(UserService.CreatorsID).Name);
+            Assert.NotNull(ServiceLocator.Get<ContentTypeService>().Get(typeof(Folder).FullName));
+
+            // The next start finds the database's version equal to the assembly's.
+            BootStrapper.Stop();
+            BootStrapper.Start();
+            Assert.Equal(InstallationState.Complete, BootStrapper.InstallationState);
+        }
+    }
+
     /// <summary>
     /// The install page's setup: BootStrapper installs the database, then SetupService creates the administrator,
     /// the Editors role, the site and the shared dashboard in one transaction that ends with the licence registration.

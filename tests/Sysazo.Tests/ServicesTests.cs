@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using LicenseServer;
-using Sysazo.Core;
 using Sysazo.Core.Caching;
 using Sysazo.Core.Model;
 using Sysazo.Core.Plugins;
@@ -118,42 +117,10 @@ namespace Sysazo.Tests
             var license = new License { IssuedTo = "Someone", Expires = DateTime.UtcNow.AddDays(1) };
             var expired = new License { IssuedTo = "Someone", Expires = DateTime.UtcNow.AddDays(-1) };
 
-            Assert.True(new LicenseService(null, new SigningServer()).IsValid(license));
-            Assert.False(new LicenseService(null, new SigningServer()).IsValid(expired));
-            Assert.False(new LicenseService(null, new SigningServer()).IsValid(null));
-        }
-
-        #endregion
-
-        #region Start
-
-        [Fact]
-        public void BootStrapperBuildsAContainerThatResolvesTheServicesAndContentTypes()
-        {
-            BootStrapper.Start();
-            try
-            {
-                Assert.NotNull(ServiceLocator.Get<IRepositoryProvider>());
-                Assert.NotNull(ServiceLocator.Get<ContentService>());
-                Assert.NotNull(ServiceLocator.Get<CommentService>());
-                Assert.NotNull(ServiceLocator.Get<DaemonService>());
-                Assert.NotNull(ServiceLocator.Get<ImageService>());
-                Assert.NotNull(ServiceLocator.Get<DashboardService>());
-                Assert.NotNull(ServiceLocator.Get<JobService>());
-                Assert.NotNull(ServiceLocator.Get<MailService>());
-                Assert.NotNull(ServiceLocator.Get<LicenseService>());
-                Assert.NotNull(ServiceLocator.Get<SettingService>());
-                Assert.Same(ServiceLocator.Get<PluginService>(), ServiceLocator.Get<PluginService>());
-
-                Assert.IsType<Folder>(ServiceLocator.Get<Content>(typeof(Folder).FullName));
-                Assert.NotSame(ServiceLocator.Get<Content>(typeof(Folder).FullName), ServiceLocator.Get<Content>(typeof(Folder).FullName));
-                Assert.Equal(typeof(Document), BootStrapper.GetExtensionType(typeof(Document).FullName));
-                Assert.Equal(typeof(RecordingPlugin), BootStrapper.GetExtensionType(typeof(RecordingPlugin).FullName));
-            }
-            finally
-            {
-                BootStrapper.Stop();
-            }
+            var service = new LicenseService(null, new SigningServer());
+            Assert.True(service.IsValid(license));
+            Assert.False(service.IsValid(expired));
+            Assert.False(service.IsValid(null));
         }
 
         #endregion

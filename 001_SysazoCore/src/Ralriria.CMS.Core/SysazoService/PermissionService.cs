@@ -94,13 +94,6 @@ namespace Sysazo.Core.Services {
         }
 
         /// <summary>
-        /// Returns the permission of a user on an entity type as a whole (its global ACL).
-        /// </summary>
-        public Permission GetPermission(int userID, EntityType entityType) {
-            return GetPermission(userID, entityType, null);
-        }
-
-        /// <summary>
         /// Returns the ACL on an entity.
         /// </summary>
         /// <param name="entityType">Type of the entity.</param>

@@ -9,7 +9,6 @@ using System.Transactions;
 using Sysazo.Core.Helpers;
 using Sysazo.Core.Services;
 using Microsoft.Practices.EnterpriseLibrary.Data;
-using Microsoft.Practices.EnterpriseLibrary.Data.Sql;
 using Unity;
 using Sysazo.Core.Model;
 using Sysazo.Core.Security;

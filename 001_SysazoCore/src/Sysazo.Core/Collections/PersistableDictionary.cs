@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Runtime.Serialization;
 using Sysazo.Core.Helpers;
 
 namespace Sysazo.Core.Collections
@@ -12,15 +11,6 @@ namespace Sysazo.Core.Collections
     [Serializable]
     public class PersistableDictionary : Dictionary<string, object>
     {
-        public PersistableDictionary()
-        {
-        }
-
-        protected PersistableDictionary(SerializationInfo info, StreamingContext context)
-            : base(info, context)
-        {
-        }
-
         /// <summary>
         /// The value as a T (converted if it was stored as another type), or default(T) if there is none.
         /// </summary>

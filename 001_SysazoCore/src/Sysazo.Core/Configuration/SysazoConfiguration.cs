@@ -31,7 +31,7 @@ namespace Sysazo.Core.Configuration
         /// <summary>
         /// The URL segment files are served under.
         /// </summary>
-        [ConfigurationProperty("filePath", DefaultValue = "files")]
+        [ConfigurationProperty("filePath", DefaultValue = "file")]
         public string FilePath
         {
             get { return (string)this["filePath"]; }
@@ -40,7 +40,7 @@ namespace Sysazo.Core.Configuration
         /// <summary>
         /// The URL segment image thumbnails are served under.
         /// </summary>
-        [ConfigurationProperty("thumbPath", DefaultValue = "thumbs")]
+        [ConfigurationProperty("thumbPath", DefaultValue = "thumb")]
         public string ThumbPath
         {
             get { return (string)this["thumbPath"]; }

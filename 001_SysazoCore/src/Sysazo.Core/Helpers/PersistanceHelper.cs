@@ -128,16 +128,15 @@ namespace Sysazo.Core.Helpers
         }
 
         /// <summary>
-        /// A deep copy of a persisted value: cloneables are cloned, lists and arrays copied item by item.
+        /// A copy of a persisted list or array (a new list holding the same items); other values are returned as they are.
         /// </summary>
         public static object Copy(object value)
         {
-            if (value is IDeepCloneable) return ((IDeepCloneable)value).DeepClone();
-            if (value is string || !(value is IList)) return value;
+            if (!(value is IList)) return value;
 
             var elementType = GetElementType(value.GetType());
             var copy = (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(elementType));
-            foreach (var item in (IList)value) copy.Add(Copy(item));
+            foreach (var item in (IList)value) copy.Add(item);
             return AsType(copy, value.GetType(), elementType);
         }
 

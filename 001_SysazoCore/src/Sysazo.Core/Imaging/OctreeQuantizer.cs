@@ -17,7 +17,6 @@ namespace Sysazo.Core.Imaging
         /// <param name="maxColors">The number of colours in the palette (at most 255; one more entry is transparent).</param>
         /// <param name="maxColorBits">The bits per colour channel the octree tells apart (1 to 8).</param>
         public OctreeQuantizer(int maxColors, int maxColorBits)
-            : base(false)
         {
             _maxColors = maxColors;
             _octree = new Octree(maxColorBits);

@@ -10,14 +10,6 @@ namespace Sysazo.Core.Imaging
     /// </summary>
     public abstract class Quantizer
     {
-        private readonly bool _singlePass;
-
-        /// <param name="singlePass">False if the quantizer must see every pixel before it can build the palette.</param>
-        protected Quantizer(bool singlePass)
-        {
-            _singlePass = singlePass;
-        }
-
         public Bitmap Quantize(Image source)
         {
             int width = source.Width;
@@ -41,12 +33,9 @@ namespace Sysazo.Core.Imaging
                 copy.UnlockBits(data);
             }
 
-            if (!_singlePass)
+            foreach (int pixel in pixels)
             {
-                foreach (int pixel in pixels)
-                {
-                    InitialQuantizePixel(Color.FromArgb(pixel));
-                }
+                InitialQuantizePixel(Color.FromArgb(pixel));
             }
 
             var output = new Bitmap(width, height, PixelFormat.Format8bppIndexed);
@@ -68,7 +57,7 @@ namespace Sysazo.Core.Imaging
         }
 
         /// <summary>
-        /// First pass: sees every pixel (only when not single pass).
+        /// First pass: sees every pixel.
         /// </summary>
         protected virtual void InitialQuantizePixel(Color pixel)
         {

@@ -21,7 +21,7 @@ namespace Sysazo.Core.Model
     /// The [Persisted] properties of subclasses are stored as the ContentData XML.
     /// </summary>
     [Serializable]
-    public class Content : IPersistable, IFeedItem, IDeepCloneable
+    public class Content : IPersistable, IFeedItem, IValidate
     {
         [NonSerialized]
         private IList<string> _tags;
@@ -255,7 +255,7 @@ namespace Sysazo.Core.Model
 
         public bool IsValid
         {
-            get { return AutoValidate().Count == 0; }
+            get { return Validator.TryValidateObject(this, new ValidationContext(this, null, null), null, true) && AutoValidate().Count == 0; }
         }
 
         #endregion
@@ -304,14 +304,11 @@ namespace Sysazo.Core.Model
         }
 
         /// <summary>
-        /// Validates the item by its data annotations; subclasses add their own rules.
+        /// The item's own rules, checked by ValidationRunner after its data annotations; subclasses add theirs.
         /// </summary>
         public virtual List<ValidationError> AutoValidate()
         {
-            var results = new List<ValidationResult>();
-            Validator.TryValidateObject(this, new ValidationContext(this, null, null), results, true);
-
-            return results.Select(x => new ValidationError(x.MemberNames.FirstOrDefault(), x.ErrorMessage, this)).ToList();
+            return new List<ValidationError>();
         }
 
         public virtual SyndicationItem AutoFeedItem(bool showFull)
@@ -319,22 +316,8 @@ namespace Sysazo.Core.Model
             return new SyndicationItem
             {
                 Title = new TextSyndicationContent(Title),
-                Content = new TextSyndicationContent(TeaserInternal ?? String.Empty, TextSyndicationContentKind.Html)
+                Content = new TextSyndicationContent(HtmlHelper.HtmlSafe(TeaserInternal ?? String.Empty, true), TextSyndicationContentKind.Html)
             };
-        }
-
-        public virtual object DeepClone()
-        {
-            var clone = (Content)MemberwiseClone();
-
-            // Detach references to other items; they are loaded again when used.
-            clone.ParentInternal = null;
-            clone.ChildrenInternal = null;
-            clone._tags = _tags == null ? null : new List<string>(_tags);
-            clone.AllowedChildrenInternal = AllowedChildrenInternal == null ? null : new List<string>(AllowedChildrenInternal);
-            clone.MetaData = MetaData == null ? null : MetaData.ToXml().ToPersistableDictionary();
-            ((IPersistable)clone).Load(ToXml().ToPersistableDictionary());
-            return clone;
         }
     }
 }

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using Sysazo.Core.Model;
 
 namespace Sysazo.Core.Repositories
@@ -8,8 +7,6 @@ namespace Sysazo.Core.Repositories
     {
         Blob Get(Guid id);
 
-        List<Blob> GetAll();
-
         long GetSize();
 
         void Insert(Blob blob);
@@ -17,7 +14,5 @@ namespace Sysazo.Core.Repositories
         void Update(Blob blob);
 
         void Remove(Guid id);
-
-        void SetSearchText(Guid id, string text);
     }
 }

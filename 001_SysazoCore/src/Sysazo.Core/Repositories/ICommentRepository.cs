@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using Sysazo.Core.Collections;
 using Sysazo.Core.Model;
 using Sysazo.Core.Search;
@@ -8,12 +7,6 @@ namespace Sysazo.Core.Repositories
     public interface ICommentRepository
     {
         Comment Get(int id);
-
-        List<Comment> GetChildren(int parentID);
-
-        int GetCount();
-
-        List<Comment> GetByContent(int contentID, int languageID);
 
         void Insert(Comment comment);
 

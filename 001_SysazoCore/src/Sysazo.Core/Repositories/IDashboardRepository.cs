@@ -8,9 +8,5 @@ namespace Sysazo.Core.Repositories
         List<Dashboard> GetAll();
 
         void Insert(Dashboard dashboard);
-
-        void Remove(int id);
-
-        void Update(Dashboard dashboard);
     }
 }

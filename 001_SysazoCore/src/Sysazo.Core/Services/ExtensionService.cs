@@ -118,7 +118,6 @@ namespace Sysazo.Core.Services
         private static object ConvertDefault(object value, Type type)
         {
             if (value is string && type == typeof(SortItem)) return new SortItem((string)value);
-            if (value is string[]) return ((string[])value).ToList();
             if (value == null || type.IsInstanceOfType(value)) return value;
             return PersistanceHelper.ConvertFromString(PersistanceHelper.ConvertToString(value), type);
         }

@@ -43,8 +43,6 @@ namespace Sysazo.Lemoon.Helpers
 
                 SetProperty(properties, control, "MinValue", field.MinValue);
                 SetProperty(properties, control, "MaxValue", field.MaxValue);
-                SetProperty(properties, control, "MaxLength", field.StringLength);
-                SetProperty(properties, control, "ValidationExpression", field.Pattern);
                 SetProperty(properties, control, "Width", field.Width);
                 SetProperty(properties, control, "Height", field.Height);
 

@@ -19,22 +19,18 @@ var Lemoon = {
     RootUrl: function () {
         var field = document.getElementById('lemoon.rooturl');
         return field ? field.value : '/';
-    },
-
-    // Deletes a content item through the admin API, then goes to returnUrl.
-    DeleteContent: function (id, returnUrl) {
-        $.post(Lemoon.RootUrl() + 'admin/api/content/delete', { contentID: id }, function (result) {
-            if (result && result.Status === 'ok') {
-                window.location.href = returnUrl;
-            } else {
-                Lemoon.ShowMessage(result && result.Message ? result.Message : 'Error', 'alert', 0);
-            }
-        }, 'json');
     }
 };
 
+// Deletes a content item through the admin API, then goes to returnUrl.
 function deleteContent(id, returnUrl) {
-    Lemoon.DeleteContent(id, returnUrl);
+    $.post(Lemoon.RootUrl() + 'admin/api/content/delete', { contentID: id }, function (result) {
+        if (result && result.Status === 'ok') {
+            window.location.href = returnUrl;
+        } else {
+            Lemoon.ShowMessage(result && result.Message ? result.Message : 'Error', 'alert', 0);
+        }
+    }, 'json');
 }
 
 // Asks before leaving a page with unsaved changes (text from hidden field ConfirmLeavePagePhrase).

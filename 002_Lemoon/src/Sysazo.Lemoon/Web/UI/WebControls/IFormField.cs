@@ -9,10 +9,6 @@ namespace Sysazo.Lemoon.Web.UI.WebControls
     {
         object Value { get; set; }
 
-        string Text { get; set; }
-
-        string ClientValue { get; }
-
         string Label { get; set; }
 
         string Description { get; set; }
@@ -28,6 +24,5 @@ namespace Sysazo.Lemoon.Web.UI.WebControls
 
     public interface IFormField<T> : IFormField
     {
-        new T Value { get; set; }
     }
 }

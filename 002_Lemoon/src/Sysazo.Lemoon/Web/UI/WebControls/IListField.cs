@@ -1,6 +1,3 @@
-using System;
-using System.Collections.Generic;
-
 namespace Sysazo.Lemoon.Web.UI.WebControls
 {
     /// <summary>
@@ -8,10 +5,5 @@ namespace Sysazo.Lemoon.Web.UI.WebControls
     /// </summary>
     public interface IListField<T>
     {
-        List<ListItem<T>> Items { get; }
-
-        bool AutoPostBack { get; set; }
-
-        event EventHandler SelectedIndexChanged;
     }
 }

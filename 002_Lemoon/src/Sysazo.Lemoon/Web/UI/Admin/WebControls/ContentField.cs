@@ -17,7 +17,7 @@ namespace Sysazo.Lemoon.Web.UI.Admin.WebControls
 {
     /// <summary>
     /// A content field, allowing the user to pick one content, folder or file (or a site root when folders are picked)
-    /// in the picker popup; the picked key ("id:languageid") is kept in a hidden field.
+    /// in the picker popup; the picked key ("id/languageid") is kept in a hidden field.
     /// </summary>
     [DesignField("<span class=\"icon-32 selector content\"></span>", Area = "contenttype", CustomDataType = "Page")]
     public class ContentField : FormField<ContentRef>

@@ -377,18 +377,6 @@ namespace Sysazo.Lemoon.Properties {
             }
         }
         
-        public static string Commenting_InformationOnly {
-            get {
-                return ResourceManager.GetString("Commenting_InformationOnly", resourceCulture);
-            }
-        }
-        
-        public static string Commenting_None {
-            get {
-                return ResourceManager.GetString("Commenting_None", resourceCulture);
-            }
-        }
-        
         public static string Commenting_ReadOnly {
             get {
                 return ResourceManager.GetString("Commenting_ReadOnly", resourceCulture);

@@ -253,7 +253,7 @@ namespace Sysazo.Lemoon.Admin.Popups
                 }
                 
                 query.ContentSection = ContentSection.Content;
-                query.DisplayInMenu = DisplayInMenu.Never;
+                query.DisplayInMenu = DisplayInMenu.ShowAlways;
                 query.InvertDisplayInMenu = true;
        
                 if (SelectedContent == null)

@@ -143,6 +143,21 @@ namespace Sysazo.Tests
         }
 
         [Fact]
+        public void TheArchiveCountsContentPerDayCreated()
+        {
+            foreach (var created in new[] { new DateTime(2009, 1, 31, 8, 0, 0), new DateTime(2009, 1, 31, 23, 59, 59), new DateTime(2010, 2, 3) })
+            {
+                var folder = NewFolder("Dated");
+                folder.Created = created;
+                _content.Insert(folder);
+            }
+
+            var archive = _content.GetArchive(new ContentQuery { LanguageID = _en, SearchNonSearchable = null });
+            Assert.Equal(new[] { new DateTime(2009, 1, 31), new DateTime(2010, 2, 3) }, archive.Keys.OrderBy(x => x));
+            Assert.Equal(new[] { 2, 1 }, archive.OrderBy(x => x.Key).Select(x => x.Value));
+        }
+
+        [Fact]
         public void ContentAndUsersAreFoundByAValueInTheirXml()
         {
             var users = new SqlUserRepository();

@@ -12,6 +12,15 @@ namespace Sysazo.Core.Collections
     public class PersistableDictionary : Dictionary<string, object>
     {
         /// <summary>
+        /// The value under key, or null if there is none (callers test <c>MetaData[key] != null</c>).
+        /// </summary>
+        public new object this[string key]
+        {
+            get { object value; return TryGetValue(key, out value) ? value : null; }
+            set { base[key] = value; }
+        }
+
+        /// <summary>
         /// The value as a T (converted if it was stored as another type), or default(T) if there is none.
         /// </summary>
         public T Get<T>(string key)

@@ -172,6 +172,7 @@ namespace Sysazo.Lemoon.Web.UI.Admin.WebControls
             _field.EnableViewState = false;
             _field.ID = "f";
             this.Controls.Add(_field);
+            if (Page != null && Page.IsPostBack && FormValues != null) foreach (var key in FormValues) _field.Items.Add(key); // Mono's ListBox fails on posted values it does not list
 
             _label = new Label();
             _label.ID = "l";

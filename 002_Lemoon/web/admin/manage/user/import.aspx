@@ -1,0 +1,27 @@
+<%@ Page Language="C#" MasterPageFile="~/admin/master/main.master" Inherits="Sysazo.Lemoon.Admin.Manage._User.Import" Title="import users | lemoon®" %>
+<asp:Content ContentPlaceHolderID="content" runat="server">
+    <admin:Fieldset ID="fieldset" runat="server">
+        <asp:TextBox ID="phrase" runat="server" CssClass="search" />
+        <div class="bulk"><admin:BulkButton ID="import" runat="server" CssClass="add" Text="Import" OnClick="Import_Click" /></div>
+        <table class="list">
+            <tr><th></th><th>Name</th><th>Username</th><th>E-mail</th><th>Last synchronized</th></tr>
+            <tr id="noresult" runat="server" visible="false"><td colspan="5"><asp:Literal ID="noresulttext" runat="server" /></td></tr>
+            <asp:Repeater ID="users" runat="server">
+                <ItemTemplate>
+                    <tr>
+                        <td><input type="checkbox" name="useritem" value="<%# HttpUtility.HtmlAttributeEncode((string)Eval("Username")) %>" /></td>
+                        <td><%# HttpUtility.HtmlEncode((string)Eval("Name")) %></td>
+                        <td><%# HttpUtility.HtmlEncode((string)Eval("Username")) %></td>
+                        <td><%# HttpUtility.HtmlEncode((string)Eval("Email")) %></td>
+                        <td><%# Eval("LastSync") %></td>
+                    </tr>
+                </ItemTemplate>
+            </asp:Repeater>
+        </table>
+        <admin:PageNumbers ID="pagenumbers" runat="server" />
+        <admin:PageSizer ID="pagesizer" runat="server" />
+    </admin:Fieldset>
+    <admin:Buttons runat="server">
+        <admin:Anchor ID="cancel" runat="server" Text="<%$ LemoonResources:Cancel %>" HRef="~/admin/manage/user/default.aspx" />
+    </admin:Buttons>
+</asp:Content>

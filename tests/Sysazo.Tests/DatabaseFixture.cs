@@ -60,7 +60,7 @@ namespace Sysazo.Tests
         }
 
         // The web root (002_Lemoon/web) above the test assembly's folder.
-        private static string WebRoot()
+        internal static string WebRoot()
         {
             for (var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory); dir != null; dir = dir.Parent)
             {

@@ -19,6 +19,14 @@ using SqlMembershipProvider = Sysazo.Core.Repositories.SqlServer.SqlMembershipPr
 
 namespace Sysazo.Tests
 {
+    // A licence server that issues a licence for every key: the test's own double, never the program's.
+    public class IssuingServer : ILicenseServer
+    {
+        public string Register(string key) { return new License { Key = "ABCDE-12345-FGHIJ-67890", IssuedTo = "Test" }.ToXml().ToString(); }
+        public string Update(string key) { return null; }
+        public bool Verify(string license) { return true; }
+    }
+
     [Collection("BootStrapper")]
     public class InstallTests : DatabaseFixture
     {
@@ -64,14 +72,6 @@ namespace Sysazo.Tests
         static SetupTests()
         {
             _setupService = typeof(PolicyService).Assembly.GetType("Sysazo.Lemoon.Services.SetupService");
-        }
-
-        // A licence server that issues a licence for every key: the test's own double, never the program's.
-        private class IssuingServer : ILicenseServer
-        {
-            public string Register(string key) { return new License { Key = "ABCDE-12345-FGHIJ-67890", IssuedTo = "Test" }.ToXml().ToString(); }
-            public string Update(string key) { return null; }
-            public bool Verify(string license) { return true; }
         }
 
         // Outside ASP.NET, Mono's Membership reads the machine's configuration alone: give it the program's provider.

@@ -1,0 +1,33 @@
+using System;
+using Sysazo.Core.Services;
+using Xunit;
+
+namespace Sysazo.Tests
+{
+    public class PageTests : IDisposable
+    {
+        private readonly WebHost _web = new WebHost();
+
+        [Fact]
+        public void InstallsThroughTheInstallPageAndSignsInThroughTheLoginPage()
+        {
+            var login = _web.Install();
+            Assert.Equal("/admin/login.aspx?uid=admin", login.Url);
+            Assert.Equal(200, login.Status);
+            Assert.Equal("My site", _web.Run(() => ServiceLocator.Get<SiteService>().GetDefault().Title));
+
+            _web.FollowRedirects = false;
+            Assert.StartsWith("/admin/login.aspx?ReturnUrl=", _web.Get("/admin/default.aspx").Header("Location"));
+            Assert.EndsWith("/admin/default.aspx", _web.SignIn().Header("Location"));
+            Assert.True(_web.Cookies.ContainsKey("Lemoon.Auth"));
+
+            // Signed in and licensed: the admin sends to neither the login page nor the licence page.
+            Assert.Null(_web.Get("/admin/default.aspx").Header("Location"));
+        }
+
+        public void Dispose()
+        {
+            _web.Dispose();
+        }
+    }
+}

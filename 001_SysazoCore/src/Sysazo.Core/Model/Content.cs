@@ -31,6 +31,7 @@ namespace Sysazo.Core.Model
             ContentTypeID = GetType().FullName;
             Created = Modified = DateTime.UtcNow;
             CreatedByID = ModifiedByID = SysazoContext.Current.User.ID;
+            LanguageIDInternal = SysazoContext.Current.Site?.LanguageID ?? 0;
             IsPublished = true;
             AllowedChildrenInternal = new List<string>();
             MetaData = new PersistableDictionary();
@@ -86,7 +87,13 @@ namespace Sysazo.Core.Model
         [Render(Name = "Content_Title_Name", ResourceType = typeof(Resources))]
         public virtual string Title { get; set; }
 
-        public string ShortTitle { get; set; }
+        // an empty menu title is none: the title stands in for it
+        private string _shortTitle;
+        public string ShortTitle
+        {
+            get { return _shortTitle; }
+            set { _shortTitle = String.IsNullOrEmpty(value) ? null : value; }
+        }
 
         public string Teaser
         {

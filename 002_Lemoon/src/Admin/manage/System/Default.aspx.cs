@@ -47,7 +47,7 @@ namespace Sysazo.Lemoon.Admin.Manage._System
 
             if (file != null) 
             {
-                var logfile = new FileInfo(SysazoContext.Current.ApplicationDirectory + @"App_Data\Logs\" + Path.GetFileName(file));
+                var logfile = new FileInfo(SysazoContext.Current.ApplicationDirectory + @"App_Data/Logs/" + Path.GetFileName(file));
 
                 if (logfile.Exists) 
                 {
@@ -106,7 +106,7 @@ namespace Sysazo.Lemoon.Admin.Manage._System
 
             if (Tab == "logs") 
             {
-                LogFiles = Directory.GetFiles(SysazoContext.Current.ApplicationDirectory + @"App_Data\Logs").ToList().ConvertAll(x => new FileInfo(x));
+                LogFiles = Directory.GetFiles(SysazoContext.Current.ApplicationDirectory + @"App_Data/Logs").ToList().ConvertAll(x => new FileInfo(x));
             }
             else if (Tab == "usage") 
             {
@@ -175,7 +175,7 @@ namespace Sysazo.Lemoon.Admin.Manage._System
         {
             string file = eventArgument;
 
-            var logfile = new FileInfo(SysazoContext.Current.ApplicationDirectory + @"App_Data\Logs\" + Path.GetFileName(file));
+            var logfile = new FileInfo(SysazoContext.Current.ApplicationDirectory + @"App_Data/Logs/" + Path.GetFileName(file));
 
             logfile.Delete();
 
@@ -187,7 +187,7 @@ namespace Sysazo.Lemoon.Admin.Manage._System
             var logfiles = Request.Form.GetValues("item");
 
             foreach(var file in logfiles) {
-                var logfile = new FileInfo(SysazoContext.Current.ApplicationDirectory + @"App_Data\Logs\" + Path.GetFileName(file));
+                var logfile = new FileInfo(SysazoContext.Current.ApplicationDirectory + @"App_Data/Logs/" + Path.GetFileName(file));
                 logfile.Delete();
             }
 

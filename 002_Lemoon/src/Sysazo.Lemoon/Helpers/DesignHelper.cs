@@ -921,6 +921,9 @@ string html = @"
         case "Content":
           field = new Web.UI.Admin.WebControls.ContentField() { Pickers = ContentSection.Folders | ContentSection.Search };
           break;
+        case "FileContent":
+          field = new Web.UI.Admin.WebControls.ContentField();
+          break;
         case "Contents":
           field = new Web.UI.Admin.WebControls.ContentsField() { Pickers = ContentSection.Folders | ContentSection.Search };
           break;

@@ -80,6 +80,11 @@ namespace Sysazo.Lemoon.Helpers
         public static void SetFormValue(IFormField control)
         {
             var form = HttpContext.Current.Request.Form;
+            // called while the page initializes, before Mono has read the page's event validation data: the controls
+            // load their data unvalidated here, and validated again when the page loads its post data
+            var page = ((Control)control).Page;
+            var validate = page.EnableEventValidation;
+            page.EnableEventValidation = false;
             foreach (var handler in Descendants((Control)control).OfType<IPostBackDataHandler>())
             {
                 var uniqueId = ((Control)handler).UniqueID;
@@ -89,6 +94,7 @@ namespace Sysazo.Lemoon.Helpers
                     handler.LoadPostData(uniqueId, form);
                 }
             }
+            page.EnableEventValidation = validate;
         }
 
         /// <summary>

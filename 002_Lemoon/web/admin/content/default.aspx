@@ -5,7 +5,7 @@
 <%@ Register TagPrefix="uc" TagName="Comments" Src="~/admin/controls/comments.ascx" %>
 <asp:Content ContentPlaceHolderID="submenu" runat="server">
     <admin:TreeView ID="tree" runat="server" />
-    <admin:ContextMenu ID="contextmenu" runat="server" Type="content" />
+    <admin:ContextMenu runat="server" Type="content" />
 </asp:Content>
 <asp:Content ContentPlaceHolderID="content" runat="server">
     <div class="menus">
@@ -16,7 +16,7 @@
             <% } %>
             </ul>
         </div>
-        <admin:Menu ID="tools" runat="server" Text="Tools">
+        <admin:Menu runat="server" Text="Tools">
             <admin:MenuItem runat="server" Text="Properties" HRef="~/admin/content/properties.aspx?id={id}" />
             <admin:MenuItem runat="server" Text="Visibility" HRef="~/admin/content/visibility.aspx?id={id}" />
             <admin:MenuItem runat="server" Text="Sort children" HRef="~/admin/content/sort.aspx?id={id}" />
@@ -38,9 +38,9 @@
         <admin:LinkButton ID="undo" runat="server" Text="Undo checkout" OnClick="undo_Click" Visible="false" />
     </admin:Buttons>
     <asp:PlaceHolder ID="f" runat="server" />
-    <uc:Children ID="children" runat="server" />
-    <uc:Comments ID="comments" runat="server" />
-    <admin:Popup ID="popup" runat="server" Title="Reject" style="display:none">
+    <uc:Children runat="server" />
+    <uc:Comments runat="server" />
+    <admin:Popup ID="popup" runat="server" Title="Reject">
         <lemoon:TextareaField ID="reason" runat="server" Label="Reason" />
         <input type="hidden" name="reasonvalue" id="reasonvalue" />
         <admin:Button ID="reject" runat="server" Text="Reject" OnClick="reject_Click" OnClientClick="$('#reasonvalue').val($(this).closest('.popup').find('textarea').val());" />

@@ -22,7 +22,7 @@
     <admin:Fieldset ID="aliases" runat="server" Enabled="false"><uc:Alias ID="alias" runat="server" /></admin:Fieldset>
     <admin:Fieldset ID="seotab" runat="server" Enabled="false"><uc:SEO ID="seo" runat="server" /></admin:Fieldset>
     <admin:Fieldset ID="feedtab" runat="server" Enabled="false"><uc:Feed ID="feed" runat="server" /></admin:Fieldset>
-    <admin:Buttons ID="buttons" runat="server">
+    <admin:Buttons runat="server">
         <admin:Button ID="publish" runat="server" Text="Publish" OnClick="publish_Click" Default="true" />
         <admin:LinkButton ID="savedraft" runat="server" Text="Save draft" OnClick="savedraft_Click" Visible="false" />
         <admin:LinkButton ID="preview" runat="server" Text="Preview" OnClick="preview_Click" Visible="false" />

@@ -4,7 +4,7 @@
 <%@ Register TagPrefix="uc" TagName="Children" Src="~/admin/controls/children.ascx" %>
 <asp:Content ContentPlaceHolderID="submenu" runat="server">
     <admin:TreeView ID="tree" runat="server" />
-    <admin:ContextMenu ID="contextmenu" runat="server" Type="content" />
+    <admin:ContextMenu runat="server" Type="content" />
 </asp:Content>
 <asp:Content ContentPlaceHolderID="content" runat="server">
     <div class="menus">
@@ -27,5 +27,5 @@
     <admin:Buttons ID="buttons" runat="server">
         <admin:HtmlButton ID="edit" runat="server" Text="Edit site" />
     </admin:Buttons>
-    <uc:Children ID="children" runat="server" />
+    <uc:Children runat="server" />
 </asp:Content>

@@ -8,7 +8,7 @@ namespace Sysazo.Core.Model
     /// </summary>
     [Serializable]
     [Render(Name = "Folder_Name", Description = "Folder_Description", ResourceType = typeof(Resources))]
-    [DefaultValues(new object[] { "IsEnabled", true, "IsSearchable", false, "DisplayInMenu", DisplayInMenu.ShowAlways })]
+    [DefaultValues(new object[] { "IsEnabled", true, "IsSearchable", false, "DisplayInMenu", DisplayInMenu.ShowAlways, "AllowedChildren", new[] { "Sysazo.Core.Model.Folder", "Sysazo.Core.Model.Document" } })]
     [Author("Sysazo Software")]
     [Icon("folder")]
     public class Folder : Content

@@ -27,7 +27,7 @@ namespace Sysazo.Core.Services {
 				return new Bitmap(fileData.FullName);
 			}
 
-			path = Path.Combine(SysazoContext.Current.ApplicationDirectory, string.Format(@"admin\theme\default\img\filetypes\{0}.png", FileHelper.GetIconName(file.Name)));
+			path = Path.Combine(SysazoContext.Current.ApplicationDirectory, string.Format("admin/theme/default/img/filetypes/{0}.png", FileHelper.GetIconName(file.Name)));
 			return new Bitmap(path);
 		}
 

@@ -241,7 +241,7 @@ namespace Sysazo.Lemoon.Admin._File
             // setup query
             var query = new ContentQuery
             {
-                ContentSection = ContentSection.FileArchive
+                ContentSection = ContentSection.Files
             };
 
             if (_languageID != 0)

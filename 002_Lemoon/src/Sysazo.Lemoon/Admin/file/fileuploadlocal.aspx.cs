@@ -44,24 +44,24 @@ namespace Sysazo.Lemoon.Admin._File
             if (!this.Page.IsPostBack)
             {
 
-                if (!Directory.Exists(this.Server.MapPath("~/app_data/upload")))
+                if (!Directory.Exists(this.Server.MapPath("~/App_Data/Upload")))
                 {
                     try
                     {
-                        Directory.CreateDirectory(this.Server.MapPath("~/app_data/upload"));
+                        Directory.CreateDirectory(this.Server.MapPath("~/App_Data/Upload"));
                     }
                     catch (Exception ex)
                     {
                         throw new Exception(
-                            string.Format("Could not create the upload directory: {0}", this.Server.MapPath("~/app_data/upload")), 
+                            string.Format("Could not create the upload directory: {0}", this.Server.MapPath("~/App_Data/Upload")), 
                             ex);
                     }
                 }
 
                 List<Web.UI.WebControls.ListItem<string>> files = new List<Web.UI.WebControls.ListItem<string>>();
-                if (Directory.GetFiles(this.Server.MapPath("~/app_data/upload")).Length > 0)
+                if (Directory.GetFiles(this.Server.MapPath("~/App_Data/Upload")).Length > 0)
                 {
-                    foreach (string fn in Directory.GetFiles(this.Server.MapPath("~/app_data/upload")))
+                    foreach (string fn in Directory.GetFiles(this.Server.MapPath("~/App_Data/Upload")))
                     {
                         files.Add(new Web.UI.WebControls.ListItem<string>(Path.GetFileName(fn), fn));
                     }

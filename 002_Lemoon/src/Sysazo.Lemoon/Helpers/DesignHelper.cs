@@ -366,7 +366,7 @@ namespace {namespacestring} {{
     public static CompilerResults Save(StringBuilder sb, ContentTypeSetting settings, string applicationPath, bool compile)
     {
       string source = GetClassCode(sb, settings, true);
-      string folder = Path.Combine(applicationPath, @"App_Code\ContentTypes");
+      string folder = Path.Combine(applicationPath, "App_Code/ContentTypes");
       if (!Directory.Exists(folder))
       {
         Directory.CreateDirectory(folder);
@@ -411,7 +411,7 @@ namespace {namespacestring} {{
           "Sysazo.Lemoon.dll"
         };
 
-      string[] files = Directory.GetFiles(Path.Combine(applicationPath, @"App_Code\ContentTypes"), "*.generated.cs");
+      string[] files = Directory.GetFiles(Path.Combine(applicationPath, "App_Code/ContentTypes"), "*.generated.cs");
       foreach (var file in files)
       {
         using (var reader = new StreamReader(file, Encoding.UTF8))
@@ -439,7 +439,7 @@ namespace {namespacestring} {{
         }
       }
 
-      CompilerResults forTypes = CompilationHelper.CompileSources(sources.ToArray(), referenceAssemblies, Path.Combine(applicationPath, @"bin\Sysazo.Lemoon.Generated.dll"));
+      CompilerResults forTypes = CompilationHelper.CompileSources(sources.ToArray(), referenceAssemblies, Path.Combine(applicationPath, "bin/Sysazo.Lemoon.Generated.dll"));
       return forTypes;
     }
 

@@ -110,7 +110,7 @@ namespace Sysazo.Tests
                     form["__EVENTARGUMENT"] = "";
                 }
             }
-            var action = Regex.Match(page.Text, @"<form\b[^>]*\baction=""([^""]*)""", RegexOptions.IgnoreCase);
+            var action = Regex.Match(page.Text, @"<form\b[^>]*?\baction=""([^""]*)""", RegexOptions.IgnoreCase);
             var url = action.Success ? Resolve(page.Url, WebUtility.HtmlDecode(action.Groups[1].Value)) : page.Url;
             var body = string.Join("&", form.Select(x => Uri.EscapeDataString(x.Key) + "=" + Uri.EscapeDataString(x.Value)));
             return Post(url, "application/x-www-form-urlencoded", Encoding.UTF8.GetBytes(body));

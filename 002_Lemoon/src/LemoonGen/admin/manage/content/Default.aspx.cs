@@ -227,16 +227,16 @@ namespace Sysazo.Lemoon.Admin.Manage._Content
 
 
             // Check if file exists
-            if (System.IO.File.Exists(Server.MapPath("~/app_code/contenttypes/" + ctid + ".generated.cs")))
+            if (System.IO.File.Exists(Server.MapPath("~/App_Code/ContentTypes/" + ctid + ".generated.cs")))
             {
                 try
                 {
                     // Delete file
-                    System.IO.File.Delete(Server.MapPath("~/app_code/contenttypes/" + ctid + ".generated.cs"));
+                    System.IO.File.Delete(Server.MapPath("~/App_Code/ContentTypes/" + ctid + ".generated.cs"));
                 }
                 catch (Exception ex)
                 {
-                    _log.Error(string.Format("An error occurred when trying to delete the generated content type file {0}", Server.MapPath("~/app_code/contenttypes/" + ctid + ".generated.cs")), ex);
+                    _log.Error(string.Format("An error occurred when trying to delete the generated content type file {0}", Server.MapPath("~/App_Code/ContentTypes/" + ctid + ".generated.cs")), ex);
                 }
             }
 

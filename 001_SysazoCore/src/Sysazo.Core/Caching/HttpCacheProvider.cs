@@ -1,14 +1,19 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Runtime.Serialization;
+using System.Runtime.Serialization.Formatters.Binary;
 using System.Web;
 using System.Web.Caching;
 
 namespace Sysazo.Core.Caching
 {
     /// <summary>
-    /// An ICacheProvider over the ASP.NET application cache (HttpRuntime.Cache).
+    /// An ICacheProvider over the ASP.NET application cache (HttpRuntime.Cache). Content is kept as a serialized
+    /// snapshot and each Get hands out a copy, as ContentService expects: it changes the item it reads (Copy)
+    /// and compares the item it reads with the one it was given (Update, CacheService.OnContentUpdated).
     /// </summary>
     public class HttpCacheProvider : ICacheProvider
     {
@@ -27,6 +32,10 @@ namespace Sysazo.Core.Caching
         public T Get<T>(CacheRegion region, string key)
         {
             object value = Cache[GetKey(region, key)];
+            if (value is Snapshot)
+            {
+                value = ((Snapshot)value).Copy();
+            }
             return value is T ? (T)value : default(T);
         }
 
@@ -44,7 +53,7 @@ namespace Sysazo.Core.Caching
             }
             else
             {
-                Cache.Insert(GetKey(region, key), value);
+                Cache.Insert(GetKey(region, key), value is Model.Content ? Snapshot.Of(value) : value);
             }
         }
 
@@ -69,6 +78,31 @@ namespace Sysazo.Core.Caching
         public void Clear()
         {
             RemoveWhere(key => key.StartsWith(Prefix, StringComparison.Ordinal));
+        }
+
+        // A value's serialized form; a value that cannot be serialized is kept as it is.
+        private class Snapshot
+        {
+            private byte[] _data;
+
+            public static object Of(object value)
+            {
+                try
+                {
+                    var stream = new MemoryStream();
+                    new BinaryFormatter().Serialize(stream, value);
+                    return new Snapshot { _data = stream.ToArray() };
+                }
+                catch (SerializationException)
+                {
+                    return value;
+                }
+            }
+
+            public object Copy()
+            {
+                return new BinaryFormatter().Deserialize(new MemoryStream(_data));
+            }
         }
 
         private static void RemoveWhere(Func<string, bool> predicate)

@@ -11,6 +11,15 @@ namespace Sysazo.Core.Collections
     [Serializable]
     public class PersistableDictionary : Dictionary<string, object>
     {
+        public PersistableDictionary()
+        {
+        }
+
+        protected PersistableDictionary(System.Runtime.Serialization.SerializationInfo info, System.Runtime.Serialization.StreamingContext context)
+            : base(info, context)
+        {
+        }
+
         /// <summary>
         /// The value under key, or null if there is none (callers test <c>MetaData[key] != null</c>).
         /// </summary>

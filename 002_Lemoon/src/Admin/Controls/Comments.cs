@@ -143,6 +143,10 @@ namespace Sysazo.Lemoon.Admin.Controls
 		/// <param name="eventArgument">The id of the comment to remove</param>
 		public void RaisePostBackEvent(string eventArgument)
 		{
+			// Approve, reject or flag: "{status}-{id}"
+			if (eventArgument.Contains("-"))
+				ChangeStatus(eventArgument.Substring(eventArgument.IndexOf('-') + 1), (CommentStatus)Enum.Parse(typeof(CommentStatus), eventArgument.Remove(eventArgument.IndexOf('-'))));
+
 			// Remove
 			var commentId = 0;
 			if (int.TryParse(eventArgument, out commentId))

@@ -24,6 +24,7 @@
             <admin:MenuItem runat="server" Text="Translate" HRef="~/admin/content/translate.aspx?id={id}" />
             <admin:MenuItem runat="server" Text="Convert content type" HRef="~/admin/content/convert.aspx?id={id}" />
             <admin:MenuItem runat="server" Text="Revisions" HRef="~/admin/content/revisions.aspx?id={id}" />
+            <admin:MenuItem runat="server" Text="Permissions" HRef="~/admin/content/permissions.aspx?id={id}" />
         </admin:Menu>
     </div>
     <div id="status" runat="server" visible="false"></div>

@@ -13,7 +13,10 @@
             <div class="byline"><%= Byline(comment) %> (<%= comment.Status %>)</div>
             <% if (!String.IsNullOrEmpty(comment.Title)) { %><strong><%= HttpUtility.HtmlEncode(comment.Title) %></strong><% } %>
             <div class="body"><%= comment.Body %></div>
-            <a href="<%= ResolveUrl("~/admin/comment/edit.aspx?cid=" + comment.ID) %>">Edit</a>
+            <a href="<%= ResolveUrl("~/admin/comment/edit.aspx?id=" + comment.ContentID + "&cid=" + comment.ID) %>">Edit</a>
+            <a href="<%= Page.ClientScript.GetPostBackClientHyperlink(this, "Approved-" + comment.ID) %>">Approve</a>
+            <a href="<%= Page.ClientScript.GetPostBackClientHyperlink(this, "Rejected-" + comment.ID) %>">Reject</a>
+            <a href="<%= Page.ClientScript.GetPostBackClientHyperlink(this, "Flagged-" + comment.ID) %>">Flag</a>
             <a href="<%= Page.ClientScript.GetPostBackClientHyperlink(this, comment.ID.ToString()) %>" onclick="return window.confirm('Delete this comment?');">Delete</a>
         </li>
     <% } %>

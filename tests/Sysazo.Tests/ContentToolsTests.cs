@@ -10,25 +10,6 @@ using Xunit;
 namespace Sysazo.Tests
 {
     /// <summary>
-    /// One hosted site for a test class: installed, the administrator signed in.
-    /// </summary>
-    public sealed class SignedInSite : IDisposable
-    {
-        public readonly WebHost Web = new WebHost();
-
-        public SignedInSite()
-        {
-            Web.Install();
-            Web.SignIn();
-        }
-
-        public void Dispose()
-        {
-            Web.Dispose();
-        }
-    }
-
-    /// <summary>
     /// What a test sets up in the hosted site as its administrator (creating pages is the content pages' job):
     /// an instance method of this serializable class runs in the hosted domain through WebHost.Run.
     /// </summary>

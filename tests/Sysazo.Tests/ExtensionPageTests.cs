@@ -8,29 +8,17 @@ using Sysazo.Core.Daemons;
 using Sysazo.Core.Model;
 using Sysazo.Core.Services;
 using Sysazo.Lemoon.Modules.CoreModule;
+using Page = Sysazo.Lemoon.Modules.CoreModule.Page;
 using Sysazo.Lemoon.Modules.WorkflowModule;
 using Xunit;
 
 namespace Sysazo.Tests
 {
     /// <summary>
-    /// A hosted site, installed and signed in as the administrator, shared by the tests of one class.
+    /// What the extension tests find in a list and run in the hosted domain (a class without xunit's types).
     /// </summary>
-    public class SignedInSite : IDisposable
+    public static class ExtensionSetup
     {
-        public readonly WebHost Web = new WebHost();
-
-        public SignedInSite()
-        {
-            Web.Install();
-            Web.SignIn();
-        }
-
-        public void Dispose()
-        {
-            Web.Dispose();
-        }
-
         // The UniqueID of a row's button (e.g. "extra") in a list, the row found by a text in it (e.g. the ID).
         public static string RowButton(WebResult list, string row, string button)
         {
@@ -43,6 +31,22 @@ namespace Sysazo.Tests
         {
             SysazoContext.Current.User = ServiceLocator.Get<UserService>().GetByUsername("admin");
             SysazoContext.Current.Site = ServiceLocator.Get<SiteService>().GetDefault();
+        }
+
+        // Inserts a page under Home as the administrator: its slug, or the name of the exception that refused it.
+        public static string InsertPage()
+        {
+            AsAdministrator();
+            var page = new Page { Title = "News of the day", ParentID = SysazoContext.Current.Site.DefaultContentID, LanguageID = SysazoContext.Current.Site.LanguageID };
+            try
+            {
+                ServiceLocator.Get<ContentService>().Insert(page);
+            }
+            catch (Exception ex)
+            {
+                return ex.GetType().Name;
+            }
+            return ServiceLocator.Get<ContentService>().Get(page.ID).Slug;
         }
     }
 
@@ -78,9 +82,9 @@ namespace Sysazo.Tests
                 Assert.Contains("design.aspx?ctid=" + Event, list.Text);
                 Assert.Contains("public class Event : Content", web.Get("/admin/manage/content/edit.aspx?tab=code&ctid=" + Event).Text);
 
-                list = web.PostBack(list, SignedInSite.RowButton(list, Event, "extra"));
+                list = web.PostBack(list, ExtensionSetup.RowButton(list, Event, "extra"));
                 Assert.False(web.Run(() => ServiceLocator.Get<ContentTypeService>().Get(Event).IsEnabled));
-                web.PostBack(list, SignedInSite.RowButton(list, Event, "extra"));
+                web.PostBack(list, ExtensionSetup.RowButton(list, Event, "extra"));
                 Assert.True(web.Run(() => ServiceLocator.Get<ContentTypeService>().Get(Event).IsEnabled));
 
                 // Pages may have every type as children, then an Event is created under Home.
@@ -88,7 +92,7 @@ namespace Sysazo.Tests
                 web.PostBack(page, "save", "category", "1");
                 Assert.Equal("Hall", web.Run(() =>
                 {
-                    SignedInSite.AsAdministrator();
+                    ExtensionSetup.AsAdministrator();
                     var content = ServiceLocator.Get<Content>(Event);
                     content.Title = "Launch";
                     content.ParentID = SysazoContext.Current.Site.DefaultContentID;
@@ -101,7 +105,7 @@ namespace Sysazo.Tests
 
                 web.FollowRedirects = false;
                 list = web.Get("/admin/manage/content/default.aspx");
-                web.PostBack(list, SignedInSite.RowButton(list, Event, "delete"));
+                web.PostBack(list, ExtensionSetup.RowButton(list, Event, "delete"));
                 Assert.Null(web.Run(() => ServiceLocator.Get<ContentTypeService>().Get(Event)));
                 Assert.False(File.Exists(Path.Combine(web.Directory, "App_Code", "ContentTypes", Event + ".generated.cs")));
             }
@@ -113,6 +117,96 @@ namespace Sysazo.Tests
             var body = "setting_formtype=contenttype&setting_namespace=Sysazo.Lemoon.Generated.ContentType&" +
                 string.Join("&", Enumerable.Range(0, fields.Length / 2).Select(i => Uri.EscapeDataString(fields[2 * i]) + "=" + Uri.EscapeDataString(fields[2 * i + 1])));
             return web.Post("/admin/api/content/SaveContentType", "application/x-www-form-urlencoded", Encoding.UTF8.GetBytes(body)).Text;
+        }
+    }
+    public class ExtensionPageTests : IClassFixture<SignedInSite>
+    {
+        private const string Daemon = "/admin/manage/daemon/edit.aspx?eid=Sysazo.Core.Daemons.ActiveDirectoryDaemon";
+        private readonly WebHost _web;
+
+        public ExtensionPageTests(SignedInSite site)
+        {
+            _web = site.Web;
+        }
+
+        [Fact]
+        public void SetsADaemonsIntervalAndRunAsUserOnlyWithTheUsersPassword()
+        {
+            var edit = _web.Get(Daemon);
+            var save = Regex.Match(edit.Text, @"id=""daemonbuttons"".*?__doPostBack\(&#39;([^&]*)&#39;", RegexOptions.Singleline).Groups[1].Value;
+
+            Assert.Contains("Incorrect username and/or password.", _web.PostBack(edit, save, "Interval", "00:10", "RunAsUsername", "admin", "RunAsPassword", "wrong").Text);
+            Assert.Null(_web.Run(() => ServiceLocator.Get<DaemonService>().Get("Sysazo.Core.Daemons.ActiveDirectoryDaemon").RunAsUsername));
+
+            var list = _web.PostBack(edit, save, "Interval", "00:10", "RunAsUsername", "admin", "RunAsPassword", "secret1");
+            Assert.EndsWith("/admin/manage/daemon/default.aspx", list.Url);
+            Assert.Contains("00:10:00", list.Text);
+            Assert.Equal("admin", _web.Run(() => ServiceLocator.Get<DaemonService>().Get("Sysazo.Core.Daemons.ActiveDirectoryDaemon").RunAsUsername));
+        }
+
+        [Fact]
+        public void ResetsAndDeletesTheJobsOfADaemonsQueue()
+        {
+            var ids = _web.Run(() =>
+            {
+                var jobs = ServiceLocator.Get<JobService>();
+                var started = new Job { Handler = "Sysazo.Core.Daemons.ActiveDirectoryDaemon", Started = DateTime.UtcNow };
+                var pending = new Job { Handler = "Sysazo.Core.Daemons.ActiveDirectoryDaemon" };
+                jobs.Insert(started);
+                jobs.Insert(pending);
+                return new[] { started.ID, pending.ID };
+            });
+
+            _web.PostBack(_web.Get(Daemon), null, "__EVENTTARGET", "__Page", "__EVENTARGUMENT", "reset-" + ids[0]);
+            Assert.Equal(JobStatus.Pending, _web.Run(() => ServiceLocator.Get<JobService>().GetByHandler("Sysazo.Core.Daemons.ActiveDirectoryDaemon").First().Status));
+
+            _web.PostBack(_web.Get(Daemon), null, "__EVENTTARGET", "__Page", "__EVENTARGUMENT", "delete-" + ids[0]);
+            _web.PostBack(_web.Get(Daemon), null, "__EVENTTARGET", "__Page", "__EVENTARGUMENT", "delete-jobs", "jobitem", ids[1].ToString());
+            Assert.Equal(0, _web.Run(() => ServiceLocator.Get<JobService>().GetByHandler("Sysazo.Core.Daemons.ActiveDirectoryDaemon").Count));
+        }
+
+        [Fact]
+        public void ChangesTagCloudSizesAndDisablesTheSlugPlugin()
+        {
+            var edit = _web.Get("/admin/manage/plugin/edit.aspx?eid=Sysazo.Lemoon.Modules.CoreModule.TagCloudPlugin");
+            _web.PostBack(edit, "save", "MinSize", "9", "MaxSize", "30");
+            Assert.Equal(new int?[] { 9, 30 }, _web.Run(() =>
+            {
+                var plugin = ServiceLocator.Get<PluginService>().Get<TagCloudPlugin>();
+                return new[] { plugin.MinSize, plugin.MaxSize };
+            }));
+
+            // Without the slug plugin a new page gets no slug from its title, and a page needs one.
+            var list = _web.Get("/admin/manage/plugin/default.aspx");
+            list = _web.PostBack(list, ExtensionSetup.RowButton(list, "CoreModule.SlugPlugin", "extra"));
+            Assert.Equal("ValidationException", _web.Run<string>(ExtensionSetup.InsertPage));
+            _web.PostBack(list, ExtensionSetup.RowButton(list, "CoreModule.SlugPlugin", "extra"));
+            Assert.Equal("news-of-the-day", _web.Run<string>(ExtensionSetup.InsertPage));
+        }
+
+        [Fact]
+        public void CreatesAWorkflowForEditorsThatReviewsWhatOthersPublishUnderHome()
+        {
+            var plugins = _web.Get("/admin/manage/plugin/default.aspx");
+            _web.PostBack(plugins, ExtensionSetup.RowButton(plugins, "WorkflowPlugin", "extra"));
+
+            var workflows = _web.PostBack(_web.Get("/admin/manage/workflow/edit.aspx"), "save", "name", "Review", "ctl00$content$roles$f", "1");
+            Assert.Matches(@"Review</td>\s*<td>Editors", workflows.Text);
+
+            var ids = _web.Run(() => new[] { ServiceLocator.Get<PluginService>().Get<WorkflowPlugin>().GetAll().Single().ID, ServiceLocator.Get<SiteService>().GetDefault().DefaultContentID.Value });
+            var assign = _web.Get("/admin/content/workflow.aspx?id=" + ids[1]);
+            _web.PostBack(assign, "save", "workflow", ids[0].ToString());
+
+            // Under Home, what a user who is no reviewer publishes waits for review; the administrator's does not.
+            Assert.Equal(new[] { true, false }, _web.Run(() =>
+            {
+                ExtensionSetup.AsAdministrator();
+                var plugin = ServiceLocator.Get<PluginService>().Get<WorkflowPlugin>();
+                var page = new Page { Title = "Offer", ParentID = SysazoContext.Current.Site.DefaultContentID, LanguageID = SysazoContext.Current.Site.LanguageID };
+                var byAdministrator = plugin.IsInWorkflow(page);
+                SysazoContext.Current.User = UserService.GetAnonymous();
+                return new[] { plugin.IsInWorkflow(page), byAdministrator };
+            }));
         }
     }
 }

@@ -270,6 +270,25 @@ namespace Sysazo.Tests
     }
 
     /// <summary>
+    /// A hosted site, installed and signed in as the administrator, shared by the tests of one class.
+    /// </summary>
+    public sealed class SignedInSite : IDisposable
+    {
+        public readonly WebHost Web = new WebHost();
+
+        public SignedInSite()
+        {
+            Web.Install();
+            Web.SignIn();
+        }
+
+        public void Dispose()
+        {
+            Web.Dispose();
+        }
+    }
+
+    /// <summary>
     /// The object ApplicationHost creates in the hosted domain: it runs requests and code there.
     /// </summary>
     public class WebDomain : MarshalByRefObject

@@ -15,25 +15,6 @@ using Xunit;
 namespace Sysazo.Tests
 {
     /// <summary>
-    /// A hosted site, installed and signed in as the administrator, shared by the tests of one class.
-    /// </summary>
-    public sealed class SignedInSite : IDisposable
-    {
-        public readonly WebHost Web = new WebHost();
-
-        public SignedInSite()
-        {
-            Web.Install();
-            Web.SignIn();
-        }
-
-        public void Dispose()
-        {
-            Web.Dispose();
-        }
-    }
-
-    /// <summary>
     /// What the extension tests find in a list and run in the hosted domain (a class without xunit's types).
     /// </summary>
     public static class ExtensionSetup

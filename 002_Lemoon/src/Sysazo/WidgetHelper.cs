@@ -43,7 +43,7 @@ namespace Sysazo.Lemoon.Helpers
                 Dictionary<string, string> loc = new Dictionary<string, string>();
                 string file;
 
-                List<string> locFiles = PathHelper.GetFileNames(string.Format("{0}app_data\\widgets\\localization", SysazoContext.Current.ApplicationDirectory), true);
+                List<string> locFiles = PathHelper.GetFileNames(string.Format("{0}App_Data/Widgets/Localization", SysazoContext.Current.ApplicationDirectory), true);
                 foreach (string path in locFiles)
                 {
                     //Only look as XML files
@@ -89,12 +89,12 @@ namespace Sysazo.Lemoon.Helpers
         {
             List<Widget> all = new List<Widget>();
 
-            IList<string> fileNames = PathHelper.GetFileNames(string.Format("{0}app_data\\widgets", SysazoContext.Current.ApplicationDirectory), true);
+            IList<string> fileNames = PathHelper.GetFileNames(string.Format("{0}App_Data/Widgets", SysazoContext.Current.ApplicationDirectory), true);
             foreach (string path in fileNames)
             {
                 if (Path.GetExtension(path).EndsWith("xml"))
                 {
-                    all.Add(new Widget() { Name = (path.RightAfterLast(@"\")).LeftBeforeLast(".") });
+                    all.Add(new Widget() { Name = (path.RightAfterLast("/")).LeftBeforeLast(".") });
                 }
             }
 
@@ -395,7 +395,7 @@ namespace Sysazo.Lemoon.Helpers
                 }
                 else
                 {
-                    spec = XElement.Load(SysazoContext.Current.ApplicationDirectory + "App_Data\\Widgets\\" + widget.Name + ".xml");
+                    spec = XElement.Load(SysazoContext.Current.ApplicationDirectory + "App_Data/Widgets/" + widget.Name + ".xml");
                 }
             }
             catch (Exception ex)

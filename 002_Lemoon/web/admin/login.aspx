@@ -1,4 +1,5 @@
 <%@ Page Language="C#" MasterPageFile="~/admin/master/simple.master" Inherits="Sysazo.Lemoon.Admin.Login" Title="sign in | lemoon®" %>
+<%@ Register TagPrefix="admin" TagName="Langs" Src="~/admin/controls/langs.ascx" %>
 <asp:Content ContentPlaceHolderID="content" runat="server">
     <admin:Fieldset ID="fieldset" runat="server" Title="Sign in">
         <lemoon:TextField ID="username" runat="server" Label="Username" Required="true" />
@@ -9,4 +10,5 @@
         <admin:Button ID="login" runat="server" Text="Sign in" OnClick="login_Click" Default="true" />
         <admin:Anchor ID="lost" runat="server" Text="Forgot your password?" HRef="~/admin/popups/passwordreset.aspx" />
     </div>
+    <div class="langs"><admin:Langs ID="langs" runat="server" /></div>
 </asp:Content>

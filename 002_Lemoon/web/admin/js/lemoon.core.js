@@ -33,6 +33,8 @@ function deleteContent(id, returnUrl) {
     }, 'json');
 }
 
+Lemoon.DeleteContent = deleteContent;
+
 // Asks before leaving a page with unsaved changes (text from hidden field ConfirmLeavePagePhrase).
 var LemoonForm = {
     needConfirm: false,
@@ -45,5 +47,37 @@ window.onbeforeunload = function () {
     if (LemoonForm.needConfirm && !LemoonForm.cancelConfirm) {
         var field = document.getElementById('ConfirmLeavePagePhrase');
         return field ? field.value : '';
+    }
+};
+
+// Cut, copy and paste of content (or files, on the file pages) through the admin API's clipboard in the session.
+var LemoonClipboard = {
+    area: function () { return window.location.pathname.toLowerCase().indexOf('/admin/file/') >= 0 ? 'file' : 'site'; },
+
+    set: function (id, isCopy) {
+        $.post(Lemoon.RootUrl() + 'admin/api/content/setclipboard', { languageID: LemoonProperties.LanguageID, contentID: id, area: LemoonClipboard.area(), isCopy: isCopy }, function (result) {
+            Lemoon.ShowMessage(result.Message, result.Status === 'ok' ? 'info' : 'alert', 5000);
+        }, 'json');
+    },
+
+    cut: function (id) { LemoonClipboard.set(id, false); },
+
+    copy: function (id) { LemoonClipboard.set(id, true); },
+
+    // Pastes under id (0: the site's root); a copy of an item with children asks whether to copy them too.
+    paste: function (id) {
+        $.post(Lemoon.RootUrl() + 'admin/api/content/getclipboardstatus', {}, function (item) {
+            if (!item || !window.confirm(item.IsCopy ? LemoonResources.ConfirmCopyPage : LemoonResources.ConfirmMovePage)) {
+                return;
+            }
+            var recursive = item.IsCopy && item.HasChildren && window.confirm(LemoonResources.ConfirmCopySubpages);
+            $.post(Lemoon.RootUrl() + 'admin/api/content/processclipboard', { languageID: LemoonProperties.LanguageID, contentID: id, recursive: recursive }, function (result) {
+                if (result.Status === 'ok') {
+                    window.location.href = result.Message;
+                } else {
+                    Lemoon.ShowMessage(result.Message || 'Error', 'alert', 0);
+                }
+            }, 'json');
+        }, 'json');
     }
 };

@@ -73,6 +73,13 @@ namespace Sysazo.Lemoon.Web.UI.WebControls
 
             // the validators join Page.Validators here, also when nothing of the field is posted back
             EnsureChildControls();
+
+            // a validation error set by code (ValidationError) holds for its own postback only
+            foreach (Control control in Controls)
+            {
+                if (control is CustomValidator)
+                    control.EnableViewState = false;
+            }
         }
 
         /// <summary>

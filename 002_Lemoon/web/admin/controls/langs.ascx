@@ -1,0 +1,1 @@
+<%@ Control Language="C#" Inherits="Sysazo.Lemoon.Admin.Controls.Langs" %>

@@ -11,7 +11,11 @@ namespace Sysazo.Tests
         [Fact]
         public void InstallsThroughTheInstallPageAndSignsInThroughTheLoginPage()
         {
-            var login = _web.Install();
+            // A refused postback's error does not outlive it: the corrected form installs.
+            var page = _web.Get("/admin/install/default.aspx");
+            page = _web.PostBack(page, "setupButton", "sitename", "My site", "username", "admin", "password", "secret1", "repeatpassword", "other12");
+            Assert.Contains("Please correct the errors and try again.", page.Text);
+            var login = _web.PostBack(page, "setupButton", "password", "secret1", "repeatpassword", "secret1");
             Assert.Equal("/admin/login.aspx?uid=admin", login.Url);
             Assert.Equal(200, login.Status);
             Assert.Equal("My site", _web.Run(() => ServiceLocator.Get<SiteService>().GetDefault().Title));
@@ -22,7 +26,7 @@ namespace Sysazo.Tests
             Assert.True(_web.Cookies.ContainsKey("Lemoon.Auth"));
 
             // Signed in and licensed: the admin sends to neither the login page nor the licence page.
-            Assert.Null(_web.Get("/admin/default.aspx").Header("Location"));
+            Assert.Equal(200, _web.Get("/admin/default.aspx").Status);
         }
 
         public void Dispose()

@@ -92,7 +92,7 @@ namespace Sysazo.Tests
         {
             var buttons = new Dictionary<string, string>();
             var form = Fields(page.Text, buttons);
-            var names = form.Keys.Concat(buttons.Keys).Concat(Regex.Matches(page.Text, @"__doPostBack\((?:'|&#39;)([^'&]+)").Cast<Match>().Select(x => x.Groups[1].Value)).ToList();
+            var names = Regex.Matches(page.Text, @"\bname=""([^""]+)""").Cast<Match>().Select(x => WebUtility.HtmlDecode(x.Groups[1].Value)).Concat(Regex.Matches(page.Text, @"__doPostBack\((?:'|&#39;)([^'&]+)").Cast<Match>().Select(x => x.Groups[1].Value)).ToList();
             for (var i = 0; i < fields.Length; i += 2)
             {
                 form[Name(names, fields[i])] = fields[i + 1];

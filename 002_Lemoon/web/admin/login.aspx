@@ -8,7 +8,7 @@
     </admin:Fieldset>
     <div class="buttons">
         <admin:Button ID="login" runat="server" Text="Sign in" OnClick="login_Click" Default="true" />
-        <admin:Anchor ID="lost" runat="server" Text="Forgot your password?" HRef="~/admin/popups/passwordreset.aspx" />
+        <admin:Anchor ID="lost" runat="server" Text="Forgot your password?" HRef="~/admin/message/passwordreset.aspx" />
     </div>
     <div class="langs"><admin:Langs ID="langs" runat="server" /></div>
 </asp:Content>

@@ -1,0 +1,212 @@
+using System;
+using System.Linq;
+using System.Net;
+using System.Text;
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace Sysazo.Tests
+{
+    /// <summary>
+    /// The content jobs of the site tree, through the admin pages as the administrator uses them (Home is item 1 of
+    /// the site language 1).
+    /// </summary>
+    public class ContentPageTests : IClassFixture<SignedInSite>
+    {
+        private const string LinkType = "Sysazo.Lemoon.Modules.CoreModule.Link";
+        private const string PageType = "Sysazo.Lemoon.Modules.CoreModule.Page";
+        private const string FeedType = "Sysazo.Lemoon.Modules.CoreModule.Feed";
+        private const string Title = "ctl00$content$title$f";
+
+        private readonly WebHost _web;
+
+        public ContentPageTests(SignedInSite site)
+        {
+            _web = site.Web;
+        }
+
+        [Fact]
+        public void BrowsesTheSiteTreeAndViewsContent()
+        {
+            var site = _web.Get("/admin/site/default.aspx");
+            Assert.Contains("data-id=\"1\"><span class=\"icon-12 content\"></span><span class=\"title\">Home</span>", site.Text);
+            var child = Id(Create(LinkType, "id=1", "Tree child", "ExternalLink", "http://example.com/"));
+
+            var home = _web.Get("/admin/content/default.aspx?id=1");
+            Assert.Contains("<h1>Home</h1>", home.Text);
+            Assert.Contains("/admin/content/edit.aspx?action=add&ctid=" + PageType + "&id=1", home.Text);
+
+            // the tree opens an item through the admin API, its context menu comes from there too
+            var tree = Api("/admin/api/content/GetTreeWithLanguage?languageid=1&id=1&rootPath=%7bid%7d&fileArchive=false&rootPathForSite=");
+            Assert.Contains("{\"Title\":\"Tree child\",\"ID\":" + child, tree.Text);
+            var menu = Api("/admin/api/content/GetMenu?id=" + child + "&languageID=1&isSite=false&menuType=content");
+            Assert.Contains("\"HRef\":\"/admin/content/edit.aspx?id=" + child + "\"", menu.Text);
+        }
+
+        [Fact]
+        public void CreatesContentOfTheOfferedTypesAndRefusesAnEmptyTitle()
+        {
+            var refused = Create(LinkType, "id=1", "");
+            Assert.Contains("/admin/content/edit.aspx?action=add", refused.Url);
+            Assert.Contains("Title is required.", refused.Text);
+
+            var link = Create(LinkType, "id=1", "Partner", "ExternalLink", "http://partner.example/");
+            Assert.Contains("<h1>Partner</h1>", link.Text);
+            Assert.Contains("http://partner.example/", link.Text);
+
+            var feed = Create(FeedType, "lid=1", "Everything");
+            Assert.Contains("<h1>Everything</h1>", feed.Text);
+            Assert.Contains(">Everything</span></a>", _web.Get("/admin/site/default.aspx").Text);
+        }
+
+        [Fact]
+        public void EditsWithDraftPreviewPublishAndDiscard()
+        {
+            var id = Id(Create(LinkType, "id=1", "Editable", "ExternalLink", "http://one.example/"));
+            var edit = "/admin/content/edit.aspx?id=" + id;
+
+            var draft = _web.PostBack(_web.Get(edit), "savedraft", Title, "Editable draft", "ExternalLink", "http://two.example/");
+            Assert.Contains("Discard draft", draft.Text);
+            Assert.Contains("<h1>Editable</h1>", View(id).Text);
+
+            // the preview shows the draft on the public address, until the admin is visited again
+            var preview = _web.PostBack(_web.Get(edit), "preview", Title, "Editable draft");
+            Assert.Contains("window.open('/$1/editable')", preview.Text);
+            Assert.Equal("http://two.example/", Location("/$1/editable"));
+            _web.Get("/admin/default.aspx");
+            Assert.Equal("http://one.example/", Location("/editable"));
+
+            var published = _web.PostBack(_web.Get(edit), "publish", Title, "Editable v2");
+            Assert.Contains("<h1>Editable v2</h1>", published.Text);
+            Assert.Equal("http://two.example/", Location("/editable"));
+
+            _web.PostBack(_web.Get(edit), "savedraft", Title, "Editable v3");
+            var discarded = _web.PostBack(_web.Get(edit), "discard");
+            Assert.Contains("<h1>Editable v2</h1>", discarded.Text);
+            Assert.Contains("value=\"Editable v2\"", _web.Get(edit).Text);
+        }
+
+        [Fact]
+        public void SetsPropertiesHidesWithVisibilityAndConvertsToAnotherAllowedType()
+        {
+            var id = Id(Create(LinkType, "id=1", "Props", "ExternalLink", "http://props.example/"));
+            var properties = "/admin/content/properties.aspx?id=" + id;
+            _web.PostBack(_web.Get(properties), "save", "slug", "props-moved", "metakeywords", "k1", "mkeymetadata", "color", "mvalmetadata", "blue",
+                "alias", "old-props", "ctl00$content$feed$title$f", "Props feed");
+            var saved = _web.Get(properties).Text;
+            foreach (var value in new[] { "props-moved", "k1", "color", "blue", "old-props", "Props feed" })
+            {
+                Assert.Contains("value=\"" + value + "\"", saved);
+            }
+            Assert.Equal("http://props.example/", Location("/props-moved", true));
+
+            var hidden = Submit(_web.Get("/admin/content/visibility.aspx?id=" + id), "save", "action", "False");
+            Assert.Contains("This page is not published.", hidden.Text);
+            Assert.Null(Location("/props-moved", true));
+
+            var converted = _web.PostBack(_web.Get("/admin/content/convert.aspx?id=" + id), "save", "destination", PageType);
+            Assert.Contains("<label>Body</label>", converted.Text);
+            Assert.DoesNotContain("External link", converted.Text);
+        }
+
+        [Fact]
+        public void SortsChildrenByHand()
+        {
+            var parent = Id(Create(LinkType, "id=1", "Sorted"));
+            var children = new[] { "A", "B", "C" }.Select(x => Id(Create(LinkType, "id=" + parent, x))).ToArray();
+            var sort = _web.Get("/admin/content/sort.aspx?id=" + parent);
+            Assert.Equal(children, Order(sort));
+
+            var form = Regex.Matches(sort.Text, "name=\"(__VIEWSTATE|__EVENTVALIDATION)\" id=\"[^\"]*\" value=\"([^\"]*)\"").Cast<Match>()
+                .Select(x => x.Groups[1].Value + "=" + Uri.EscapeDataString(WebUtility.HtmlDecode(x.Groups[2].Value)))
+                .Concat(new[] { "__EVENTTARGET=ctl00%24content%24save", "ctl00%24content%24sortcolumn%24f=Weight", "ctl00%24content%24sortdirection%24f=ASC" })
+                .Concat(children.Reverse().Select(x => "content=" + x));
+            _web.Post(sort.Url, "application/x-www-form-urlencoded", Encoding.UTF8.GetBytes(string.Join("&", form)));
+
+            Assert.Equal(children.Reverse(), Order(_web.Get("/admin/content/sort.aspx?id=" + parent)));
+        }
+
+        [Fact]
+        public void RestrictsAllowedChildrenAndRefusesOtherTypes()
+        {
+            var parent = Id(Create(LinkType, "id=1", "Restricted"));
+            _web.PostBack(_web.Get("/admin/content/allowedchildren.aspx?id=" + parent), "save", "category", "3", "allowedChildren", PageType);
+
+            var view = View(parent).Text;
+            Assert.Contains("ctid=" + PageType + "&id=" + parent, view);
+            Assert.DoesNotContain("ctid=" + LinkType + "&id=" + parent, view);
+
+            var refused = Create(LinkType, "id=" + parent, "Refused");
+            Assert.Equal(500, refused.Status);
+            Assert.Contains("Link is not allowed as a sub-page of Restricted.", refused.Text);
+        }
+
+        [Fact]
+        public void TranslatesContentIntoTheSiteSecondLanguage()
+        {
+            _web.PostBack(_web.Get("/admin/manage/site/edit.aspx?siteid=1&action=addlanguage"), "save", "languages", "sv", "sitename", "Min sajt", "name", "Min sajt");
+            var id = Id(Create(LinkType, "id=1", "Translated", "ExternalLink", "http://en.example/"));
+
+            var translate = _web.Get("/admin/content/translate.aspx?id=" + id);
+            var add = WebUtility.HtmlDecode(Regex.Match(translate.Text, "href=\"([^\"]*action=translate[^\"]*)\"").Groups[1].Value);
+            Assert.Contains("&originallanguage=1", add);
+            var form = _web.Get(add);
+            Assert.Contains("value=\"Translated\"", form.Text);
+
+            _web.PostBack(form, "publish", Title, "Oversatt", "ExternalLink", "http://sv.example/");
+            Assert.Contains(">Oversatt</span>", _web.Get("/admin/content/translate.aspx?id=" + id).Text);
+        }
+
+        private WebResult Create(string type, string where, string title, params string[] fields)
+        {
+            var form = _web.Get("/admin/content/edit.aspx?action=add&ctid=" + type + "&" + where);
+            return _web.PostBack(form, "publish", new[] { Title, title }.Concat(fields).ToArray());
+        }
+
+        // Posts back; a redirect to a folder's address goes to the folder's default page, as the web server serves it.
+        private WebResult Submit(WebResult page, string target, params string[] fields)
+        {
+            _web.FollowRedirects = false;
+            var result = _web.PostBack(page, target, fields);
+            _web.FollowRedirects = true;
+            var location = new Uri(new Uri("http://localhost/"), result.Header("Location")).PathAndQuery;
+            return _web.Get(Regex.Replace(location, @"/(\?|$)", "/default.aspx$1"));
+        }
+
+        private WebResult View(int id)
+        {
+            return _web.Get("/admin/content/default.aspx?id=" + id);
+        }
+
+        private WebResult Api(string url)
+        {
+            return _web.Post(url, "application/x-www-form-urlencoded", new byte[0]);
+        }
+
+        // Where the public address sends (a link redirects to its address), null when it is not found; signed in,
+        // or as a visitor.
+        private string Location(string url, bool visitor = false)
+        {
+            var cookies = _web.Cookies.ToList();
+            if (visitor)
+            {
+                _web.Cookies.Clear();
+            }
+            _web.FollowRedirects = false;
+            var result = _web.Get(url);
+            _web.FollowRedirects = true;
+            cookies.ForEach(x => _web.Cookies[x.Key] = x.Value);
+            return result.Status == 404 ? null : result.Header("Location");
+        }
+
+        private static int Id(WebResult view)
+        {
+            return int.Parse(Regex.Match(view.Url, @"/admin/content/default\.aspx\?id=(\d+)").Groups[1].Value);
+        }
+
+        private static int[] Order(WebResult sort)
+        {
+            return Regex.Matches(sort.Text, "name=\"content\" value=\"(\\d+)\"").Cast<Match>().Select(x => int.Parse(x.Groups[1].Value)).ToArray();
+        }
+    }
+}

@@ -189,7 +189,11 @@ namespace Sysazo.Lemoon.Web.UI.WebControls
             
             this._label.RenderControl(writer);
             
+            // Mono indents the line that opens a text area's text, and the indentation would post back with the text
+            var indent = writer.Indent;
+            writer.Indent = 0;
             this._field.RenderControl(writer);
+            writer.Indent = indent;
 
             if (!this.IsValid || !string.IsNullOrEmpty(this.Description))
             {

@@ -201,13 +201,13 @@ namespace Sysazo.Tests
         }
 
         // A given name: a full field name, or a short ID matching <UniqueID>$f or <UniqueID>.
-        private static string Name(List<string> names, string id)
+        internal static string Name(List<string> names, string id)
         {
             return names.FirstOrDefault(x => x == id) ?? names.FirstOrDefault(x => x.EndsWith("$" + id + "$f")) ?? names.FirstOrDefault(x => x.EndsWith("$" + id)) ?? id;
         }
 
         // The fields a browser posts: inputs (checked boxes only), selected options, textareas; buttons apart.
-        private static Dictionary<string, string> Fields(string html, Dictionary<string, string> buttons)
+        internal static Dictionary<string, string> Fields(string html, Dictionary<string, string> buttons)
         {
             var fields = new Dictionary<string, string>();
             foreach (Match match in Regex.Matches(html, @"<(input|select|textarea)\b([^>]*)>(?:(.*?)</\1>)?", RegexOptions.IgnoreCase | RegexOptions.Singleline))

@@ -12,35 +12,16 @@ using Xunit;
 namespace Sysazo.Tests
 {
     /// <summary>
-    /// One installed site for the file tests, the administrator signed in.
-    /// </summary>
-    public class FileArchiveSite : IDisposable
-    {
-        public readonly WebHost Web = new WebHost();
-
-        public FileArchiveSite()
-        {
-            Web.Install();
-            Web.SignIn();
-        }
-
-        public void Dispose()
-        {
-            Web.Dispose();
-        }
-    }
-
-    /// <summary>
     /// The file archive jobs through the admin pages, the upload API and the file routes (Images, item 2, is the folder
     /// the install makes in the site language 1); each test works in a folder of its own.
     /// </summary>
-    public class FilePageTests : IClassFixture<FileArchiveSite>
+    public class FilePageTests : IClassFixture<SignedInSite>
     {
         private const int Images = 2;
 
         private readonly WebHost _web;
 
-        public FilePageTests(FileArchiveSite site)
+        public FilePageTests(SignedInSite site)
         {
             _web = site.Web;
         }

@@ -11,6 +11,7 @@
         <a id="p" runat="server">Published</a>
         <a id="u" runat="server">Unpublished</a>
     </div>
+    <admin:ContextMenu ID="contextmenu" runat="server" Type="file" />
 </asp:Content>
 <asp:Content ContentPlaceHolderID="content" runat="server">
     <div class="bulk">

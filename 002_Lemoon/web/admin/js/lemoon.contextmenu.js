@@ -38,3 +38,12 @@ var LemoonContextMenu = {
         menu.css({ position: 'absolute', left: x, top: y }).show();
     }
 };
+
+// File lists: a right click on a file asks file/GetMenuFile for its menu (edit, delete, move, permissions, revisions).
+$(document).on('contextmenu', '.files [data-id]', function (e) {
+    var languageID = typeof LemoonProperties !== 'undefined' ? LemoonProperties.LanguageID : 0;
+    $.post(Lemoon.RootUrl() + 'admin/api/file/GetMenuFile?' + $.param({ id: $(this).attr('data-id'), languageID: languageID }), {}, function (items) {
+        LemoonContextMenu.show(items, e.pageX, e.pageY);
+    }, 'json');
+    return false;
+});

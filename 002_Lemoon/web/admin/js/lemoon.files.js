@@ -7,7 +7,7 @@ var LemoonFiles = {
 
     update: function () {
         var ids = LemoonFiles.selected();
-        var move = $('.bulk a.move'), trash = $('.bulk a.delete');
+        var move = $('.bulk a:has(.move)'), trash = $('.bulk a:has(.delete)');
         if (ids) {
             move.removeAttr('disabled').attr('href', $('#moveurl').val() + '&bulk=' + ids);
             trash.removeAttr('disabled');

@@ -165,7 +165,7 @@ namespace Sysazo.Lemoon.Services
                 string sitemapLink = string.Empty;
 
                 if (!string.IsNullOrEmpty(rootPathForSite))
-                    sitemapLink = rootPathForSite.NamedFormat(new { id = rootSite.LanguageID });
+                    sitemapLink = rootPathForSite.NamedFormat(new { id = rootSite.LanguageID, languageid = rootSite.LanguageID });
                 else
                 { 
                     sitemapLink = Helpers.PathHelper.ResolveUrl("~/admin/site/default.aspx?lid={id}");

@@ -61,7 +61,7 @@ namespace Sysazo.Lemoon.Web.UI.Admin.WebControls
             var gzipInitScript = HttpContext.Current.Cache[key] as string;
             if (gzipInitScript == null)
             {
-                var path = HttpContext.Current.Server.MapPath("~/app_data/settings/" + key);
+                var path = HttpContext.Current.Server.MapPath("~/App_Data/Settings/" + key);
                 gzipInitScript = File.ReadAllText(path);
                 HttpContext.Current.Cache.Insert(key, gzipInitScript, new CacheDependency(path), DateTime.MaxValue, TimeSpan.Zero);
             }
@@ -79,7 +79,7 @@ namespace Sysazo.Lemoon.Web.UI.Admin.WebControls
             var initScript = HttpContext.Current.Cache[key] as string;
             if (initScript == null)
             {
-                var path = HttpContext.Current.Server.MapPath("~/app_data/settings/" + key);
+                var path = HttpContext.Current.Server.MapPath("~/App_Data/Settings/" + key);
                 initScript = File.ReadAllText(path);
                 HttpContext.Current.Cache.Insert(key, initScript, new CacheDependency(path), DateTime.MaxValue, TimeSpan.Zero);
             }

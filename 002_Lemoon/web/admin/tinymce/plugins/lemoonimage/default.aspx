@@ -9,8 +9,8 @@
         $(function () {
             var box = $('#cropbox');
             var size = function () {
-                $('#width').val(Math.round(box.outerWidth() * LemoonCrop.Ratio));
-                $('#height').val(Math.round(box.outerHeight() * LemoonCrop.Ratio));
+                $('#width').val(Math.round(box.width() * LemoonCrop.Ratio));
+                $('#height').val(Math.round(box.height() * LemoonCrop.Ratio));
             };
             box.css({ left: LemoonCrop.X / (LemoonCrop.Ratio || 1), top: LemoonCrop.Y / (LemoonCrop.Ratio || 1) });
             box.draggable({ containment: 'parent' }).resizable({ containment: 'parent', stop: size });
@@ -23,7 +23,7 @@
             var src = value('src');
             if ($('#crop').is(':checked')) {
                 var box = $('#cropbox'), r = LemoonCrop.Ratio, p = box.position();
-                src = $('#thumblink').val().replace('XxY-0x0', Math.round(p.left * r) + 'x' + Math.round(p.top * r) + '-' + Math.round(box.outerWidth() * r) + 'x' + Math.round(box.outerHeight() * r));
+                src = $('#thumblink').val().replace('XxY-0x0', Math.round(p.left * r) + 'x' + Math.round(p.top * r) + '-' + Math.round(box.width() * r) + 'x' + Math.round(box.height() * r));
             }
             var css = $.trim((value('class') || '') + ' ' + value('align'));
             parent.tinymce.activeEditor.windowManager.getParams().insert({ src: src, alt: value('alt') || '', 'class': css, width: value('width'), height: value('height') });

@@ -40,6 +40,9 @@
     <div class="picker-tree"><admin:TreeView ID="tree" runat="server" /></div>
     <% } %>
     <div class="picker-list">
+        <% if (Tab == "site" && SelectedContent != null) { %>
+        <p><a class="button" href="default.aspx?<%: ToQueryString(Params.Where(x => x.Key != "tab" && x.Key != "href"), "tab", "props", "href", GetLink(SelectedContent)) %>"><span><%: Resources.LinkToPage %></span></a> <%: ContentHelper.MenuTitle(SelectedContent) %></p>
+        <% } %>
         <ul class="items <%: View %>">
             <% if (Tab == "files") { foreach (var item in Files) { %>
             <li><a href="default.aspx?<%: ToQueryString(Params.Where(x => x.Key != "tab" && x.Key != "href"), "tab", "props", "href", GetLink(item)) %>"><% if (View != "details") { %><img src="<%: GetThumb(item, 100) %>" alt="" /><% } %><span class="title"><%: ContentHelper.MenuTitle(item) %></span></a></li>

@@ -13,11 +13,11 @@ namespace Sysazo.Tests
     /// <summary>
     /// The HTML editor on the edit page, its link and image pages, and the picker popups, on one hosted site.
     /// </summary>
-    public class EditorPageTests : IClassFixture<SignedInWebHost>
+    public class EditorPageTests : IClassFixture<SignedInSite>
     {
         private readonly WebHost _web;
 
-        public EditorPageTests(SignedInWebHost host)
+        public EditorPageTests(SignedInSite host)
         {
             _web = host.Web;
         }

@@ -51,7 +51,8 @@ namespace Sysazo.Tests
             Upload(folder, "upload.png", Png(40, 20));
             Upload(folder, "upload.txt", Encoding.UTF8.GetBytes("text"));
             Upload(folder, "upload.zip", Zip("docs/readme.txt", "pic.png"), true);
-            Assert.Equal("1", Upload(folder, null, null));
+            Assert.Equal("1", Upload(folder, null, null).Text);
+            Assert.Equal(500, Upload(1, "onpage.txt", Encoding.UTF8.GetBytes("a page takes no files")).Status);
 
             var files = Details(folder);
             Assert.Equal(3, Regex.Matches(files, "name=\"fileitem\"").Count);
@@ -120,6 +121,21 @@ namespace Sysazo.Tests
         }
 
         [Fact]
+        public void RefusesToMoveAFolderOntoItselfOrBelowItself()
+        {
+            var moved = CreateFolder("Moved", Images);
+            var below = CreateFolder("Below", moved);
+
+            var same = _web.PostBack(_web.Get("/admin/file/move.aspx?action=folder&id=" + moved), "save", "tree$h", moved + "/1");
+            Assert.Contains("The source and the destination are the same.", same.Text);
+            var descendant = _web.PostBack(_web.Get("/admin/file/move.aspx?action=folder&id=" + moved), "save", "tree$h", below + "/1");
+            Assert.Contains("A page can not be moved below itself or one of its sub-pages.", descendant.Text);
+
+            Assert.Contains("class=\"selected\" data-id=\"" + moved + "\"", _web.Get("/admin/file/default.aspx?tab=tree&id=" + moved).Text);
+            Assert.Contains("data-id=\"" + moved + "\"><span class=\"icon-12 folder\"></span><span class=\"title\">Moved</span></a><ul>", _web.Get("/admin/file/default.aspx?tab=tree&id=" + Images).Text);
+        }
+
+        [Fact]
         public void ServesFilesAndThumbnailsAndAnswersAKnownETagWith304()
         {
             var folder = CreateFolder("Served", Images);
@@ -151,10 +167,10 @@ namespace Sysazo.Tests
         }
 
         // Posts a file to the upload API as the uploader does; its answer.
-        private string Upload(int parent, string name, byte[] data, bool unpack = false)
+        private WebResult Upload(int parent, string name, byte[] data, bool unpack = false)
         {
             var fields = new[] { "description", "", "checked", unpack ? "1" : "0" };
-            return Multipart("/admin/api/file/upload?languageID=1&parentID=" + parent, fields.ToList(), "file", name, data).Text;
+            return Multipart("/admin/api/file/upload?languageID=1&parentID=" + parent, fields.ToList(), "file", name, data);
         }
 
         private string Details(int folder)

@@ -22,5 +22,6 @@
     <div class="buttons">
         <admin:HtmlButton ID="save" runat="server" Text="<%$ LemoonResources:Upload %>" OnClientClick="return LemoonUpload.start();" />
         <admin:Anchor ID="cancel" runat="server" Text="<%$ LemoonResources:Cancel %>" />
+        <% if (!string.IsNullOrEmpty(Request.QueryString["id"] ?? Request.QueryString["lid"])) { %><a class="link" href="<%= ResolveUrl("~/admin/file/fileuploadlocal.aspx?" + Request.QueryString) %>"><%= Sysazo.Lemoon.Properties.Resources.UploadLocalFile %></a><% } %>
     </div>
 </asp:Content>

@@ -46,9 +46,13 @@ namespace Sysazo.Tests
             var folder = CreateFolder("Uploads", Images);
             var page = _web.Get("/admin/file/upload.aspx?id=" + folder);
             Assert.Contains("/admin/api/file/upload?languageID=1&parentID=" + folder, page.Text);
-            Assert.Contains("value=\"" + _web.Cookies["Lemoon.Auth"] + "\"", page.Text);
+            var token = _web.Cookies["Lemoon.Auth"];
+            Assert.Contains("value=\"" + token + "\"", page.Text);
 
-            Upload(folder, "upload.png", Png(40, 20));
+            // the uploader's sign-in token alone authenticates it
+            _web.Cookies.Remove("Lemoon.Auth");
+            Multipart("/admin/api/file/upload?languageID=1&parentID=" + folder, new List<string> { "AuthenticationToken", token }, "file", "upload.png", Png(40, 20));
+            _web.Cookies["Lemoon.Auth"] = token;
             Upload(folder, "upload.txt", Encoding.UTF8.GetBytes("text"));
             Upload(folder, "upload.zip", Zip("docs/readme.txt", "pic.png"), true);
             Assert.Equal("1", Upload(folder, null, null).Text);

@@ -186,7 +186,7 @@ namespace Sysazo.Lemoon.Web
                         var ticket = FormsAuthentication.Decrypt(authenticationToken);
                         if (ticket != null && !ticket.Expired)
                         {
-                            var formsIdentity = new FormsIdentity(ticket);
+                            IIdentity formsIdentity = new FormsIdentity(ticket);
                             var userService = ServiceLocator.Get<UserService>();
                             var user = userService.GetByUsername(formsIdentity.Name, Membership.Provider.Name);
                             if (user != null && !user.IsDeleted && !user.IsLockedOut && user.IsApproved)

@@ -1,9 +1,11 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Text;
 using System.Text.RegularExpressions;
 using Sysazo.Core;
+using Sysazo.Core.Model;
 using Sysazo.Core.Services;
 using Sysazo.Lemoon.Modules.CoreModule;
 using Xunit;
@@ -114,6 +116,71 @@ namespace Sysazo.Tests
             write("\r\n--b--\r\n");
             var action = WebUtility.HtmlDecode(Regex.Match(page.Text, "<form [^>]*action=\"([^\"]*)\"").Groups[1].Value);
             return _web.Post(url.Substring(0, url.LastIndexOf('/') + 1) + action, "multipart/form-data; boundary=b", body.ToArray());
+        }
+    }
+
+    /// <summary>
+    /// A content type with role, users and pages fields (compiled from App_Code at the site's start): what the pickers
+    /// put in its fields is stored with the item.
+    /// </summary>
+    public class PickerFieldTests
+    {
+        private const string Team = "Sysazo.Lemoon.Generated.ContentType.Team";
+
+        private const string Source = @"using System;
+using System.Collections.Generic;
+using System.ComponentModel.DataAnnotations;
+using Sysazo.Core.Model;
+
+namespace Sysazo.Lemoon.Generated.ContentType {
+    [Serializable]
+    [Render(Name = ""Team"")]
+    [DefaultValues(""IsEnabled"", true, ""IsSearchable"", true, ""DisplayInMenu"", DisplayInMenu.Always)]
+    public class Team : Content {
+        [Persisted, Render(Name = ""Owner"")]
+        public RoleRef Owner { get; set; }
+        [Persisted, Render(Name = ""Members"")]
+        public List<UserRef> Members { get; set; }
+        [Persisted, Render(Name = ""Related""), DataType(""Pages"")]
+        public List<ContentRef> Related { get; set; }
+    }
+}
+";
+
+        [Fact]
+        public void TheRoleUsersAndPagesPickedInTheFieldsOfATypeAreStored()
+        {
+            using (var web = new WebHost())
+            {
+                Directory.CreateDirectory(Path.Combine(web.Directory, "App_Code", "ContentTypes"));
+                File.WriteAllText(Path.Combine(web.Directory, "App_Code", "ContentTypes", Team + ".generated.cs"), Source);
+                web.Install();
+                web.SignIn();
+                web.PostBack(web.Get("/admin/manage/content/edit.aspx?ctid=Sysazo.Lemoon.Modules.CoreModule.Page"), "save", "category", "1");
+                web.PostBack(web.Get("/admin/manage/user/edit.aspx"), "save", "name", "Bob", "username", "bob", "email", "bob@example.com", "password", "secret2", "repeatpassword", "secret2");
+
+                var form = web.Get("/admin/content/edit.aspx?action=add&ctid=" + Team + "&id=1");
+                Assert.Contains("class=\"field picker role system\"", form.Text);
+                Assert.Contains("class=\"field picker multi user\"", form.Text);
+                Assert.Contains("src=\"/admin/js/lemoon.picker.js\"", form.Text);
+                // the form as the pickers leave it: a role in the role field, two users and a page listed and selected
+                var names = Regex.Matches(form.Text, "name=\"([^\"]*\\$(?:Owner\\$h|Members\\$f|Related\\$v))\"").Cast<Match>().Select(x => x.Groups[1].Value).ToArray();
+                var fields = Regex.Matches(form.Text, "<input type=\"hidden\"[^>]*>").Cast<Match>().Select(x => x.Value)
+                    .Select(x => new[] { Regex.Match(x, "name=\"([^\"]*)\"").Groups[1].Value, WebUtility.HtmlDecode(Regex.Match(x, "value=\"([^\"]*)\"").Groups[1].Value) })
+                    .Where(x => !names.Contains(x[0]) && x[0] != "__EVENTTARGET")
+                    .Concat(new[] { new[] { "__EVENTTARGET", Regex.Match(form.Text, "__doPostBack\\((?:'|&#39;)([^'&]*\\$publish)").Groups[1].Value }, new[] { "ctl00$content$title$f", "Team A" }, new[] { names[0], "1" }, new[] { names[1], "1" }, new[] { names[1], "2" }, new[] { names[2], "1/1" } });
+                web.Post("/admin/content/edit.aspx?action=add&ctid=" + Team + "&id=1", "application/x-www-form-urlencoded", Encoding.UTF8.GetBytes(string.Join("&", fields.Select(x => WebUtility.UrlEncode(x[0]) + "=" + WebUtility.UrlEncode(x[1])))));
+
+                Assert.Equal("1|1,2|1/1", web.Run(() =>
+                {
+                    ExtensionSetup.AsAdministrator();
+                    var team = ServiceLocator.Get<ContentService>().GetBySlug("team-a");
+                    var type = team.GetType();
+                    return ((RoleRef)type.GetProperty("Owner").GetValue(team)).ID + "|" +
+                        string.Join(",", ((List<UserRef>)type.GetProperty("Members").GetValue(team)).Select(x => x.ID)) + "|" +
+                        string.Join(",", ((List<ContentRef>)type.GetProperty("Related").GetValue(team)).Select(x => x.Key));
+                }));
+            }
         }
     }
 }

@@ -91,6 +91,8 @@ namespace Sysazo.Lemoon.Helpers
                 // an unchecked check box posts nothing
                 if (form[uniqueId] != null || handler is System.Web.UI.WebControls.CheckBox)
                 {
+                    var list = handler as System.Web.UI.WebControls.ListBox; // Mono's ListBox fails on posted values it does not list
+                    if (list != null) foreach (var key in form.GetValues(uniqueId)) if (list.Items.FindByValue(key) == null) list.Items.Add(key);
                     handler.LoadPostData(uniqueId, form);
                 }
             }

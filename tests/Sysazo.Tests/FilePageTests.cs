@@ -94,9 +94,12 @@ namespace Sysazo.Tests
             Upload(folder, "edited.png", Png(400, 200));
             var id = FileID(folder, "edited.png");
 
-            _web.PostBack(_web.Get("/admin/file/edit.aspx?id=" + id), "save", "title", "Edited picture");
+            // tags are edited once the image type has tagging on
+            _web.PostBack(_web.Get("/admin/manage/content/edit.aspx?ctid=Sysazo.Lemoon.Modules.CoreModule.Image"), "save", "tagging", "on");
+            _web.PostBack(_web.Get("/admin/file/edit.aspx?id=" + id), "save", "title", "Edited picture", "tags", "red, wide");
             var edit = _web.Get("/admin/file/edit.aspx?id=" + id);
             Assert.Contains("value=\"Edited picture\"", edit.Text);
+            Assert.Contains("value=\"red, wide\"", edit.Text);
             Submit(edit, "save", new string[0], "file", "blue.png", Png(300, 300));
 
             var revisions = _web.Get("/admin/file/revisions.aspx?id=" + id);

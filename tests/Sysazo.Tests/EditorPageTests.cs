@@ -162,6 +162,7 @@ namespace Sysazo.Lemoon.Generated.ContentType {
                 var form = web.Get("/admin/content/edit.aspx?action=add&ctid=" + Team + "&id=1");
                 Assert.Contains("class=\"field picker role system\"", form.Text);
                 Assert.Contains("class=\"field picker multi user\"", form.Text);
+                Assert.Contains("class=\"field picker multi content site\"", form.Text);
                 Assert.Contains("src=\"/admin/js/lemoon.picker.js\"", form.Text);
                 // the form as the pickers leave it: a role in the role field, two users and a page listed and selected
                 var names = Regex.Matches(form.Text, "name=\"([^\"]*\\$(?:Owner\\$h|Members\\$f|Related\\$v))\"").Cast<Match>().Select(x => x.Groups[1].Value).ToArray();

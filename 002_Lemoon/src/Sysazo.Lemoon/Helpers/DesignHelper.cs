@@ -919,19 +919,19 @@ string html = @"
           field = new Web.UI.WebControls.TextareaField();
           break;
         case "Content":
-          field = new Web.UI.Admin.WebControls.ContentField() { Pickers = ContentSection.Folders | ContentSection.Search };
+          field = new Web.UI.Admin.WebControls.ContentField() { Pickers = ContentSection.Content | ContentSection.Folders | ContentSection.Search };
           break;
         case "FileContent":
           field = new Web.UI.Admin.WebControls.ContentField();
           break;
         case "Contents":
-          field = new Web.UI.Admin.WebControls.ContentsField() { Pickers = ContentSection.Folders | ContentSection.Search };
+          field = new Web.UI.Admin.WebControls.ContentsField() { Pickers = ContentSection.Content | ContentSection.Folders | ContentSection.Search };
           break;
         case "Page":
-          field = new Web.UI.Admin.WebControls.ContentField() { Pickers = ContentSection.Folders };
+          field = new Web.UI.Admin.WebControls.ContentField() { Pickers = ContentSection.Content | ContentSection.Folders };
           break;
         case "Pages":
-          field = new Web.UI.Admin.WebControls.ContentsField() { Pickers = ContentSection.Folders };
+          field = new Web.UI.Admin.WebControls.ContentsField() { Pickers = ContentSection.Content | ContentSection.Folders };
           break;
         case "Folder":
           field = new Web.UI.Admin.WebControls.FolderField();

@@ -168,5 +168,121 @@ namespace Sysazo.Tests
             Assert.Contains("Subject: Contact", message);
             Assert.Contains("Your name: Bob", message);
         }
+
+        [Fact]
+        public void BlogListsItsEntriesNewestFirstWithArchiveAndTags()
+        {
+            _web.Run(() =>
+            {
+                var blog = PublicSite.Insert(new Blog { Title = "Journal", TagLine = "Notes" });
+                PublicSite.Insert(new BlogEntry { Title = "Older entry", Body = "<p>One</p>", Created = new DateTime(2025, 3, 4), Tags = new List<string> { "mono", "cms" } }, blog);
+                return PublicSite.Insert(new BlogEntry { Title = "Newer entry", Body = "<p>Two</p>", Created = new DateTime(2025, 5, 6), Tags = new List<string> { "cms" } }, blog);
+            });
+
+            var blogPage = _web.Get("/journal").Text;
+            Assert.True(blogPage.IndexOf("Newer entry") < blogPage.IndexOf("Older entry"));
+            Assert.Contains("<a href=\"?month=2025-05\">May 2025</a> (1)", blogPage);
+            Assert.Contains("<a href=\"?month=2025-03\">March 2025</a> (1)", blogPage);
+            Assert.Contains(">cms</a>", blogPage);
+            Assert.Contains(">mono</a>", blogPage);
+
+            var tagged = _web.Get("/journal?tag=mono").Text;
+            Assert.Contains("Older entry", tagged);
+            Assert.DoesNotContain("Newer entry", tagged);
+            var month = _web.Get("/journal?month=2025-05").Text;
+            Assert.Contains("Newer entry", month);
+            Assert.DoesNotContain("Older entry", month);
+
+            var entry = _web.Get("/journal/older-entry");
+            Assert.Contains("<p>One</p>", entry.Text);
+            Assert.Contains("<a href=\"/journal?tag=mono\">mono</a>", entry.Text);
+        }
+
+        [Fact]
+        public void FeedsOfABlogInRssAndAtom()
+        {
+            _web.Run(() =>
+            {
+                var blog = new Blog { Title = "Diary" };
+                blog.MetaData["_lemoon_feed_Creates"] = true;
+                var id = PublicSite.Insert(blog);
+                PublicSite.Insert(new BlogEntry { Title = "Monday", Created = new DateTime(2025, 3, 3) }, id);
+                return PublicSite.Insert(new BlogEntry { Title = "Tuesday", Created = new DateTime(2025, 3, 4) }, id);
+            });
+
+            var page = _web.Get("/diary").Text;
+            Assert.Contains("type=\"application/rss+xml\" title=\"Diary\" href=\"/$", page);
+
+            var rss = _web.Get("/diary/feed");
+            Assert.Equal(200, rss.Status);
+            Assert.Contains("<rss", rss.Text);
+            Assert.True(rss.Text.IndexOf("<title>Tuesday</title>") < rss.Text.IndexOf("<title>Monday</title>"));
+            Assert.Equal(404, _web.Get("/diary/feed?type=comments").Status);
+
+            _web.Run(() =>
+            {
+                PublicSite.AsAdmin();
+                var blog = ServiceLocator.Get<ContentService>().GetBySlug("diary");
+                blog.MetaData["_lemoon_feed_format"] = "atom";
+                ServiceLocator.Get<ContentService>().Update(blog);
+            });
+            var atom = _web.Get("/diary/feed").Text;
+            Assert.Contains("<feed xmlns=\"http://www.w3.org/2005/Atom\"", atom);
+            Assert.Equal(2, atom.Split(new[] { "<entry>" }, StringSplitOptions.None).Length - 1);
+        }
+    }
+}
+
+namespace Sysazo.Tests
+{
+    /// <summary>
+    /// Site languages and host bindings change how every request finds its site: a site of their own.
+    /// </summary>
+    public class SiteLanguageTests : IDisposable
+    {
+        private readonly WebHost _web = new WebHost();
+
+        [Fact]
+        public void LanguagesAreChosenByPathCookieAndHostBinding()
+        {
+            _web.Install();
+            var sv = _web.Run(() =>
+            {
+                PublicSite.AsAdmin();
+                var language = ServiceLocator.Get<SiteService>().AddLanguage(SysazoContext.Current.Site.ID, "sv");
+                language.IsEnabled = true;
+                ServiceLocator.Get<SiteService>().Update(language);
+                PublicSite.Insert(new Page { Title = "Sida", Body = "<p>Hej</p>", LanguageID = language.LanguageID });
+                return language.LanguageID;
+            });
+
+            // Not in the default language.
+            Assert.Equal(404, _web.Get("/sida").Status);
+
+            // $<lid> serves the language; ~<lid> keeps it in a cookie and goes on without the prefix.
+            Assert.Contains("<p>Hej</p>", _web.Get("/$" + sv + "/sida").Text);
+            _web.FollowRedirects = false;
+            var chosen = _web.Get("/~" + sv + "/sida");
+            _web.FollowRedirects = true;
+            Assert.Equal("http://localhost/sida", chosen.Header("Location"));
+            Assert.Equal(sv.ToString(), _web.Cookies["Lemoon.Public.Language"]);
+            Assert.Contains("<html lang=\"sv\">", _web.Get("/sida").Text);
+
+            // A host name bound to the language serves it whatever the cookie says.
+            _web.Cookies.Remove("Lemoon.Public.Language");
+            _web.Run(() =>
+            {
+                PublicSite.AsAdmin();
+                var site = ServiceLocator.Get<SiteService>().GetDefault();
+                var language = ServiceLocator.Get<SiteService>().GetLanguages(site.ID).Single(x => x.LanguageCode == "sv");
+                ServiceLocator.Get<SiteService>().SetBindings(site.ID, language.LanguageID, new List<Binding> { new Binding("localhost") });
+            });
+            Assert.Contains("<p>Hej</p>", _web.Get("/sida").Text);
+        }
+
+        public void Dispose()
+        {
+            _web.Dispose();
+        }
     }
 }

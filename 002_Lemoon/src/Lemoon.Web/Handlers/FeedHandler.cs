@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Web;
+using System.Web.SessionState;
 using System.ServiceModel.Syndication;
 using System.Xml;
 
@@ -18,7 +19,7 @@ using CoreModule = Sysazo.Lemoon.Modules.CoreModule;
 
 namespace Sysazo.Lemoon.Web
 {
-	public class FeedHandler : IHttpHandler
+	public class FeedHandler : IHttpHandler, IRequiresSessionState
 	{
 		ContentService _contentService;
 		CommentService _commentService;

@@ -7,6 +7,7 @@ using Sysazo.Core;
 using Sysazo.Core.Model;
 using Sysazo.Core.Search;
 using Sysazo.Core.Services;
+using Sysazo.Lemoon.Helpers;
 using Sysazo.Lemoon.Modules.BlogModule;
 using Sysazo.Lemoon.Modules.CoreModule;
 using Sysazo.Lemoon.Modules.FormModule;
@@ -78,7 +79,15 @@ namespace Sysazo.Tests
         [Fact]
         public void ServesPublishedPagesThroughTheirTemplatesWithTheMenu()
         {
-            _web.Run(() => PublicSite.Insert(new Page { Title = "About", Body = "<p>About us</p>" }));
+            _web.Run(() =>
+            {
+                var page = new Page { Title = "About", Body = "<p>About us</p>" };
+                page.MetaData[SEOHelper.MetaDescriptionKey] = "Who we are";
+                PublicSite.Insert(page);
+                var site = SysazoContext.Current.Site;
+                site.MetaData[SEOHelper.AnalyticsIDKey] = "UA-1234-5";
+                ServiceLocator.Get<SiteService>().Update(site);
+            });
             _web.Run(() => PublicSite.Insert(new Page { Title = "Draft", Body = "<p>Not yet</p>", IsPublished = false }));
             _web.Run(() => PublicSite.Insert(new Link { Title = "Elsewhere", ExternalLink = "http://example.com/" }));
 
@@ -91,6 +100,9 @@ namespace Sysazo.Tests
             var about = _web.Get("/about");
             Assert.Contains("<p>About us</p>", about.Text);
             Assert.Contains("<li class=\"selected\"><a href=\"/about\">", about.Text);
+            Assert.Contains("<title>About | My site</title>", about.Text);
+            Assert.Contains("<meta name=\"description\" content=\"Who we are\" />", about.Text);
+            Assert.Contains("ga('create', 'UA-1234-5'", about.Text);
 
             Assert.Equal(404, _web.Get("/draft").Status);
             Assert.Equal(404, _web.Get("/missing").Status);
@@ -283,6 +295,31 @@ namespace Sysazo.Tests
         public void Dispose()
         {
             _web.Dispose();
+        }
+    }
+}
+
+namespace Sysazo.Tests
+{
+    public class TemplateChoiceTests : IClassFixture<SignedInSite>
+    {
+        private readonly WebHost _web;
+
+        public TemplateChoiceTests(SignedInSite site)
+        {
+            _web = site.Web;
+        }
+
+        [Fact]
+        public void TheSitePageOffersTheTemplatesOfTheTemplatesFolder()
+        {
+            var site = _web.Run(() => ServiceLocator.Get<SiteService>().GetDefault().LanguageID);
+            var edit = _web.Get("/admin/manage/site/edit.aspx?lid=" + site).Text;
+            Assert.Contains("<option selected=\"selected\" value=\"~/Lemoon/Templates/DefaultTemplate.aspx\">DefaultTemplate</option>", edit);
+            foreach (var template in new[] { "BlogEntryTemplate", "BlogTemplate", "FormTemplate", "LinkTemplate", "PageTemplate" })
+            {
+                Assert.Contains("<option value=\"~/Lemoon/Templates/" + template + ".aspx\">" + template + "</option>", edit);
+            }
         }
     }
 }

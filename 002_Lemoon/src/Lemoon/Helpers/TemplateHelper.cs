@@ -17,12 +17,12 @@ namespace Sysazo.Lemoon.Helpers
 
         internal static Dictionary<string, string> GetTemplates()
         {
-            return GetFiles(string.Format("{0}Lemoon\\Templates", SysazoContext.Current.ApplicationDirectory), ".aspx");
+            return GetFiles(string.Format("{0}Lemoon/Templates", SysazoContext.Current.ApplicationDirectory), ".aspx");
         }
 
         internal static Dictionary<string, string> GetMasterPages()
         {
-            return GetFiles(string.Format("{0}Lemoon\\MasterPages", SysazoContext.Current.ApplicationDirectory), ".master");
+            return GetFiles(string.Format("{0}Lemoon/MasterPages", SysazoContext.Current.ApplicationDirectory), ".master");
         }
 
         private static Dictionary<string, string> GetFiles(string path, string extension)

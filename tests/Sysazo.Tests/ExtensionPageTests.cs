@@ -8,6 +8,7 @@ using Sysazo.Core.Daemons;
 using Sysazo.Core.Model;
 using Sysazo.Core.Services;
 using Sysazo.Lemoon.Modules.CoreModule;
+using Sysazo.Lemoon.Modules.FormModule;
 using Page = Sysazo.Lemoon.Modules.CoreModule.Page;
 using Sysazo.Lemoon.Modules.WorkflowModule;
 using Xunit;
@@ -61,10 +62,12 @@ namespace Sysazo.Tests
             using (var site = new SignedInSite())
             {
                 Assert.Contains("Please enter a name", Save(site.Web, "setting_displayname", ""));
+                Assert.Contains("Please enter a name for the form", Save(site.Web, "setting_displayname", "", "setting_formtype", "form"));
                 Assert.Contains("\"status\":\"ok\"", Save(site.Web, "setting_displayname", "Event",
                     "fieldindex", "1", "field_1_id", "Place", "field_1_label", "Place", "field_1_type", "Sysazo_Lemoon_Web_UI_WebControls_TextField", "field_1_Required", "1",
                     "fieldindex", "2", "field_2_id", "Date", "field_2_label", "Date", "field_2_type", "Sysazo_Lemoon_Web_UI_WebControls_DateField"));
                 source = File.ReadAllText(Path.Combine(site.Web.Directory, "App_Code", "ContentTypes", Event + ".generated.cs"));
+
             }
             Assert.Contains("public class Event : Content", source);
             Assert.Matches(@"\[Required\]\s+\[DataType\(DataType.Text\)\]", source);
@@ -114,8 +117,11 @@ namespace Sysazo.Tests
         // Posts the designer's form (settings and fields; names may repeat) to the save action.
         private static string Save(WebHost web, params string[] fields)
         {
-            var body = "setting_formtype=contenttype&setting_namespace=Sysazo.Lemoon.Generated.ContentType&" +
-                string.Join("&", Enumerable.Range(0, fields.Length / 2).Select(i => Uri.EscapeDataString(fields[2 * i]) + "=" + Uri.EscapeDataString(fields[2 * i + 1])));
+            if (!fields.Contains("setting_formtype"))
+            {
+                fields = fields.Concat(new[] { "setting_formtype", "contenttype", "setting_namespace", "Sysazo.Lemoon.Generated.ContentType" }).ToArray();
+            }
+            var body = string.Join("&", Enumerable.Range(0, fields.Length / 2).Select(i => Uri.EscapeDataString(fields[2 * i]) + "=" + Uri.EscapeDataString(fields[2 * i + 1])));
             return web.Post("/admin/api/content/SaveContentType", "application/x-www-form-urlencoded", Encoding.UTF8.GetBytes(body)).Text;
         }
     }
@@ -206,6 +212,31 @@ namespace Sysazo.Tests
                 var byAdministrator = plugin.IsInWorkflow(page);
                 SysazoContext.Current.User = UserService.GetAnonymous();
                 return new[] { plugin.IsInWorkflow(page), byAdministrator };
+            }));
+        }
+    
+        [Fact]
+        public void ReadsExportsAndRemovesTheResultsOfAForm()
+        {
+            var id = _web.Run(() => PublicSite.Insert(new FormHolder { Title = "Feedback", FormContentID = typeof(ContactForm).FullName }));
+            foreach (var name in new[] { "Bob", "Alice" })
+            {
+                _web.PostBack(_web.Get("/feedback"), "submit", "YourName", name, "Message", "Hello from " + name);
+            }
+
+            var view = _web.Get("/admin/content/default.aspx?id=" + id);
+            Assert.Matches(@"<td>Alice</td>\s*<td>Hello from Alice</td>", view.Text);
+            Assert.Matches(@"<td>Bob</td>\s*<td>Hello from Bob</td>", view.Text);
+
+            var export = _web.PostBack(view, "export");
+            Assert.Equal("application/vnd.ms-excel", export.Header("Content-Type"));
+            Assert.Contains("<Data ss:Type=\"String\">Hello from Bob</Data>", export.Text);
+
+            _web.PostBack(view, "removeAll");
+            Assert.Equal(0, _web.Run(() =>
+            {
+                PublicSite.AsAdmin();
+                return ServiceLocator.Get<ContentService>().GetBySlug("feedback").Children.Count;
             }));
         }
     }

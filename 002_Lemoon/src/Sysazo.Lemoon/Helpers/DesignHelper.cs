@@ -998,6 +998,9 @@ string html = @"
         case "UserControl":
           field = new Web.UI.WebControls.UserControlField();
           break;
+        case "FormPicker":
+          field = new Web.UI.Admin.WebControls.FormPickerField();
+          break;
         default:
           try
           {

@@ -26,7 +26,8 @@ var LemoonPicker = {
         var field = $(icon).closest('.field.picker');
         var kind = $.grep(['content', 'folder', 'file', 'role', 'user'], function (k) { return $(icon).hasClass(k); })[0];
         LemoonPicker.field = field;
-        window.open(LemoonPicker.Url(field, kind), 'lemoonpicker', 'width=760,height=560,scrollbars=yes,resizable=yes');
+        // a window of its own for each level: a picker opened from a picker popup does not replace that popup
+        window.open(LemoonPicker.Url(field, kind), window.name + 'picker', 'width=760,height=560,scrollbars=yes,resizable=yes');
     },
 
     // text: what the field shows, value: the key it posts (extra: a thumbnail, url or description the popup passes).

@@ -46,14 +46,18 @@ namespace Sysazo.Tests
         [Fact]
         public void CreatesContentOfTheOfferedTypesAndRefusesAnEmptyTitle()
         {
-            var refused = Create(LinkType, "id=1", "");
+            var refused = Create(PageType, "id=1", "");
             Assert.Contains("/admin/content/edit.aspx?action=add", refused.Url);
             Assert.Contains("Title is required.", refused.Text);
 
-            var link = Create(LinkType, "id=1", "Partner", "ExternalLink", "http://partner.example/");
-            Assert.Contains("<h1>Partner</h1>", link.Text);
-            Assert.Contains("http://partner.example/", link.Text);
+            Assert.Contains("<p>Welcome</p>", Create(PageType, "id=1", "Welcome", "Body", "<p>Welcome</p>").Text);
+            Assert.Contains("http://partner.example/", Create(LinkType, "id=1", "Partner", "ExternalLink", "http://partner.example/").Text);
+            Assert.Contains("<h1>Contact us</h1>", Create("Sysazo.Lemoon.Modules.FormModule.FormHolder", "id=1", "Contact us").Text);
+            var blog = Id(Create("Sysazo.Lemoon.Modules.BlogModule.Blog", "id=1", "News"));
+            var entry = Create("Sysazo.Lemoon.Modules.BlogModule.BlogEntry", "id=" + blog, "First post", "tags", "one, two");
+            Assert.Contains("Tags: one, two", entry.Text);
 
+            // a feed where the site's root items are
             var feed = Create(FeedType, "lid=1", "Everything");
             Assert.Contains("<h1>Everything</h1>", feed.Text);
             Assert.Contains(">Everything</span></a>", _web.Get("/admin/site/default.aspx").Text);
@@ -62,23 +66,23 @@ namespace Sysazo.Tests
         [Fact]
         public void EditsWithDraftPreviewPublishAndDiscard()
         {
-            var id = Id(Create(LinkType, "id=1", "Editable", "ExternalLink", "http://one.example/"));
+            var id = Id(Create(PageType, "id=1", "Editable", "Body", "<p>One</p>"));
             var edit = "/admin/content/edit.aspx?id=" + id;
 
-            var draft = _web.PostBack(_web.Get(edit), "savedraft", Title, "Editable draft", "ExternalLink", "http://two.example/");
+            var draft = _web.PostBack(_web.Get(edit), "savedraft", Title, "Editable draft");
             Assert.Contains("Discard draft", draft.Text);
             Assert.Contains("<h1>Editable</h1>", View(id).Text);
 
             // the preview shows the draft on the public address, until the admin is visited again
             var preview = _web.PostBack(_web.Get(edit), "preview", Title, "Editable draft");
             Assert.Contains("window.open('/$1/editable')", preview.Text);
-            Assert.Equal("http://two.example/", Location("/$1/editable"));
+            Assert.Contains("<h1>Editable draft</h1>", _web.Get("/$1/editable").Text);
             _web.Get("/admin/default.aspx");
-            Assert.Equal("http://one.example/", Location("/editable"));
+            Assert.Contains("<h1>Editable</h1>", _web.Get("/editable").Text);
 
             var published = _web.PostBack(_web.Get(edit), "publish", Title, "Editable v2");
             Assert.Contains("<h1>Editable v2</h1>", published.Text);
-            Assert.Equal("http://two.example/", Location("/editable"));
+            Assert.Contains("<h1>Editable v2</h1>", _web.Get("/editable").Text);
 
             _web.PostBack(_web.Get(edit), "savedraft", Title, "Editable v3");
             var discarded = _web.PostBack(_web.Get(edit), "discard");
@@ -89,7 +93,7 @@ namespace Sysazo.Tests
         [Fact]
         public void SetsPropertiesHidesWithVisibilityAndConvertsToAnotherAllowedType()
         {
-            var id = Id(Create(LinkType, "id=1", "Props", "ExternalLink", "http://props.example/"));
+            var id = Id(Create(PageType, "id=1", "Props", "Body", "<p>Props</p>"));
             var properties = "/admin/content/properties.aspx?id=" + id;
             _web.PostBack(_web.Get(properties), "save", "slug", "props-moved", "metakeywords", "k1", "mkeymetadata", "color", "mvalmetadata", "blue",
                 "alias", "old-props", "ctl00$content$feed$title$f", "Props feed");
@@ -98,15 +102,15 @@ namespace Sysazo.Tests
             {
                 Assert.Contains("value=\"" + value + "\"", saved);
             }
-            Assert.Equal("http://props.example/", Location("/props-moved", true));
+            Assert.Equal(200, Visit("/props-moved"));
 
             var hidden = Submit(_web.Get("/admin/content/visibility.aspx?id=" + id), "save", "action", "False");
             Assert.Contains("This page is not published.", hidden.Text);
-            Assert.Null(Location("/props-moved", true));
+            Assert.Equal(404, Visit("/props-moved"));
 
-            var converted = _web.PostBack(_web.Get("/admin/content/convert.aspx?id=" + id), "save", "destination", PageType);
-            Assert.Contains("<label>Body</label>", converted.Text);
-            Assert.DoesNotContain("External link", converted.Text);
+            var converted = _web.PostBack(_web.Get("/admin/content/convert.aspx?id=" + id), "save", "destination", LinkType);
+            Assert.Contains("<label>External link</label>", converted.Text);
+            Assert.DoesNotContain("<label>Body</label>", converted.Text);
         }
 
         [Fact]
@@ -183,20 +187,14 @@ namespace Sysazo.Tests
             return _web.Post(url, "application/x-www-form-urlencoded", new byte[0]);
         }
 
-        // Where the public address sends (a link redirects to its address), null when it is not found; signed in,
-        // or as a visitor.
-        private string Location(string url, bool visitor = false)
+        // The status of a public address for a visitor.
+        private int Visit(string url)
         {
             var cookies = _web.Cookies.ToList();
-            if (visitor)
-            {
-                _web.Cookies.Clear();
-            }
-            _web.FollowRedirects = false;
-            var result = _web.Get(url);
-            _web.FollowRedirects = true;
+            _web.Cookies.Clear();
+            var status = _web.Get(url).Status;
             cookies.ForEach(x => _web.Cookies[x.Key] = x.Value);
-            return result.Status == 404 ? null : result.Header("Location");
+            return status;
         }
 
         private static int Id(WebResult view)

@@ -64,20 +64,6 @@ namespace Sysazo.Tests
 
         public string[] Children() => Contents.GetChildren(ID).Select(x => x.ID + " " + x.Title).ToArray();
 
-        public int Comment()
-        {
-            AsAdmin();
-            var comment = new Comment { ContentID = ID, LanguageID = Contents.Get(ID).LanguageID, Name = Title, Email = "guest@example.com", Body = Body };
-            ServiceLocator.Get<CommentService>().Insert(comment);
-            return comment.ID;
-        }
-
-        public string GetComment()
-        {
-            var comment = ServiceLocator.Get<CommentService>().Get(ID);
-            return comment == null ? null : comment.Status + " " + comment.Body;
-        }
-
         // A user of the Editors role (named Title, password secret1); returns the role's ID.
         public int Editor()
         {
@@ -173,21 +159,50 @@ namespace Sysazo.Tests
         }
 
         [Fact]
-        public void CommentsAreApprovedAndDeletedOnTheContentViewAndEditedOnTheCommentPage()
+        public void CommentsPostedByVisitorsAreModeratedOnTheContentViewAndEditedOnTheCommentPage()
         {
             var id = Page("Discussed");
-            var first = _web.Run(new Setup { ID = id, Title = "Ann", Body = "Nice page" }.Comment);
-            var second = _web.Run(new Setup { ID = id, Title = "Bob", Body = "Buy pills" }.Comment);
+            _web.PostBack(_web.Get("/admin/content/properties.aspx?id=" + id), "save", "commenting", "ReadWrite");
+            SignedIn(null, () =>
+            {
+                _web.PostBack(_web.Get("/discussed"), "post", "name", "Ann", "email", "ann@example.com", "body", "Nice page");
+                _web.PostBack(_web.Get("/discussed"), "post", "name", "Bob", "body", "Buy pills");
+            });
 
-            var view = Click(_web.Get("/admin/content/default.aspx?id=" + id), "Nice page", "Approve");
-            Assert.Equal("Approved Nice page", _web.Run(new Setup { ID = first }.GetComment));
+            var view = Click(_web.Get("/admin/content/default.aspx?id=" + id), "Nice page", "Reject");
+            Assert.Contains("by Ann (Rejected)", view.Text);
+            view = Click(view, "Nice page", "Approve");
+            Assert.Contains("by Ann (Approved)", view.Text);
             view = Click(view, "Buy pills", "Delete");
-            Assert.Null(_web.Run(new Setup { ID = second }.GetComment));
             Assert.DoesNotContain("Buy pills", view.Text);
 
-            var edit = _web.Get(System.Net.WebUtility.HtmlDecode(Regex.Match(view.Text, @"href=""([^""]*comment/edit\.aspx[^""]*)"">Edit<").Groups[1].Value));
-            _web.PostBack(edit, "save", "text", "Nice page, thanks", "status", "Flagged");
-            Assert.Equal("Flagged Nice page, thanks", _web.Run(new Setup { ID = first }.GetComment));
+            var href = Regex.Match(view.Text, @"href=""([^""]*comment/edit\.aspx[^""]*)"">Edit<").Groups[1].Value;
+            view = _web.PostBack(_web.Get(System.Net.WebUtility.HtmlDecode(href)), "save", "text", "Nice page, thanks", "status", "Flagged");
+            Assert.Contains("by Ann (Flagged)", Regex.Replace(view.Text, "<[^>]+>", ""));
+            Assert.Contains("Nice page, thanks", view.Text);
+        }
+
+        // Runs what a user does signed in (username) or as a visitor (null), then signs the administrator back in.
+        private void SignedIn(string username, Action action)
+        {
+            var admin = _web.Cookies.ToDictionary(x => x.Key, x => x.Value);
+            try
+            {
+                _web.Cookies.Clear();
+                if (username != null)
+                {
+                    _web.SignIn(username);
+                }
+                action();
+            }
+            finally
+            {
+                _web.Cookies.Clear();
+                foreach (var cookie in admin)
+                {
+                    _web.Cookies[cookie.Key] = cookie.Value;
+                }
+            }
         }
 
         [Fact]
@@ -199,26 +214,16 @@ namespace Sysazo.Tests
             var closed = Page("Closed", parent);
             var open = Page("Open", parent);
 
-            // Editors may read, create, edit and delete all content, but not edit the closed page.
-            _web.PostBack(_web.Get("/admin/content/permissions.aspx?action=content"), "save", "ace", role, role + ":1", "1", role + ":2", "1", role + ":4", "1", role + ":8", "1");
+            // Editors may read, create, edit and delete the section and its pages, but not edit the closed page.
+            _web.PostBack(_web.Get("/admin/content/permissions.aspx?id=" + parent), "save", "method", "3", "ace", role, role + ":1", "1", role + ":2", "1", role + ":4", "1", role + ":8", "1");
             _web.PostBack(_web.Get("/admin/content/permissions.aspx?id=" + closed), "save", "ace", role, role + ":4", "2");
             Assert.Matches("name=\"" + role + ":4\">\\s*<option value=\"0\">None</option>\\s*<option value=\"1\">Allow</option>\\s*<option value=\"2\" selected>", _web.Get("/admin/content/permissions.aspx?id=" + closed).Text);
 
-            var admin = _web.Cookies.ToDictionary(x => x.Key, x => x.Value);
-            try
+            SignedIn("editor", () =>
             {
-                _web.SignIn("editor");
                 Assert.DoesNotContain("edit.aspx?id=" + closed, _web.Get("/admin/content/default.aspx?id=" + closed).Text);
                 Assert.Contains("edit.aspx?id=" + open, _web.Get("/admin/content/default.aspx?id=" + open).Text);
-            }
-            finally
-            {
-                _web.Cookies.Clear();
-                foreach (var cookie in admin)
-                {
-                    _web.Cookies[cookie.Key] = cookie.Value;
-                }
-            }
+            });
         }
 
         [Fact]

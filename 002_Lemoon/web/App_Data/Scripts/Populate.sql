@@ -9,6 +9,11 @@ SET IDENTITY_INSERT dbo.Language ON
 INSERT INTO dbo.Language (ID, SiteID, LanguageCode, Title, IsEnabled) VALUES (-1, -1, 'en', N'Shared', 1)
 SET IDENTITY_INSERT dbo.Language OFF
 GO
+-- System user (UserService.AnonymousID): the creator of what visitors post, e.g. comments.
+SET IDENTITY_INSERT dbo.[User] ON
+INSERT INTO dbo.[User] (ID, Username, Name, Created, IsApproved) VALUES (-1, N'anonymous', N'Anonymous', GETUTCDATE(), 1)
+SET IDENTITY_INSERT dbo.[User] OFF
+GO
 -- System roles (UserService.AnonymousID, AuthenticatedID, EveryoneID, CreatorsID).
 SET IDENTITY_INSERT dbo.Role ON
 INSERT INTO dbo.Role (ID, Name, Created, Modified) VALUES (-1, N'BUILT-IN\Anonymous', GETUTCDATE(), GETUTCDATE())

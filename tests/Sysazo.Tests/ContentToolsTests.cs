@@ -222,7 +222,9 @@ namespace Sysazo.Tests
             SignedIn("editor", () =>
             {
                 Assert.DoesNotContain("edit.aspx?id=" + closed, _web.Get("/admin/content/default.aspx?id=" + closed).Text);
+                Assert.Contains("You do not have access to this item.", _web.Get("/admin/content/edit.aspx?id=" + closed).Text);
                 Assert.Contains("edit.aspx?id=" + open, _web.Get("/admin/content/default.aspx?id=" + open).Text);
+                Assert.Contains("value=\"Open\"", _web.Get("/admin/content/edit.aspx?id=" + open).Text);
             });
         }
 

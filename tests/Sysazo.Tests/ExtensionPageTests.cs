@@ -6,6 +6,7 @@ using System.Text.RegularExpressions;
 using Sysazo.Core;
 using Sysazo.Core.Daemons;
 using Sysazo.Core.Model;
+using Sysazo.Core.Security;
 using Sysazo.Core.Services;
 using Sysazo.Lemoon.Modules.CoreModule;
 using Sysazo.Lemoon.Modules.FormModule;
@@ -32,6 +33,25 @@ namespace Sysazo.Tests
         {
             SysazoContext.Current.User = ServiceLocator.Get<UserService>().GetByUsername("admin");
             SysazoContext.Current.Site = ServiceLocator.Get<SiteService>().GetDefault();
+        }
+
+        // A user "writer" (password secret2) of the Editors role, who may read, create and edit under Home, and a
+        // role Reviewers; the role's ID.
+        public static int Writer()
+        {
+            AsAdministrator();
+            var users = ServiceLocator.Get<UserService>();
+            var writer = new User { Username = "writer", Name = "Wendy Writer", Email = "writer@example.com", IsApproved = true };
+            users.Insert(writer, "secret2");
+            users.AddUserToRole(writer.ID, users.GetRole("Editors").ID);
+            var reviewers = new Role { Name = "Reviewers" };
+            users.InsertRole(reviewers);
+            var home = SysazoContext.Current.Site.DefaultContentID.Value;
+            var permissions = ServiceLocator.Get<PermissionService>();
+            var acl = permissions.GetAccessControlList(EntityType.Content, home);
+            acl.Add(new AccessControlEntry { EntityType = EntityType.Content, EntityID = home, UserID = writer.ID, AllowMask = AccessMask.Read | AccessMask.Create | AccessMask.Edit });
+            permissions.SetAccessControlList(EntityType.Content, home, acl, RecursionMethod.ItemAndDescendants);
+            return reviewers.ID;
         }
 
         // Inserts a page under Home as the administrator: its slug, or the name of the exception that refused it.
@@ -191,30 +211,50 @@ namespace Sysazo.Tests
         }
 
         [Fact]
-        public void CreatesAWorkflowForEditorsThatReviewsWhatOthersPublishUnderHome()
+        public void AWorkflowOnHomeHoldsWhatAWriterPublishesUntilTheAdministratorAccepts()
         {
             var plugins = _web.Get("/admin/manage/plugin/default.aspx");
             _web.PostBack(plugins, ExtensionSetup.RowButton(plugins, "WorkflowPlugin", "extra"));
+            var reviewers = _web.Run(ExtensionSetup.Writer);
 
-            var workflows = _web.PostBack(_web.Get("/admin/manage/workflow/edit.aspx"), "save", "name", "Review", "ctl00$content$roles$f", "1");
-            Assert.Matches(@"Review</td>\s*<td>Editors", workflows.Text);
+            var workflows = _web.PostBack(_web.Get("/admin/manage/workflow/edit.aspx"), "save", "name", "Review", "ctl00$content$roles$f", reviewers.ToString());
+            Assert.Matches(@"Review</td>\s*<td>Reviewers", workflows.Text);
 
             var ids = _web.Run(() => new[] { ServiceLocator.Get<PluginService>().Get<WorkflowPlugin>().GetAll().Single().ID, ServiceLocator.Get<SiteService>().GetDefault().DefaultContentID.Value });
             var assign = _web.Get("/admin/content/workflow.aspx?id=" + ids[1]);
             _web.PostBack(assign, "save", "workflow", ids[0].ToString());
 
-            // Under Home, what a user who is no reviewer publishes waits for review; the administrator's does not.
-            Assert.Equal(new[] { true, false }, _web.Run(() =>
+            // A writer of the Editors, who may edit under Home but is no reviewer, publishes a page: it waits until the
+            // administrator accepts it.
+            _web.Cookies.Clear();
+            _web.SignIn("writer", "secret2");
+            try
             {
-                ExtensionSetup.AsAdministrator();
-                var plugin = ServiceLocator.Get<PluginService>().Get<WorkflowPlugin>();
-                var page = new Page { Title = "Offer", ParentID = SysazoContext.Current.Site.DefaultContentID, LanguageID = SysazoContext.Current.Site.LanguageID };
-                var byAdministrator = plugin.IsInWorkflow(page);
-                SysazoContext.Current.User = UserService.GetAnonymous();
-                return new[] { plugin.IsInWorkflow(page), byAdministrator };
-            }));
+                var edit = _web.Get("/admin/content/edit.aspx?action=add&ctid=Sysazo.Lemoon.Modules.CoreModule.Page&id=" + ids[1]);
+                var view = _web.PostBack(edit, "publish", "ctl00$content$title$f", "Spring offer");
+                Assert.Contains("This version has not been approved yet.", view.Text);
+            }
+            finally
+            {
+                _web.Cookies.Clear();
+            }
+            Assert.Equal(404, _web.Get("/spring-offer").Status);
+            _web.SignIn();
+
+            var waiting = _web.Get("/admin/content/default.aspx?id=" + _web.Run(() => ServiceLocator.Get<ContentService>().GetBySlug("spring-offer").ID));
+            Assert.Contains("This version is waiting for approval.", waiting.Text);
+            _web.PostBack(waiting, "accept");
+            _web.Cookies.Clear();
+            try
+            {
+                Assert.Equal(200, _web.Get("/spring-offer").Status);
+            }
+            finally
+            {
+                _web.SignIn();
+            }
         }
-    
+
         [Fact]
         public void ReadsExportsAndRemovesTheResultsOfAForm()
         {

@@ -49,15 +49,6 @@ namespace Sysazo.Tests
             return page.ID;
         }
 
-        // Changes the title, keeping the former content as a revision.
-        public int Edit()
-        {
-            var page = Contents.Get(ID);
-            page.Title = Title;
-            Contents.Update(page, true);
-            return page.ID;
-        }
-
         public string GetTitle() => Contents.Get(ID)?.Title;
 
         public int? GetParentID() => Contents.Get(ID).ParentID;
@@ -147,8 +138,10 @@ namespace Sysazo.Tests
         public void RevertingToTheFirstRevisionBringsBackItsTitle()
         {
             var id = Page("First title");
-            _web.Run(new Setup { ID = id, Title = "Second title" }.Edit);
-            _web.Run(new Setup { ID = id, Title = "Third title" }.Edit);
+            foreach (var title in new[] { "Second title", "Third title" })
+            {
+                _web.PostBack(_web.Get("/admin/content/edit.aspx?id=" + id), "publish", "ctl00$content$title$f", title);
+            }
 
             var revisions = _web.Get("/admin/content/revisions.aspx?id=" + id);
             Assert.Contains("Second title", revisions.Text);

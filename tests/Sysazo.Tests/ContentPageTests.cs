@@ -32,6 +32,10 @@ namespace Sysazo.Tests
             Assert.Contains("data-id=\"1\"><span class=\"icon-12 content\"></span><span class=\"title\">Home</span>", site.Text);
             var child = Id(Create(LinkType, "id=1", "Tree child", "ExternalLink", "http://example.com/"));
 
+            // the site section's own address goes on to an item of the site
+            var section = _web.Get("/admin/content/default.aspx");
+            Assert.Equal(200, section.Status);
+            Assert.Contains("/admin/content/default.aspx?id=", section.Url);
             var home = _web.Get("/admin/content/default.aspx?id=1");
             Assert.Contains("<h1>Home</h1>", home.Text);
             Assert.Contains("/admin/content/edit.aspx?action=add&ctid=" + PageType + "&id=1", home.Text);

@@ -2,7 +2,6 @@
 <%@ Import Namespace="System.Linq" %>
 <%@ Import Namespace="Sysazo.Lemoon.Modules.CoreModule" %>
 <%@ Register TagPrefix="uc" TagName="Children" Src="~/admin/controls/children.ascx" %>
-<%@ Register TagPrefix="uc" TagName="Comments" Src="~/admin/controls/comments.ascx" %>
 <asp:Content ContentPlaceHolderID="submenu" runat="server">
     <admin:TreeView ID="tree" runat="server" />
     <admin:ContextMenu runat="server" Type="content" />
@@ -40,7 +39,6 @@
     </admin:Buttons>
     <asp:PlaceHolder ID="f" runat="server" />
     <uc:Children runat="server" />
-    <uc:Comments runat="server" />
     <admin:Popup ID="popup" runat="server" Title="Reject">
         <lemoon:TextareaField ID="reason" runat="server" Label="Reason" />
         <input type="hidden" name="reasonvalue" id="reasonvalue" />

@@ -64,6 +64,9 @@ namespace Sysazo.Tests
                 config.Root.Element("system.web").Element("httpModules").AddFirst(new XElement("add", new XAttribute("name", "LicenceModule"), new XAttribute("type", typeof(LicenceModule).AssemblyQualifiedName)));
                 config.Save(Path.Combine(Directory, "web.config"));
             }
+            // Mono watches a hosted copy's files through inotify instances, of which a user has few (128) for all
+            // the hosted copies of all test runs: its managed watcher polls instead
+            Environment.SetEnvironmentVariable("MONO_MANAGED_WATCHER", "1");
             _domain = (WebDomain)ApplicationHost.CreateApplicationHost(typeof(WebDomain), "/", Directory);
         }
 

@@ -211,7 +211,7 @@ namespace Sysazo.Tests
         }
 
         [Fact]
-        public void FeedsOfABlogInRssAndAtom()
+        public void FeedsOfABlogInRssAndAtomAndFeedItems()
         {
             _web.Run(() =>
             {
@@ -219,7 +219,8 @@ namespace Sysazo.Tests
                 blog.MetaData["_lemoon_feed_Creates"] = true;
                 var id = PublicSite.Insert(blog);
                 PublicSite.Insert(new BlogEntry { Title = "Monday", Created = new DateTime(2025, 3, 3) }, id);
-                return PublicSite.Insert(new BlogEntry { Title = "Tuesday", Created = new DateTime(2025, 3, 4) }, id);
+                PublicSite.Insert(new BlogEntry { Title = "Tuesday", Created = new DateTime(2025, 3, 4), Tags = new List<string> { "late" } }, id);
+                return PublicSite.Insert(new Feed { Title = "Late news", SyndicationRoot = new ContentRef { ID = id }, SearchTags = "late", MinDepth = 1, Formatter = "rss" });
             });
 
             var page = _web.Get("/diary").Text;
@@ -230,6 +231,11 @@ namespace Sysazo.Tests
             Assert.Contains("<rss", rss.Text);
             Assert.True(rss.Text.IndexOf("<title>Tuesday</title>") < rss.Text.IndexOf("<title>Monday</title>"));
             Assert.Equal(404, _web.Get("/diary/feed?type=comments").Status);
+
+            // A feed item: the items of its root that its search finds.
+            var custom = _web.Get("/late-news").Text;
+            Assert.Contains("<title>Tuesday</title>", custom);
+            Assert.DoesNotContain("<title>Monday</title>", custom);
 
             _web.Run(() =>
             {

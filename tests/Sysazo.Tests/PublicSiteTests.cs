@@ -254,16 +254,32 @@ namespace Sysazo.Tests
 namespace Sysazo.Tests
 {
     /// <summary>
-    /// Site languages and host bindings change how every request finds its site: a site of their own.
+    /// Site settings: the template choice, and the languages and host bindings by which a request finds its site.
     /// </summary>
-    public class SiteLanguageTests : IDisposable
+    public class SiteTests : IClassFixture<SignedInSite>
     {
-        private readonly WebHost _web = new WebHost();
+        private readonly WebHost _web;
+
+        public SiteTests(SignedInSite site)
+        {
+            _web = site.Web;
+        }
+
+        [Fact]
+        public void TheSitePageOffersTheTemplatesOfTheTemplatesFolder()
+        {
+            var site = _web.Run(() => ServiceLocator.Get<SiteService>().GetDefault().LanguageID);
+            var edit = _web.Get("/admin/manage/site/edit.aspx?lid=" + site).Text;
+            Assert.Contains("<option selected=\"selected\" value=\"~/Lemoon/Templates/DefaultTemplate.aspx\">DefaultTemplate</option>", edit);
+            foreach (var template in new[] { "BlogEntryTemplate", "BlogTemplate", "FormTemplate", "LinkTemplate", "PageTemplate" })
+            {
+                Assert.Contains("<option value=\"~/Lemoon/Templates/" + template + ".aspx\">" + template + "</option>", edit);
+            }
+        }
 
         [Fact]
         public void LanguagesAreChosenByPathCookieAndHostBinding()
         {
-            _web.Install();
             var sv = _web.Run(() =>
             {
                 PublicSite.AsAdmin();
@@ -296,36 +312,6 @@ namespace Sysazo.Tests
                 ServiceLocator.Get<SiteService>().SetBindings(site.ID, language.LanguageID, new List<Binding> { new Binding("localhost") });
             });
             Assert.Contains("<p>Hej</p>", _web.Get("/sida").Text);
-        }
-
-        public void Dispose()
-        {
-            _web.Dispose();
-        }
-    }
-}
-
-namespace Sysazo.Tests
-{
-    public class TemplateChoiceTests : IClassFixture<SignedInSite>
-    {
-        private readonly WebHost _web;
-
-        public TemplateChoiceTests(SignedInSite site)
-        {
-            _web = site.Web;
-        }
-
-        [Fact]
-        public void TheSitePageOffersTheTemplatesOfTheTemplatesFolder()
-        {
-            var site = _web.Run(() => ServiceLocator.Get<SiteService>().GetDefault().LanguageID);
-            var edit = _web.Get("/admin/manage/site/edit.aspx?lid=" + site).Text;
-            Assert.Contains("<option selected=\"selected\" value=\"~/Lemoon/Templates/DefaultTemplate.aspx\">DefaultTemplate</option>", edit);
-            foreach (var template in new[] { "BlogEntryTemplate", "BlogTemplate", "FormTemplate", "LinkTemplate", "PageTemplate" })
-            {
-                Assert.Contains("<option value=\"~/Lemoon/Templates/" + template + ".aspx\">" + template + "</option>", edit);
-            }
         }
     }
 }

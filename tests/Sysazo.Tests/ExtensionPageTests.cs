@@ -94,10 +94,12 @@ namespace Sysazo.Tests
             Assert.Contains("public DateTime? Date { get; set; }", source);
 
             // The next start of the site compiles App_Code: the type is listed, shows its code and is created in the tree.
-            using (var web = new WebHost())
+            using (var web = new WebHost(prepare: directory =>
             {
-                Directory.CreateDirectory(Path.Combine(web.Directory, "App_Code", "ContentTypes"));
-                File.WriteAllText(Path.Combine(web.Directory, "App_Code", "ContentTypes", Event + ".generated.cs"), source);
+                Directory.CreateDirectory(Path.Combine(directory, "App_Code", "ContentTypes"));
+                File.WriteAllText(Path.Combine(directory, "App_Code", "ContentTypes", Event + ".generated.cs"), source);
+            }))
+            {
                 web.Install();
                 web.SignIn();
 
@@ -126,10 +128,11 @@ namespace Sysazo.Tests
                     return stored.GetType().FullName == Event ? (string)stored.GetType().GetProperty("Place").GetValue(stored) : null;
                 }));
 
+                // Deleted, the type's class leaves App_Code, and the site unloads itself (no request more: under Mono
+                // a site unloading itself while the host unloads it may crash).
                 web.FollowRedirects = false;
                 list = web.Get("/admin/manage/content/default.aspx");
-                web.PostBack(list, ExtensionSetup.RowButton(list, Event, "delete"));
-                Assert.Null(web.Run(() => ServiceLocator.Get<ContentTypeService>().Get(Event)));
+                Assert.Equal(302, web.PostBack(list, ExtensionSetup.RowButton(list, Event, "delete")).Status);
                 Assert.False(File.Exists(Path.Combine(web.Directory, "App_Code", "ContentTypes", Event + ".generated.cs")));
             }
         }

@@ -47,7 +47,8 @@ namespace Sysazo.Tests
         private readonly Dictionary<string, string> _cookies = new Dictionary<string, string>();
         private readonly WebDomain _domain;
 
-        public WebHost(bool licensed = true)
+        // prepare: what a test adds to the copy (its directory) before the site starts, e.g. a class in App_Code.
+        public WebHost(bool licensed = true, Action<string> prepare = null)
         {
             Directory = Path.Combine(Path.GetTempPath(), "sysazo-web-" + Guid.NewGuid().ToString("N"));
             Copy(new DirectoryInfo(DatabaseFixture.WebRoot()), Directory);
@@ -67,6 +68,7 @@ namespace Sysazo.Tests
             // Mono watches a hosted copy's files through inotify instances, of which a user has few (128) for all
             // the hosted copies of all test runs: its managed watcher polls instead
             Environment.SetEnvironmentVariable("MONO_MANAGED_WATCHER", "1");
+            prepare?.Invoke(Directory);
             _domain = (WebDomain)ApplicationHost.CreateApplicationHost(typeof(WebDomain), "/", Directory);
         }
 

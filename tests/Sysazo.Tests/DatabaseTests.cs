@@ -263,5 +263,12 @@ namespace Sysazo.Tests
         }
 
         #endregion
+
+        [Fact]
+        public void AnExtensionIsRegisteredWithTheDefaultValuesOfItsSettings()
+        {
+            var daemon = (Sysazo.Core.Daemons.ActiveDirectoryDaemon)ServiceLocator.Get<DaemonService>().Get(typeof(Sysazo.Core.Daemons.ActiveDirectoryDaemon).FullName);
+            Assert.True(daemon.AutoImport);
+        }
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.CodeDom.Compiler;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Linq;
 using System.Reflection;
 using log4net;
@@ -92,6 +93,13 @@ namespace Sysazo.Core.Services
                 else
                 {
                     extension = (Extension)Activator.CreateInstance(type, true);
+
+                    // a setting's [DefaultValue] is its value until it is set
+                    foreach (var property in type.GetProperties().Where(x => x.CanWrite && x.IsDefined(typeof(DefaultValueAttribute), true)))
+                    {
+                        var attribute = (DefaultValueAttribute)Attribute.GetCustomAttribute(property, typeof(DefaultValueAttribute));
+                        property.SetValue(extension, ConvertDefault(attribute.Value, property.PropertyType), null);
+                    }
                 }
 
                 var defaults = (DefaultValuesAttribute)Attribute.GetCustomAttribute(type, typeof(DefaultValuesAttribute));

@@ -1,8 +1,11 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Text;
 using System.Text.RegularExpressions;
+using System.Threading.Tasks;
 using Sysazo.Core.Services;
 using Xunit;
 
@@ -26,6 +29,28 @@ namespace Sysazo.Tests
             return _web.Post("/admin/api/" + action, "application/x-www-form-urlencoded", Encoding.UTF8.GetBytes(form));
         }
 
+        // Serves the document once on a loopback port of this machine, as a feed's server would; its address.
+        private static string Serve(string document)
+        {
+            var free = new TcpListener(IPAddress.Loopback, 0);
+            free.Start();
+            var address = "http://127.0.0.1:" + ((IPEndPoint)free.LocalEndpoint).Port + "/";
+            free.Stop();
+            var listener = new HttpListener();
+            listener.Prefixes.Add(address);
+            listener.Start();
+            Task.Run(() =>
+            {
+                var context = listener.GetContext();
+                var body = Encoding.UTF8.GetBytes(document);
+                context.Response.ContentLength64 = body.Length;
+                context.Response.OutputStream.Write(body, 0, body.Length);
+                context.Response.Close();
+                listener.Stop();
+            });
+            return address;
+        }
+
         private static string[] Widgets(WebResult page)
         {
             return Regex.Matches(page.Text, "<li class=\"widget w\\d+\" id=\"(\\d+)\">").Cast<Match>().Select(x => x.Groups[1].Value).ToArray();
@@ -45,6 +70,10 @@ namespace Sysazo.Tests
             // The widgets fill themselves from the admin API.
             Assert.Contains("\"Name\":\"Home\"", Api("content/getupdated", "PageIndex=0&PageSize=5").Text);
             Assert.Contains("\"users\":1", Api("content/getstatistics", "").Text);
+            var feed = Api("external/getfeed", "pageIndex=0&pageSize=5&source=" + Uri.EscapeDataString(Serve("<feed xmlns=\"http://www.w3.org/2005/Atom\"><title>Example news</title>"
+                + "<entry><title>First</title><link href=\"http://news.example/first\" /><summary>One</summary></entry></feed>"))).Text;
+            Assert.Contains("\"title\":\"Example news\"", feed);
+            Assert.Contains("\"link\":\"http://news.example/first\"", feed);
 
             var id = Regex.Match(Api("widget/insert", "name=Drafts&shared=true").Text, "\"id\":(\\d+)").Groups[1].Value;
             Assert.Contains(id, Widgets(_web.Get("/admin/default.aspx")));

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Text;
@@ -124,14 +125,26 @@ namespace Sysazo.Tests
             var children = new[] { "A", "B", "C" }.Select(x => Id(Create(LinkType, "id=" + parent, x))).ToArray();
             var sort = _web.Get("/admin/content/sort.aspx?id=" + parent);
             Assert.Equal(children, Order(sort));
+            Drag(sort, children.Reverse());
+            Assert.Equal(children.Reverse(), Order(_web.Get("/admin/content/sort.aspx?id=" + parent)));
 
+            // the site's top pages, sorted from the site's tools
+            Create(LinkType, "lid=1", "Top");
+            var sortTop = _web.Get("/admin/content/sort.aspx?lid=1");
+            Drag(sortTop, Order(sortTop).Reverse());
+            Assert.Equal(Order(sortTop).Reverse(), Order(_web.Get("/admin/content/sort.aspx?lid=1")));
+        }
+
+        // Saves the sort page's manual order, as its drag and drop posts it.
+        private void Drag(WebResult sort, IEnumerable<int> order)
+        {
             var form = Regex.Matches(sort.Text, "name=\"(__VIEWSTATE|__EVENTVALIDATION)\" id=\"[^\"]*\" value=\"([^\"]*)\"").Cast<Match>()
                 .Select(x => x.Groups[1].Value + "=" + Uri.EscapeDataString(WebUtility.HtmlDecode(x.Groups[2].Value)))
                 .Concat(new[] { "__EVENTTARGET=ctl00%24content%24save", "ctl00%24content%24sortcolumn%24f=Weight", "ctl00%24content%24sortdirection%24f=ASC" })
-                .Concat(children.Reverse().Select(x => "content=" + x));
-            _web.Post(sort.Url, "application/x-www-form-urlencoded", Encoding.UTF8.GetBytes(string.Join("&", form)));
-
-            Assert.Equal(children.Reverse(), Order(_web.Get("/admin/content/sort.aspx?id=" + parent)));
+                .Concat(order.Select(x => "content=" + x));
+            _web.FollowRedirects = false;
+            Assert.Equal(302, _web.Post(sort.Url, "application/x-www-form-urlencoded", Encoding.UTF8.GetBytes(string.Join("&", form))).Status);
+            _web.FollowRedirects = true;
         }
 
         [Fact]

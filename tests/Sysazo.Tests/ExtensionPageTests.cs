@@ -128,8 +128,15 @@ namespace Sysazo.Tests
                     return stored.GetType().FullName == Event ? (string)stored.GetType().GetProperty("Place").GetValue(stored) : null;
                 }));
 
-                // Deleted, the type's class leaves App_Code, and the site unloads itself (no request more: under Mono
-                // a site unloading itself while the host unloads it may crash).
+                // In use, the type is refused; its item removed for good, it is deleted: the type's class leaves App_Code,
+                // and the site unloads itself (no request more: under Mono a site unloading itself while the host unloads it may crash).
+                list = web.Get("/admin/manage/content/default.aspx");
+                Assert.Contains("The content type is in use", web.PostBack(list, ExtensionSetup.RowButton(list, Event, "delete")).Text);
+                web.Run(() =>
+                {
+                    ExtensionSetup.AsAdministrator();
+                    ServiceLocator.Get<ContentService>().Remove(ServiceLocator.Get<ContentService>().GetBySlug("launch").ID);
+                });
                 web.FollowRedirects = false;
                 list = web.Get("/admin/manage/content/default.aspx");
                 Assert.Equal(302, web.PostBack(list, ExtensionSetup.RowButton(list, Event, "delete")).Status);
@@ -163,6 +170,10 @@ namespace Sysazo.Tests
         {
             var edit = _web.Get(Daemon);
             var save = Regex.Match(edit.Text, @"id=""daemonbuttons"".*?__doPostBack\(&#39;([^&]*)&#39;", RegexOptions.Singleline).Groups[1].Value;
+
+            // the domain alone, with no run-as user, needs no password
+            Assert.EndsWith("/admin/manage/daemon/default.aspx", _web.PostBack(edit, save, "Domain", "example").Url);
+            Assert.Equal("example", _web.Run(() => ServiceLocator.Get<DaemonService>().Get<ActiveDirectoryDaemon>().Domain));
 
             Assert.Contains("Incorrect username and/or password.", _web.PostBack(edit, save, "Interval", "00:10", "RunAsUsername", "admin", "RunAsPassword", "wrong").Text);
             Assert.Null(_web.Run(() => ServiceLocator.Get<DaemonService>().Get("Sysazo.Core.Daemons.ActiveDirectoryDaemon").RunAsUsername));
@@ -270,6 +281,9 @@ namespace Sysazo.Tests
             var view = _web.Get("/admin/content/default.aspx?id=" + id);
             Assert.Matches(@"<td>Alice</td>\s*<td>Hello from Alice</td>", view.Text);
             Assert.Matches(@"<td>Bob</td>\s*<td>Hello from Bob</td>", view.Text);
+            // the dashboard's form results widget lists them
+            var widget = _web.Post("/admin/api/content/GetFormResults", "application/x-www-form-urlencoded", Encoding.UTF8.GetBytes("PageIndex=0&PageSize=10")).Text;
+            Assert.Contains("\"TotalItemCount\":2", widget);
 
             var export = _web.PostBack(view, "export");
             Assert.Equal("application/vnd.ms-excel", export.Header("Content-Type"));

@@ -90,9 +90,9 @@ namespace Sysazo.Tests
         [Fact]
         public void EditsAndReplacesAFileKeepingItsRevisions()
         {
-            var folder = CreateFolder("Edited", Images);
-            Upload(folder, "edited.png", Png(400, 200));
-            var id = FileID(folder, "edited.png");
+            // a file of the Shared archive (language -1), at its root
+            Upload(0, "edited.png", Png(400, 200), languageID: -1);
+            var id = FileID(0, "edited.png", -1);
 
             // tags are edited once the image type has tagging on
             _web.PostBack(_web.Get("/admin/manage/content/edit.aspx?ctid=Sysazo.Lemoon.Modules.CoreModule.Image"), "save", "tagging", "on");
@@ -103,14 +103,15 @@ namespace Sysazo.Tests
             Submit(edit, "save", new string[0], "file", "blue.png", Png(300, 300));
 
             var revisions = _web.Get("/admin/file/revisions.aspx?id=" + id);
-            Assert.Contains("/admin/file/" + id + "/1/2?download=true", revisions.Text);
-            var first = _web.Get("/admin/file/" + id + "/1/1?download=true");
+            Assert.Contains("/admin/file/" + id + "/-1/2?download=true", revisions.Text);
+            Assert.Contains("/admin/file/" + id + "/-1/1?download=true", revisions.Text);
+            var first = _web.Get("/admin/file/" + id + "/-1/1?download=true");
             Assert.Equal(new[] { 400, 200 }, Size(first.Body));
             Assert.StartsWith("attachment", first.Header("Content-Disposition"));
-            Assert.Equal(new[] { 300, 300 }, Size(_web.Get("/admin/file/" + id + "/1").Body));
+            Assert.Equal(new[] { 300, 300 }, Size(_web.Get("/admin/file/" + id + "/-1").Body));
 
             Submit(revisions, "__Page", new string[0], argument: "rev-1");
-            Assert.Equal(new[] { 400, 200 }, Size(_web.Get("/admin/file/" + id + "/1").Body));
+            Assert.Equal(new[] { 400, 200 }, Size(_web.Get("/admin/file/" + id + "/-1").Body));
         }
 
         [Fact]
@@ -157,6 +158,11 @@ namespace Sysazo.Tests
             Assert.Equal(new[] { 100, 50 }, Size(_web.Get("/thumb/10x20-100x50/served.png").Body));
             Assert.Equal(new[] { 100, 100 }, Size(_web.Get("/thumb/100/served.txt").Body));
             Assert.Equal("served", _web.Get("/file/served.txt").Text);
+            // through its content address too, leaving the session free for the next request
+            var watch = System.Diagnostics.Stopwatch.StartNew();
+            Assert.Equal("served", _web.Get("/images/served/served.txt").Text);
+            Assert.Equal(200, _web.Get("/admin/file/default.aspx?id=" + folder).Status);
+            Assert.True(watch.Elapsed < TimeSpan.FromSeconds(20));
 
             var since = file.Header("Last-Modified");
             Assert.Equal(304, _web.Get("/file/served.png", "If-None-Match", file.Header("ETag"), "If-Modified-Since", since).Status);
@@ -174,20 +180,21 @@ namespace Sysazo.Tests
         }
 
         // Posts a file to the upload API as the uploader does; its answer.
-        private WebResult Upload(int parent, string name, byte[] data, bool unpack = false)
+        private WebResult Upload(int parent, string name, byte[] data, bool unpack = false, int languageID = 1)
         {
             var fields = new[] { "description", "", "checked", unpack ? "1" : "0" };
-            return Multipart("/admin/api/file/upload?languageID=1&parentID=" + parent, fields.ToList(), "file", name, data);
+            return Multipart("/admin/api/file/upload?languageID=" + languageID + "&parentID=" + parent, fields.ToList(), "file", name, data);
         }
 
-        private string Details(int folder)
+        // The details of a folder, or (folder 0) of the archive's root in the language.
+        private string Details(int folder, int languageID = 1)
         {
-            return _web.Get("/admin/file/default.aspx?tab=tree&view=details&id=" + folder).Text;
+            return _web.Get("/admin/file/default.aspx?tab=tree&view=details&" + (folder == 0 ? "lid=" + languageID : "id=" + folder)).Text;
         }
 
-        private int FileID(int folder, string title)
+        private int FileID(int folder, string title, int languageID = 1)
         {
-            return int.Parse(Regex.Match(Details(folder), "data-id=\"(\\d+)\">\\s*<td>[^\\n]*</td>\\s*<td><a[^>]*>" + Regex.Escape(title) + "<").Groups[1].Value);
+            return int.Parse(Regex.Match(Details(folder, languageID), "data-id=\"(\\d+)\">\\s*<td>[^\\n]*</td>\\s*<td><a[^>]*>" + Regex.Escape(title) + "<").Groups[1].Value);
         }
 
         // Posts the page's form back as multipart data, as a browser does with a file field; names as PostBack takes them.

@@ -70,7 +70,8 @@ namespace Sysazo.Tests
             }
 
             var page = _web.Get("/admin/manage/user/default.aspx");
-            Assert.DoesNotContain("uid=" + id, _web.PostBack(page, Row(page, "uid=" + id, "delete")).Text);
+            // the bulk button deletes the checked users
+            Assert.DoesNotContain("uid=" + id, _web.PostBack(page, "ctl00$content$delete", "useritem", id.ToString()).Text);
             page = _web.Get("/admin/manage/user/default.aspx?action=deleted");
             _web.PostBack(page, Row(page, "uid=" + id, "delete"));
             Assert.Contains("uid=" + id, _web.Get("/admin/manage/user/default.aspx").Text);

@@ -27,6 +27,19 @@ namespace Sysazo.Tests
 
             // Signed in and licensed: the admin sends to neither the login page nor the licence page.
             Assert.Equal(200, _web.Get("/admin/default.aspx").Status);
+
+            // Without an administrator, the upgrade page creates the first one, who signs in.
+            _web.Run(() =>
+            {
+                var users = ServiceLocator.Get<UserService>();
+                var admin = users.GetByUsername("admin");
+                admin.IsAdmin = false;
+                users.Update(admin);
+            });
+            _web.Get("/admin/logout.aspx");
+            var created = _web.PostBack(_web.Get("/admin/upgrade/administrator.aspx"), "saveButton", "username", "chief", "password", "secret2");
+            Assert.Equal("/admin/login.aspx", created.Header("Location"));
+            Assert.EndsWith("/admin/default.aspx", _web.SignIn("chief", "secret2").Header("Location"));
         }
 
         public void Dispose()

@@ -86,7 +86,12 @@ namespace Sysazo.Tests
                 PublicSite.Insert(page);
                 var site = SysazoContext.Current.Site;
                 site.MetaData[SEOHelper.AnalyticsIDKey] = "UA-1234-5";
+                site.MetaData[SEOHelper.MetaDescriptionKey] = "Our site";
                 ServiceLocator.Get<SiteService>().Update(site);
+                // the editor's SEO tab stores an empty field as an empty text
+                var plain = new Page { Title = "Plain" };
+                plain.MetaData[SEOHelper.MetaDescriptionKey] = "";
+                PublicSite.Insert(plain);
             });
             _web.Run(() => PublicSite.Insert(new Page { Title = "Draft", Body = "<p>Not yet</p>", IsPublished = false }));
             _web.Run(() => PublicSite.Insert(new Link { Title = "Elsewhere", ExternalLink = "http://example.com/" }));
@@ -103,6 +108,7 @@ namespace Sysazo.Tests
             Assert.Contains("<title>About | My site</title>", about.Text);
             Assert.Contains("<meta name=\"description\" content=\"Who we are\" />", about.Text);
             Assert.Contains("ga('create', 'UA-1234-5'", about.Text);
+            Assert.Contains("<meta name=\"description\" content=\"Our site\" />", _web.Get("/plain").Text);
 
             Assert.Equal(404, _web.Get("/draft").Status);
             Assert.Equal(404, _web.Get("/missing").Status);

@@ -226,7 +226,9 @@ namespace Sysazo.Core.Helpers
                 var property = properties.Find(value.Name, false);
                 if (property == null || property.IsReadOnly || !property.Attributes.OfType<PersistedAttribute>().Any()) continue;
 
-                var converted = value.Value == null || property.PropertyType.IsInstanceOfType(value.Value)
+                // an empty field is stored as null, as an unset one
+                var converted = "".Equals(value.Value) && property.PropertyType == typeof(string) ? null
+                    : value.Value == null || property.PropertyType.IsInstanceOfType(value.Value)
                     ? value.Value
                     : ConvertFromString(ConvertToString(value.Value), property.PropertyType);
                 property.SetValue(obj, converted);

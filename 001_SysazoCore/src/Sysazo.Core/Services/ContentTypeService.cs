@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Sysazo.Core.Helpers;
 using Sysazo.Core.Model;
+using Sysazo.Core.Repositories;
 
 namespace Sysazo.Core.Services
 {
@@ -12,10 +13,12 @@ namespace Sysazo.Core.Services
     public class ContentTypeService
     {
         private readonly ExtensionService _extensionService;
+        private readonly IContentRepository _contentRepository;
 
-        public ContentTypeService(ExtensionService extensionService)
+        public ContentTypeService(ExtensionService extensionService, IContentRepository contentRepository)
         {
             _extensionService = extensionService;
+            _contentRepository = contentRepository;
         }
 
         public ContentType Get(string id)
@@ -72,8 +75,15 @@ namespace Sysazo.Core.Services
             _extensionService.Update(contentType);
         }
 
+        /// <summary>
+        /// Removes the content type; refused while any content (the recycle bin's too) has it.
+        /// </summary>
         public void Remove(string id)
         {
+            if (_contentRepository.GetAll(new List<string> { id }, 0) != null)
+            {
+                throw new InvalidOperationException("The content type " + id + " is in use.");
+            }
             _extensionService.Remove(id);
         }
     }

@@ -499,7 +499,7 @@ namespace Sysazo.Lemoon.Api
                 SearchTransient = true,
             };
             contentQuery.ContentTypes.Add(typeof(FormContent).FullName);
-            contentQuery.ContentTypeMode = ContentTypeMode.Include;
+            contentQuery.ContentTypeMode = ContentTypeMode.Inherit;
 
             contentQuery.PageIndex = query.PageIndex;
             contentQuery.PageSize = query.PageSize;

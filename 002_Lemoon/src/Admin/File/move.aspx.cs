@@ -31,7 +31,7 @@ namespace Sysazo.Lemoon.Admin._File
 
 			this.MainMenu.Selected = "file";
 			
-			BreadCrumbHelper.AddContentBreadCrumbItems(this.BreadCrumb);
+			BreadCrumbHelper.AddFileBreadCrumbItems(this.BreadCrumb);
 			this.Heading = Sysazo.Lemoon.Properties.Resources.Folder;
 
 			if (this._languageID == 0 && this.Content != null)

@@ -28,7 +28,7 @@ namespace Sysazo.Lemoon.Admin._File
 			this.Heading = Sysazo.Lemoon.Properties.Resources.Revisions;
 			this.TabStrip.Items.Add(new Web.UI.Admin.WebControls.MenuItem { Text = Sysazo.Lemoon.Properties.Resources.List });
 			
-			Versions = ContentService.GetVersions(this.Content.ID, this.Site.LanguageID).Cast<Document>().OrderByDescending(x => x.Version).ToList();
+			Versions = ContentService.GetVersions(this.Content.ID, this.Content.LanguageID).Cast<Document>().OrderByDescending(x => x.Version).ToList();
 			Versions.Insert(0, this.Content as Document);
 
 			if (Content.Parent != null)
@@ -44,14 +44,14 @@ namespace Sysazo.Lemoon.Admin._File
 			{
 				if (eventArgument.StartsWith("del-"))
 				{
-					this.ContentService.Remove(Content.ID, this.Site.LanguageID, version);
+					this.ContentService.Remove(Content.ID, Content.LanguageID, version);
 
 					this.Response.Redirect("~/admin/file/revisions.aspx?id=" + Content.ID);
 					return;
 				}
 				else
 				{
-					this.ContentService.Revert(Content.ID, this.Site.LanguageID, version);
+					this.ContentService.Revert(Content.ID, Content.LanguageID, version);
 
 					if (Content.Parent != null)
 						this.Response.Redirect("~/admin/file/default.aspx?id=" + Content.ParentID);

@@ -192,7 +192,7 @@ namespace Sysazo.Lemoon.Admin._Content
 			if (sortcolumn.Value == "Weight"
 				&& pages.Items.Count > 0)
 			{
-				IList<Core.Model.Content> children = Content.Children;
+				IList<Core.Model.Content> children = _languageID != 0 ? ContentService.GetSitemap(Site.ID, Site.LanguageID, 0) : Content.Children;
 				if (children.Any(x => x.IsLocked))
 				{
 					SetMessage(Resources.ManualSortFailed, "alert", 3000);

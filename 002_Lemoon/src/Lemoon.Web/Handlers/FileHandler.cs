@@ -1,5 +1,6 @@
 using System;
 using System.Web;
+using System.Web.SessionState;
 using System.IO;
 using System.Drawing.Drawing2D;
 using System.Drawing.Imaging;
@@ -18,7 +19,7 @@ using Sysazo.Core.Services;
 
 namespace Sysazo.Lemoon.Web
 {
-	public class FileHandler : IHttpHandler
+	public class FileHandler : IHttpHandler, IRequiresSessionState
 	{
 		private static readonly ILog _log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
 		ContentService _contentService;

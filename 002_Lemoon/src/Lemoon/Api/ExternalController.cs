@@ -69,7 +69,7 @@ namespace Sysazo.Lemoon.Api {
 									itemNames = new string[4] { "published", "title", "link", "summary" };
 
 									// define title xpath for atom
-									XElement titleElement = doc.Root.XPathSelectElement("feed/title");
+									XElement titleElement = doc.Root.Element(ns + "title");
 									title = titleElement != null ? titleElement.Value : source;
 								}
 
@@ -81,7 +81,7 @@ namespace Sysazo.Lemoon.Api {
                                                     pages = pages,
                                                     items = items.Skip(pageIndex * pageSize).Take(pageSize).Select(feed => new {
                                                                                                                                     title = feed.Element(ns + itemNames[1]) != null ? feed.Element(ns + itemNames[1]).Value : string.Empty,
-                                                                                                                                    link = feed.Element(ns + itemNames[2]) != null ? feed.Element(ns + itemNames[2]).Value : string.Empty,
+                                                                                                                                    link = feed.Element(ns + itemNames[2]) != null ? (string)feed.Element(ns + itemNames[2]).Attribute("href") ?? feed.Element(ns + itemNames[2]).Value : string.Empty,
                                                                                                                                     content = feed.Element(ns + itemNames[3]) != null
                                                                                                                                               ? feed.Element(ns + itemNames[3]).Value.StripHtml().Ellipsis(200)
                                                                                                                                               : (feed.Element(ns + "content") != null ? feed.Element(ns + "content").Value.StripHtml().Ellipsis(200) : string.Empty),

@@ -12,7 +12,7 @@
         <li class="comment <%= comment.Status.ToString().ToLower() %>">
             <div class="byline"><%= Byline(comment) %> (<%= comment.Status %>)</div>
             <% if (!String.IsNullOrEmpty(comment.Title)) { %><strong><%= HttpUtility.HtmlEncode(comment.Title) %></strong><% } %>
-            <div class="body"><%= comment.Body %></div>
+            <div class="body"><%: comment.Body %></div>
             <a href="<%= ResolveUrl("~/admin/comment/edit.aspx?id=" + comment.ContentID + "&cid=" + comment.ID) %>">Edit</a>
             <a href="<%= Page.ClientScript.GetPostBackClientHyperlink(this, "Approved-" + comment.ID) %>">Approve</a>
             <a href="<%= Page.ClientScript.GetPostBackClientHyperlink(this, "Rejected-" + comment.ID) %>">Reject</a>

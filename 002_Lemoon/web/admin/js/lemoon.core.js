@@ -81,3 +81,12 @@ var LemoonClipboard = {
         }, 'json');
     }
 };
+
+// The bulk buttons act on the checked items (checkboxes "item", "useritem", "roleitem", ...): enabled while one is checked.
+$(document).on('change', 'input[type=checkbox][name$=item]', function () {
+    if ($('input[name=' + this.name + ']:checked').length > 0) {
+        $('.bulk a').removeAttr('disabled');
+    } else {
+        $('.bulk a').attr('disabled', 'disabled');
+    }
+});

@@ -63,9 +63,8 @@ namespace Sysazo.Lemoon.Admin.Manage._System
                     }
 
                     using (var fs = new FileStream(logfile.FullName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
-                    using (var sr = new StreamReader(fs))
                     {
-                        Response.Write(sr.ReadToEnd());
+                        fs.CopyTo(Response.OutputStream);
                     }
 
                     Response.End();

@@ -79,7 +79,8 @@ namespace Sysazo.Lemoon.Admin.Upgrade
 			user = new User
 			{
 				Username = username.Value,
-				IsAdmin = true
+				IsAdmin = true,
+				IsApproved = true
 			};
 			UserService.Insert(user, password.Value);
 

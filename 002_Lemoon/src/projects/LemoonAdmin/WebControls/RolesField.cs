@@ -172,7 +172,7 @@ namespace Sysazo.Lemoon.Web.UI.Admin.WebControls
             _field.EnableViewState = false;
             _field.ID = "f";
             this.Controls.Add(_field);
-            if (Page != null && Page.IsPostBack && FormValues != null) foreach (var key in FormValues) _field.Items.Add(key); // Mono's ListBox fails on posted values it does not list
+            if (Page != null && Page.IsPostBack && FormValues != null) foreach (var key in FormValues) { var role = new RoleRef { Key = key }.Value; _field.Items.Add(new ListItem(role != null ? role.Name : key, key)); } // Mono's ListBox fails on posted values it does not list
 
             _label = new Label();
             _label.ID = "l";

@@ -1,16 +1,4 @@
 <%@ Page Language="C#" MasterPageFile="~/admin/master/main.master" Inherits="Sysazo.Lemoon.Admin.Manage._Content.RecycleBin" %>
-<asp:Content ContentPlaceHolderID="head" runat="server">
-    <script>
-        // The bulk buttons act on the checked items: enabled while one is checked.
-        $(document).on('change', 'input[name=item]', function () {
-            if ($('input[name=item]:checked').length > 0) {
-                $('.bulk a').removeAttr('disabled');
-            } else {
-                $('.bulk a').attr('disabled', 'disabled');
-            }
-        });
-    </script>
-</asp:Content>
 <asp:Content ContentPlaceHolderID="content" runat="server">
     <div class="filter">
         <a id="searchAllTypes" runat="server">All</a>

@@ -135,7 +135,7 @@ namespace Sysazo.Lemoon.Admin.Master {
 
 			helpmenu.Text = HtmlHelper.HtmlSafe(Resources.HelpAndSupport);
 
-			HelpUrl = HelpSite + StringHelper.LeftBeforeLast(StringHelper.RightAfter(Request.PhysicalPath, "admin\\"), ".aspx").Replace("\\", "-");
+			HelpUrl = HelpSite + StringHelper.LeftBeforeLast(StringHelper.RightAfter(Request.AppRelativeCurrentExecutionFilePath, "admin/"), ".aspx").Replace("/", "-");
 
 			if (!string.IsNullOrEmpty(HelpIDSuffix)) {
 				HelpUrl += "-" + HelpIDSuffix;

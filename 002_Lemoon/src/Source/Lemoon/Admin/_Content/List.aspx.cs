@@ -115,7 +115,7 @@ namespace Sysazo.Lemoon.Admin._Content {
 
 			if (string.IsNullOrEmpty(_contentType)) {
 				query.ContentTypes.Add(typeof(FormContent).FullName);
-				query.ContentTypeMode = ContentTypeMode.Include;
+				query.ContentTypeMode = ContentTypeMode.Inherit;
 				query.InvertContentTypes = true;
 			} else {
 				query.ContentTypes.Add(_contentType);

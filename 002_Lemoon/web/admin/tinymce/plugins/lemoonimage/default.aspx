@@ -3,7 +3,6 @@
 <%@ Import Namespace="Sysazo.Lemoon.Helpers" %>
 <%@ Import Namespace="Sysazo.Lemoon.Properties" %>
 <asp:Content ContentPlaceHolderID="head" runat="server">
-    <script src="<%= ResolveUrl("~/admin/js/lemoon.picker.js") %>"></script>
     <script>
         // the crop box over the preview (LemoonCrop.Ratio: image pixels per preview pixel) gives the cropped size
         $(function () {

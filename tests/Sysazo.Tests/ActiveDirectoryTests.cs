@@ -46,6 +46,28 @@ namespace Sysazo.Tests
             daemon.Run();
             Assert.Equal("john@example.com", users.Get(jdoe.ID).Email);
             Assert.True(users.GetByUsername("asmith", null).IsApproved);
+
+            Directory("<user sam=\"asmith\" name=\"Ann Smith\" guid=\"16fd2706-8baf-433b-82eb-8c7fada847da\" />");
+            daemon.Run();
+            Assert.True(users.Get(jdoe.ID).IsDeleted);
+            System.IO.File.WriteAllText(File, "<directory domain=\"example\" />");
+            Assert.Null(users.SynchronizeRole(new Guid(Writers)));
+        }
+
+        // LemoonModule.AuthenticateRequest imports a Windows user it does not know yet with SynchronizeUser(sam, null).
+        [Fact]
+        public void SigningInImportsAnUnknownDirectoryUserWithItsGroup()
+        {
+            Directory("<user sam=\"jdoe\" name=\"John Doe\" email=\"jdoe@example.com\" guid=\"7c9e6679-7425-40de-944b-e07fc1f90ae7\" />");
+            var users = ServiceLocator.Get<UserService>();
+            Assert.Null(users.SynchronizeUser("nobody", null));
+            Assert.Null(users.GetByUsername("nobody", null));
+
+            users.SynchronizeUser("jdoe", null);
+            var jdoe = users.GetByUsername("jdoe", null);
+            Assert.Equal("John Doe", jdoe.Name);
+            Assert.Equal("jdoe@example.com", jdoe.Email);
+            Assert.Equal(new[] { "Writers" }, users.GetRolesByUser(jdoe.ID).Where(x => !x.IsSystemRole).Select(x => x.Name));
         }
 
         [Fact]

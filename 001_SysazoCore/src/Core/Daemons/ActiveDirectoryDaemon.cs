@@ -54,13 +54,13 @@ namespace Sysazo.Core.Daemons
 		public User Get(IdentityType identityType, string identityValue)
 		{
             var user = UserPrincipal.FindByIdentity(PrincipalContext, identityType, identityValue);
-            return Convert(user);
+            return user == null ? null : Convert(user);
 		}
 
         public Role GetRole(IdentityType identityType, string identityValue)
         {
             var group = GroupPrincipal.FindByIdentity(PrincipalContext, identityType, identityValue);
-            return Convert(group);
+            return group == null ? null : Convert(group);
         }
 		
         public List<Role> GetRoles(Guid guid)

@@ -243,7 +243,7 @@ namespace Sysazo.Core.Services
 				}
 
 				//Synchronize roles for windows users
-				if ( user != null && user.IsWindowsUser ) {
+				if ( user != null && user.IsWindowsUser && !user.IsDeleted ) {
 					//Add new roles
 					List<Role> remoteRoles = activeDirectoryDaemon.GetRoles( user.Guid.Value );
 

@@ -66,6 +66,7 @@ namespace Sysazo.Core.Daemons
         public List<Role> GetRoles(Guid guid)
         {
             UserPrincipal up = UserPrincipal.FindByIdentity(PrincipalContext, IdentityType.Guid, guid.ToString());
+            if (up == null) return new List<Role>();
             var groups = up.GetAuthorizationGroups().Cast<GroupPrincipal>();
             return groups.Where(x => x.DistinguishedName != null).ToList().ConvertAll(x => { return Convert(x); });
         }
@@ -73,6 +74,7 @@ namespace Sysazo.Core.Daemons
         public List<User> GetMembers(Guid guid, bool recursive)
         {
             var group = GroupPrincipal.FindByIdentity(PrincipalContext, IdentityType.Guid, guid.ToString());
+            if (group == null) return new List<User>();
             var principals = group.GetMembers(recursive).Where(x => x is UserPrincipal).Cast<UserPrincipal>();
             return principals.ToList().ConvertAll(x => Convert(x));
         }

@@ -182,10 +182,7 @@ namespace Sysazo.Core.Services {
 		/// <param name="value">Value to set.</param>
 		/// <param name="type">Type of the setting to set.</param>
 		public void SetGlobalSetting(string name, object value, Type type) {
-			PersistedValue persistedValue = new PersistedValue();
-			persistedValue.Name = "Setting";
-			persistedValue.Value = value;
-			this._settingRepository.Insert(null, name, false, persistedValue);
+			Set(null, name, false, value);
 		}
 
 		/// <summary>
@@ -196,10 +193,7 @@ namespace Sysazo.Core.Services {
 		/// <param name="value">Value to set.</param>
 		/// <param name="type">Type of the setting to set.</param>
 		public void SetSiteSetting(int siteID, string name, object value, Type type) {
-			PersistedValue persistedValue = new PersistedValue();
-			persistedValue.Name = "Setting";
-			persistedValue.Value = value;
-			this._settingRepository.Insert(siteID, name, false, persistedValue);
+			Set(siteID, name, false, value);
 		}
 
 		/// <summary>

@@ -210,7 +210,10 @@ AND Tag.Name = @Name");
 
             var newID = (int?)database.ExecuteScalar(command);
 
-            if (newID == null)
+            database.SetParameterValue(command, "Name", oldName);
+            var oldID = (int?)database.ExecuteScalar(command);
+
+            if (newID == null || newID == oldID)
             {
 
                 command = database.GetSqlStringCommand(@"
@@ -228,9 +231,6 @@ AND Name = @OldName");
             }
             else
             {
-
-                database.SetParameterValue(command, "Name", oldName);
-                var oldID = (int?)database.ExecuteScalar(command);
 
                 using (var scope = new TransactionScope())
                 {

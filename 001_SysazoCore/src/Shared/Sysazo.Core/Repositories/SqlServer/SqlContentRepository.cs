@@ -404,7 +404,7 @@ WITH Descendants (" + ContentColumns.Replace("Content.", "C_") + ", " + Translat
 
         if (depth != null)
         {
-          cmd.CommandText += " AND Descendants.Depth <= @Depth";
+          cmd.CommandText += " AND Descendants.Depth < @Depth";
           db.AddInParameter(cmd, "Depth", DbType.Int32, depth);
         }
 
@@ -1645,8 +1645,8 @@ AND Translation.DraftBy = @ModifiedBy");
         if (content is Document)
         {
           ((Document)content).BlobID = dr.IsDBNull((int)TranslationColumn.BlobID) ? Guid.Empty : dr.GetGuid((int)TranslationColumn.BlobID);
-          ((Document)content).BlobName = dr.GetString(32);
-          ((Document)content).Size = dr.GetInt64(33);
+          ((Document)content).BlobName = dr.IsDBNull(32) ? null : dr.GetString(32);
+          ((Document)content).Size = dr.IsDBNull(33) ? 0 : dr.GetInt64(33);
         }
 
         list.Add(content);

@@ -82,7 +82,7 @@ AND IsSystem = @IsSystem";
             {
                 while (reader.Read())
                 {
-                    settings.Add(reader.GetString(0), PersistanceHelper.ToPersistedValue(reader.GetString(1)));
+                    settings.Add(reader.GetString(0), reader.IsDBNull(1) ? null : PersistanceHelper.ToPersistedValue(reader.GetString(1)));
                 }
             }
 

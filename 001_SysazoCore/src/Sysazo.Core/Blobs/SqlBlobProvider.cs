@@ -56,7 +56,7 @@ WHERE ID = @ID");
           long currentOffset = 0;
           long count = 0;
 
-          using (BinaryWriter binaryWriter = new BinaryWriter(output))
+          using (BinaryWriter binaryWriter = new BinaryWriter(output, System.Text.Encoding.UTF8, true))
           {
             for (;;)
             {

@@ -17,6 +17,7 @@ namespace Sysazo.Core.Daemons
     private readonly int _pollInterval;
     private readonly Timer _timer;
     private string _appDir;
+    private bool _stopped;
 
     private static readonly ILog _log = LogManager.GetLogger(MethodInfo.GetCurrentMethod().DeclaringType);
 
@@ -42,6 +43,7 @@ namespace Sysazo.Core.Daemons
     {
       lock (_timer)
       {
+        _stopped = true;
         _timer.Change(Timeout.Infinite, Timeout.Infinite);
         _timer.Dispose();
       }
@@ -52,6 +54,7 @@ namespace Sysazo.Core.Daemons
     {
       lock (_timer)
       {
+        if (_stopped) return;
         _daemon = _daemonService.Get((string)state);
 
         if (_daemon != null && _daemon.IsEnabled && _daemon.IsLoaded && _daemon.Interval != null && _daemon.Status != DaemonStatus.Running)

@@ -32,7 +32,11 @@ namespace Sysazo.Core.Model
 
 		public bool IsReadOnly
 		{
-			get { return Attributes.OfType<PersistedAttribute>().SingleOrDefault().IsReadOnly; }
+			get
+			{
+				var attribute = Attributes.OfType<PersistedAttribute>().SingleOrDefault();
+				return attribute != null && attribute.IsReadOnly;
+			}
 		}
 
 		public string DisplayName

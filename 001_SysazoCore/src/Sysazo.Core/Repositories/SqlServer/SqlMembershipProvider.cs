@@ -442,7 +442,7 @@ AND Email = @Email";
                 return null;
             }
 
-            return users[0].Email;
+            return users[0].UserName;
         }
 
         public override string ResetPassword(string username, string answer)

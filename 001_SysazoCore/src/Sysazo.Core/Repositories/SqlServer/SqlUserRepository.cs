@@ -229,12 +229,12 @@ FROM dbo.[User]{where}";
                     wheres.Add("Guid IS NULL");
                 }
             }
-            if (query.ProviderName != null && !query.SearchWindowsUsers.Value)
+            if (query.ProviderName != null && query.SearchWindowsUsers != true)
             {
                 wheres.Add("ProviderName = @ProviderName");
                 db.AddInParameter(dbCommand, "ProviderName", DbType.String, query.ProviderName);
             }
-            if (query.ApplicationName != null && !query.SearchWindowsUsers.Value)
+            if (query.ApplicationName != null && query.SearchWindowsUsers != true)
             {
                 wheres.Add("ApplicationName = @ApplicationName");
                 db.AddInParameter(dbCommand, "ApplicationName", DbType.String, query.ApplicationName);

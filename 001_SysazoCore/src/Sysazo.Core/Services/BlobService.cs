@@ -54,9 +54,17 @@ namespace Sysazo.Core.Services
                 }
 
                 Directory.CreateDirectory(file.DirectoryName);
-                using (var output = file.Create())
+                try
                 {
-                    _blobProvider.Get(id, output);
+                    using (var output = file.Create())
+                    {
+                        _blobProvider.Get(id, output);
+                    }
+                }
+                catch
+                {
+                    file.Delete();
+                    throw;
                 }
                 file.Refresh();
             }

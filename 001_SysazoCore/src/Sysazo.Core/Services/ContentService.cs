@@ -1599,7 +1599,7 @@ namespace Sysazo.Core.Services
 
                 if (parent != null)
                 {
-                    if (languageID == null || languageID == SysazoContext.Current.Site.LanguageID) content.Add(parent);
+                    if (languageID == null || parent.LanguageID == languageID) content.Add(parent);
                 }
             }
 

@@ -39,7 +39,11 @@ namespace Sysazo.Core.Services {
 
 			if (size <= 0) {
 				// No need to do anything, we'ld just be copying a cached file
-				_blobService.GetData(@file.BlobID, destination.FullName);
+				if (FileHelper.IsImage(@file))
+					_blobService.GetData(@file.BlobID, destination.FullName);
+				else
+					using (var icon = CreateBitmap(@file))
+						Save(icon, GetThumbFormat(@file), destination);
 				return destination;
 			}
 
@@ -52,7 +56,10 @@ namespace Sysazo.Core.Services {
 
 				if (ratio > 1) {
 					// We can't really scale up, so simply return the file
-					_blobService.GetData(@file.BlobID, destination.FullName);
+					if (FileHelper.IsImage(@file))
+						_blobService.GetData(@file.BlobID, destination.FullName);
+					else
+						scaled = new Bitmap(image);
 				}
 				else {
 					scaled = Scale(image, ratio);

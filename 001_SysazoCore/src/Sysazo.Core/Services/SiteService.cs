@@ -311,11 +311,18 @@ namespace Sysazo.Core.Services
                     defaultSite = sites[0];
 
                     List<Binding> oldBindings = GetBindings(defaultSite.ID, defaultSite.LanguageID);
-                    SetBindings(defaultSite.ID, defaultSite.LanguageID, null);
+                    oldBindings.ForEach(x => _bindingRepository.Remove(x.ID));
 
                     List<Binding> bindings = GetBindings(defaultSite.ID, null);
                     bindings.AddRange(oldBindings);
-                    SetBindings(defaultSite.ID, null, bindings);
+                    GetBindings(defaultSite.ID, null).ForEach(x => _bindingRepository.Remove(x.ID));
+                    bindings.ForEach(x =>
+                    {
+                        x.LanguageID = null;
+                        ValidationRunner.Validate(x);
+                        _bindingRepository.Insert(x);
+                    });
+                    _cacheService.OnBindingsSet();
                 }
                 else if (sites.Count == 0) // aka. the actual site itself has been removed...
                 {

@@ -383,7 +383,17 @@ namespace Sysazo.Lemoon.Api
                     Response.Cookies.Set(cookie);
             }
 
-            Response.Redirect(Server.UrlDecode(returnUrl));
+            var target = Server.UrlDecode(returnUrl);
+            Response.Redirect(IsLocalRedirect(target) ? target : SysazoContext.Current.ApplicationPath);
+        }
+
+        private static bool IsLocalRedirect(string url)
+        {
+            Uri uri;
+            if (string.IsNullOrEmpty(url) || !Uri.TryCreate(url.Trim(), UriKind.RelativeOrAbsolute, out uri) || uri.IsAbsoluteUri)
+                return false;
+
+            return !url.Trim().Replace('\\', '/').StartsWith("//");
         }
 
         public JsonResult Preview(int contentID, int languageID)
@@ -681,7 +691,7 @@ namespace Sysazo.Lemoon.Api
                         Name = DateHelper.ToText(x.Modified),
                         By = StringHelper.NamedFormat(Resources.FromNameOnContent, new
                         {
-                            userUrl = string.IsNullOrEmpty(x.Name) ? x.CreatedBy.DisplayName : (string.IsNullOrEmpty(x.Url) ? x.Name : string.Format("<a href=\"{0}\" title=\"{0}\" rel=\"external nofollow\">{1}</a>", x.Url.StartsWith("http://", StringComparison.OrdinalIgnoreCase) ? x.Url : "http://" + x.Url, x.Name)),
+                            userUrl = string.IsNullOrEmpty(x.Name) ? HttpUtility.HtmlEncode(x.CreatedBy.DisplayName) : (string.IsNullOrEmpty(x.Url) ? HttpUtility.HtmlEncode(x.Name) : string.Format("<a href=\"{0}\" title=\"{0}\" rel=\"external nofollow\">{1}</a>", HttpUtility.HtmlAttributeEncode(x.Url.StartsWith("http://", StringComparison.OrdinalIgnoreCase) ? x.Url : "http://" + x.Url), HttpUtility.HtmlEncode(x.Name))),
                             contentUrl = string.Format("<a href=\"{0}admin/content/default.aspx?id={1}#c{2}\" title=\"{3}\">{3}</a>", SysazoContext.Current.ApplicationPath, x.ContentID, x.ID, ContentHelper.MenuTitle(x.Content))
                         }),
                         Content = StringHelper.Ellipsis(Sysazo.Core.Helpers.HtmlHelper.StripHtml(x.Body), 200),

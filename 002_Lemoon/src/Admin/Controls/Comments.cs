@@ -77,7 +77,7 @@ namespace Sysazo.Lemoon.Admin.Controls
 			currentLanguage.HRef = url + StringHelper.NamedFormat("&q={phrase}&s={status}&t={language}", new { phrase = Server.UrlEncode(phrase), status, language = "" });
 			allLanguages.HRef = url + StringHelper.NamedFormat("&q={phrase}&s={status}&t={language}", new { phrase = Server.UrlEncode(phrase), status, language = "a" });
 
-			this.phrase.Attributes["onkeydown"] = string.Format("if (event.keyCode == 13) {{ window.location.href = '{0}&q=' + encodeURIComponent($('#{1}').val()) + '&s={2}&t={3}'; return false; }}", ResolveUrl(url), this.phrase.ClientID, status, language);
+			this.phrase.Attributes["onkeydown"] = string.Format("if (event.keyCode == 13) {{ window.location.href = '{0}&q=' + encodeURIComponent($('#{1}').val()) + '&s={2}&t={3}'; return false; }}", ResolveUrl(url), this.phrase.ClientID, Server.UrlEncode(status), Server.UrlEncode(language));
 
 			var search = new CommentQuery
 			{
@@ -110,7 +110,7 @@ namespace Sysazo.Lemoon.Admin.Controls
 			string by = string.Empty;
 			if (comment.Email != null)
 			{
-				by = string.Format(@"<a href=""mailto:{0}"" title=""{0}"">{1}</a>", comment.Email, GravatarHelper.Gravatar(comment.Email, 12));
+				by = string.Format(@"<a href=""mailto:{0}"" title=""{0}"">{1}</a>", HttpUtility.HtmlAttributeEncode(comment.Email), GravatarHelper.Gravatar(comment.Email, 12));
 			}
 			else
 			{
@@ -129,10 +129,10 @@ namespace Sysazo.Lemoon.Admin.Controls
 			var by = comment.Name != null ? comment.Name : comment.CreatedBy.DisplayName;
 			if (comment.Url != null)
 			{
-				var url = comment.Url.StartsWith("http://", StringComparison.OrdinalIgnoreCase) ? comment.Url : "http://" + comment.Url;
-				return string.Format(@"<a href=""{0}"" rel=""external nofollow"">{1}</a>", url, HtmlHelper.HtmlSafe(by));
+				var url = (comment.Url.StartsWith("http://", StringComparison.OrdinalIgnoreCase) || comment.Url.StartsWith("https://", StringComparison.OrdinalIgnoreCase)) ? comment.Url : "http://" + comment.Url;
+				return string.Format(@"<a href=""{0}"" rel=""external nofollow"">{1}</a>", HttpUtility.HtmlAttributeEncode(url), HtmlHelper.HtmlSafe(by));
 			}
-			return by;
+			return HtmlHelper.HtmlSafe(by);
 		}
 
 

@@ -65,8 +65,8 @@ namespace Sysazo.Lemoon.Admin._File
 			phrase.Attributes["onkeydown"] = string.Format("if (event.keyCode == 13) {{ window.location.href = '{0}?q=' + encodeURIComponent($('#{1}').val()) + '&s={2}&ct={3}'; return false; }}",
 				ResolveUrl("~/admin/file/list.aspx"),
 				phrase.ClientID,
-				_searchMode,
-				_contentType);
+				Server.UrlEncode(_searchMode),
+				Server.UrlEncode(_contentType));
 
 			MainMenu.Selected = "file";			
 			Heading = Properties.Resources.Files;
@@ -121,7 +121,7 @@ namespace Sysazo.Lemoon.Admin._File
 			p.HRef = StringHelper.NamedFormat("~/admin/file/list.aspx?q={phrase}&s=p&ct={contentType}", new { phrase = Server.UrlEncode(_query), contentType = _contentType });
 			u.HRef = StringHelper.NamedFormat("~/admin/file/list.aspx?q={phrase}&s=u&ct={contentType}", new { phrase = Server.UrlEncode(_query), contentType = _contentType });
 
-			this.ctList.Attributes["onchange"] = "location.href = '?q=" + Server.UrlEncode(query.Text) + "&s=" + _searchMode + "&ct=' + this.options[this.selectedIndex].value";
+			this.ctList.Attributes["onchange"] = "location.href = '?q=" + Server.UrlEncode(query.Text) + "&s=" + Server.UrlEncode(_searchMode) + "&ct=' + this.options[this.selectedIndex].value";
 
 			Web.UI.Admin.WebControls.MenuItem d = new Web.UI.Admin.WebControls.MenuItem
 			{

@@ -91,6 +91,7 @@ namespace Sysazo.Lemoon.Admin._File
 							Content page = this.ContentService.Get(bulkItemInt);
 							if (page != null)
 							{
+								CheckAccess(page, AccessMask.Delete);
 								if (!MoveContent(bulkItemInt))
 									return;
 							}

@@ -40,7 +40,7 @@ namespace Sysazo.Lemoon.Admin._File
 		public void RaisePostBackEvent(string eventArgument)
 		{
 			int version = 0;
-			if (int.TryParse(StringHelper.RightAfter(eventArgument, "-"), out version))
+			if (this._editAccess && int.TryParse(StringHelper.RightAfter(eventArgument, "-"), out version))
 			{
 				if (eventArgument.StartsWith("del-"))
 				{

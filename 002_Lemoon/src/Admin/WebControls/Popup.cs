@@ -39,6 +39,7 @@ namespace Sysazo.Lemoon.Web.UI.Admin.WebControls
         {
             writer.AddAttribute("class", CssClass);
             writer.AddAttribute("id", ClientID);
+            writer.RenderBeginTag(HtmlTextWriterTag.Div);
 
             writer.AddAttribute("class", "out");
             writer.RenderBeginTag(HtmlTextWriterTag.Div);
@@ -69,6 +70,7 @@ namespace Sysazo.Lemoon.Web.UI.Admin.WebControls
             writer.WriteEndTag("div");
 
 
+            writer.WriteEndTag("div");
             writer.WriteEndTag("div");
             writer.WriteEndTag("div");
             writer.WriteEndTag("div");

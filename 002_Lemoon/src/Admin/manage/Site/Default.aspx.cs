@@ -104,7 +104,7 @@ namespace Sysazo.Lemoon.Admin.Manage._Site
                     
                     editurl = ResolveUrl(string.Format("~/admin/manage/site/edit.aspx?lid={0}&action=editsite", site.LanguageID));
 
-                    ((Literal)e.Item.FindControl("systemname")).Text = string.Format(@"<a href=""{0}"" title=""{1}"">{2}</a>", editurl, Resources.EditSite, site.SystemName);
+                    ((Literal)e.Item.FindControl("systemname")).Text = string.Format(@"<a href=""{0}"" title=""{1}"">{2}</a>", editurl, Resources.EditSite, HttpUtility.HtmlEncode(site.SystemName));
 
                     Repeater reploclinks = (Repeater)e.Item.FindControl("languages");
 
@@ -122,8 +122,8 @@ namespace Sysazo.Lemoon.Admin.Manage._Site
                 {
                     editurl = ResolveUrl(string.Format("~/admin/manage/site/edit.aspx?lid={0}", site.LanguageID));
 
-                    ((Literal)e.Item.FindControl("systemname")).Text = string.Format(@"<a href=""{0}"" title=""{1}"">{2}</a>", editurl, Resources.Edit, site.SystemName);
-                    ((Literal)e.Item.FindControl("title")).Text = string.Format(@"<a href=""{0}"" title=""{1}"">{2}</a>", editurl, Resources.Edit, site.Title);
+                    ((Literal)e.Item.FindControl("systemname")).Text = string.Format(@"<a href=""{0}"" title=""{1}"">{2}</a>", editurl, Resources.Edit, HttpUtility.HtmlEncode(site.SystemName));
+                    ((Literal)e.Item.FindControl("title")).Text = string.Format(@"<a href=""{0}"" title=""{1}"">{2}</a>", editurl, Resources.Edit, HttpUtility.HtmlEncode(site.Title));
                     ((Literal)e.Item.FindControl("languagecode")).Text = site.LanguageCode;
 
                     ((Literal)e.Item.FindControl("edit")).Text = @"<a href=""{href}"" title=""{label}""><span class=""icon-12 edit""></span></a>"
@@ -160,7 +160,7 @@ namespace Sysazo.Lemoon.Admin.Manage._Site
                 ((Literal)e.Item.FindControl("title")).Text = string.Format(@"<a href=""{0}"" title=""{1}"">{2}</a>"
                         , ResolveUrl(string.Format("~/admin/manage/site/edit.aspx?lid={0}", site.LanguageID))
                         , Resources.Edit
-                        , site.Title
+                        , HttpUtility.HtmlEncode(site.Title)
                         );
 
                 List<string> bindings = SiteService.GetBindings(site.ID, site.LanguageID).ConvertAll(x => x.HostName);

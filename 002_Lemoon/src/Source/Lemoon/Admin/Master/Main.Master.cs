@@ -101,7 +101,7 @@ namespace Sysazo.Lemoon.Admin.Master {
 
 			int siteCounter = 0;
 
-			sitemenu.Text = string.Format("{0} [{1}]", StringHelper.Ellipsis(Site.SystemName, 15), Site.LanguageCode);
+			sitemenu.Text = string.Format("{0} [{1}]", StringHelper.Ellipsis(Site.SystemName, 15).HtmlSafe(), Site.LanguageCode);
 
 			foreach (Site s in SiteService.GetAll()) {
 				if (s.LanguageID != Site.LanguageID && s.ID != SiteService.SharedID) {
@@ -120,7 +120,7 @@ namespace Sysazo.Lemoon.Admin.Master {
 					}
 
 					sitemenu.Controls.Add(new MenuItem {
-						Text = string.Format("{0} [{1}]", StringHelper.Ellipsis(s.SystemName, 20), s.LanguageCode),
+						Text = string.Format("{0} [{1}]", StringHelper.Ellipsis(s.SystemName, 20).HtmlSafe(), s.LanguageCode),
 						HRef = ResolveUrl(StringHelper.NamedFormat("~/admin/api/content/setlanguage?languageid={lid}&returnurl={url}", new {lid = s.LanguageID, url})),
 					});
 				}

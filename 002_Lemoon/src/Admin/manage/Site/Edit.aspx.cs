@@ -290,6 +290,7 @@ namespace Sysazo.Lemoon.Admin.Manage._Site
 					}
 					catch(Exception)
 					{
+						SiteService.Update(_site);
 						SetBindingError();
 						return;
 					}
@@ -324,7 +325,7 @@ namespace Sysazo.Lemoon.Admin.Manage._Site
 					SiteService.Update(_site);
 
 					short sortid = 0;
-					foreach (var sid in Request.Form.GetValues("site"))
+					foreach (var sid in Request.Form.GetValues("site") ?? new string[0])
 					{
 						sortid++;
 						int id;
@@ -342,6 +343,7 @@ namespace Sysazo.Lemoon.Admin.Manage._Site
 					if(_showMetaData)
 					{
 						_site.MetaData = metadata.SetMetaData(_site.MetaData);
+						SiteService.Update(_site);
 					}
 
 				    customSettings.SaveSettings(_site.ID);

@@ -48,9 +48,10 @@ namespace Sysazo.Lemoon.Web
 			}
 
 			bool newerThanClient = true;
-			if (context.Request.Headers["If-Modified-Since"] != null)
+			DateTime modifiedSince;
+			if (context.Request.Headers["If-Modified-Since"] != null && DateTime.TryParseExact(context.Request.Headers["If-Modified-Since"], "R", CultureInfo.InvariantCulture, DateTimeStyles.None, out modifiedSince))
 			{
-				var diff = content.Modified - DateTime.ParseExact(context.Request.Headers["If-Modified-Since"], "R", null);
+				var diff = content.Modified - modifiedSince;
 				newerThanClient = diff > TimeSpan.FromSeconds(1);
 			}
 

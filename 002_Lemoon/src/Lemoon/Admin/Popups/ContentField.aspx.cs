@@ -252,7 +252,7 @@ namespace Sysazo.Lemoon.Admin.Popups
                     tree.SelectedID = SelectedContent.ID;
                 }
                 
-                query.ContentSection = ContentSection.Content;
+                query.ContentSection = IsFolderPicker ? ContentSection.FileArchive : ContentSection.Content;
                 query.DisplayInMenu = DisplayInMenu.ShowAlways;
                 query.InvertDisplayInMenu = true;
        

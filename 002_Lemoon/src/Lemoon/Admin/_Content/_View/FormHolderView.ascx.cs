@@ -68,7 +68,7 @@ namespace Sysazo.Lemoon.Admin._Content._View
             if (((FormHolder)Content).Redirect != null && ((FormHolder)Content).Redirect.Value != null)
             {
                 var value = ((FormHolder)Content).Redirect.Value;
-                redirectTo.Value = string.Format("<a href=\"{0}\">{1}</a>", ContentHelper.AdminUrl(value), value.Title);
+                redirectTo.Value = string.Format("<a href=\"{0}\">{1}</a>", ContentHelper.AdminUrl(value), Server.HtmlEncode(value.Title));
             }
 
             _query = Request.QueryString["q"];
@@ -419,7 +419,7 @@ namespace Sysazo.Lemoon.Admin._Content._View
                         title = string.IsNullOrEmpty(field.DisplayName) ? field.Name : field.DisplayName;
                     }
 
-                    sb.AppendFormat("\r\n        <Cell><Data ss:Type=\"String\">{0}</Data></Cell>", title);
+                    sb.AppendFormat("\r\n        <Cell><Data ss:Type=\"String\">{0}</Data></Cell>", Server.HtmlEncode(title));
                 }
             }
             sb.Append("\r\n    </Row>");

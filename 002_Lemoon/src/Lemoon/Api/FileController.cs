@@ -197,7 +197,8 @@ namespace Sysazo.Lemoon.Api {
 																										0,
 																										0,
                                                                                         				query.Count ?? 0)
-														)
+														),
+							JsonRequestBehavior.AllowGet
 						);
 		}
 		#endregion
@@ -280,7 +281,7 @@ namespace Sysazo.Lemoon.Api {
 			}
 
 			// since this result will be bound on the client, we need to use the built in Microsoft JSON serializer
-			return Json(output);
+			return Json(output, JsonRequestBehavior.AllowGet);
 		}
 		#endregion
 
@@ -335,7 +336,7 @@ namespace Sysazo.Lemoon.Api {
 			output.Add(permissions);
 			output.Add(revisions);
 
-			return Json(output);
+			return Json(output, JsonRequestBehavior.AllowGet);
 		}
 		#endregion
 

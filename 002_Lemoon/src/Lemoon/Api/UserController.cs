@@ -18,18 +18,19 @@ namespace Sysazo.Lemoon.Api {
 
 		#region Search users [GET]
 		public JsonResult SearchUsers(UserQuery query) {
-			return Json(new JsonPagedList<User>(_userService.Search(query)));
+			return Json(new JsonPagedList<User>(_userService.Search(query)), JsonRequestBehavior.AllowGet);
 		}
 		#endregion
 
 		#region Search roles [GET]
 		public JsonResult SearchRoles(RoleQuery query) {
-			return Json(new JsonPagedList<Role>(_userService.Search(query)));
+			return Json(new JsonPagedList<Role>(_userService.Search(query)), JsonRequestBehavior.AllowGet);
 		}
 		#endregion
 
 		#region Update user status [POST]
 
+		[HttpPost]
 		public JsonResult UpdateUserStatus(bool enabled, int userID) {
 			JsonResponse o = new JsonResponse();
 

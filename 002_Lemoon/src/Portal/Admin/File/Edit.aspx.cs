@@ -154,6 +154,7 @@ namespace Sysazo.Lemoon.Admin._File
                 ContentService.Update(doc, true);
             } catch (ValidationException ex) {
                 SetErrorMessages(ex);
+                return;
             }
 
             Response.Redirect(cancel.HRef);

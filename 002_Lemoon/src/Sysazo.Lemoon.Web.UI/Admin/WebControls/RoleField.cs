@@ -45,7 +45,7 @@ namespace Sysazo.Lemoon.Web.UI.Admin.WebControls
 			get
 			{
 				EnsureChildControls();
-				if (_value.Value != null)
+				if (!string.IsNullOrEmpty(_value.Value))
 				{
                     return new RoleRef { Key = _value.Value };
 				}
@@ -173,7 +173,7 @@ namespace Sysazo.Lemoon.Web.UI.Admin.WebControls
 
 			_label.Text = Label;
 			_required.ErrorMessage = string.Format(Resources.ValidatorRequired, Label);
-			if (Value.Value != null)
+			if (Value != null && Value.Value != null)
 				_text.Text = Value.Value.Name;
 
 		}

@@ -44,7 +44,7 @@ namespace Sysazo.Lemoon.Web.UI.Admin.WebControls
 			get
 			{
 				EnsureChildControls();
-				if (_value.Value != null)
+				if (!string.IsNullOrEmpty(_value.Value))
 				{
 					return new UserRef { Key = _value.Value };
 				}
@@ -170,7 +170,7 @@ namespace Sysazo.Lemoon.Web.UI.Admin.WebControls
 
 			_label.Text = Label;
 			_required.ErrorMessage = string.Format(Resources.ValidatorRequired, Label);
-			if (Value.Value != null)
+			if (Value != null && Value.Value != null)
 			{
 				_text.Text = Value.Value.Name;
 				_text.ToolTip = Value.Value.Username;

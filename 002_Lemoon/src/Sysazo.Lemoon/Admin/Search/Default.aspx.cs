@@ -73,7 +73,7 @@ namespace Sysazo.Lemoon.Admin.Search
 			else
 			{
 				_pageSize = pagesizer.PageSize;
-				_filter = Request.QueryString["f"];
+				_filter = Uri.EscapeDataString(Request.QueryString["f"]);
 				switch (_filter)
 				{
 					case "p":

@@ -66,15 +66,17 @@ namespace Sysazo.Lemoon.Admin._Site
 			{
 				edit.Visible = false;
 			}
-			Session["content_" + Site.LanguageID] = Request.Url + "";
+			if (Site != null)
+				Session["content_" + Site.LanguageID] = Request.Url + "";
 		}
 
 		private void LoadTree()
 		{
-			tree.LanguageID = Site.LanguageID;
+			if (Site != null)
+				tree.LanguageID = Site.LanguageID;
 			tree.RootPath = "~/admin/content/default.aspx?id={id}";
 			tree.IsFileArchive = false;
-			if (!string.IsNullOrEmpty(Request.QueryString["sid"]))
+			if (!string.IsNullOrEmpty(Request.QueryString["sid"]) || Site == null)
 				return;
 
 			if (Content == null)

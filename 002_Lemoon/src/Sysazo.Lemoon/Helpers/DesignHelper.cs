@@ -6,6 +6,7 @@ using System.IO;
 using System.Web.Compilation;
 using System.Linq;
 using System.Text;
+using System.Globalization;
 using System.Reflection;
 using System.ComponentModel;
 using System.ComponentModel.DataAnnotations;
@@ -128,11 +129,11 @@ namespace Sysazo.Lemoon.Helpers
       {
         if (persistedField.PropertyType == typeof(string) || persistedField.Template == "CheckBoxList" || persistedField.Template == "SelectMany")
         {
-          sb.AppendFormat("\r\n        [DefaultValue(\"{0}\")]", PersistanceHelper.ConvertToString(persistedField.DefaultValue).Replace("\"", "\\\""));
+          sb.AppendFormat("\r\n        [DefaultValue(@\"{0}\")]", PersistanceHelper.ConvertToString(persistedField.DefaultValue).Replace("\"", "\"\""));
         }
         else if (persistedField.Template == "DateTime")
         {
-          sb.AppendFormat("\r\n        [DefaultValue(typeof(DateTime), \"{0}\")]", ((DateTime)persistedField.DefaultValue).ToString("MM/dd/yyyy hh:mm:ss"));
+          sb.AppendFormat("\r\n        [DefaultValue(typeof(DateTime), \"{0}\")]", ((DateTime)persistedField.DefaultValue).ToString("MM/dd/yyyy HH:mm:ss"));
         }
         else if (persistedField.Template == "Date")
         {
@@ -140,7 +141,7 @@ namespace Sysazo.Lemoon.Helpers
         }
         else if (persistedField.Template == "Time")
         {
-          sb.AppendFormat("\r\n        [DefaultValue(typeof(DateTime), \"{0}\")]", ((DateTime)persistedField.DefaultValue).ToString("hh:mm:ss"));
+          sb.AppendFormat("\r\n        [DefaultValue(typeof(DateTime), \"{0}\")]", ((DateTime)persistedField.DefaultValue).ToString("HH:mm:ss"));
         }
         else
         {
@@ -156,7 +157,7 @@ namespace Sysazo.Lemoon.Helpers
 
       if (!string.IsNullOrEmpty(persistedField.Pattern))
       {
-        sb.AppendFormat("\r\n        [RegularExpression(\"{0}\")]", persistedField.Pattern);
+        sb.AppendFormat("\r\n        [RegularExpression(@\"{0}\")]", persistedField.Pattern.Replace("\"", "\"\""));
       }
 
       if (persistedField.MinValue != null || persistedField.MaxValue != null)
@@ -170,8 +171,8 @@ namespace Sysazo.Lemoon.Helpers
         }
         else
         {
-          min = (persistedField.MinValue != null ? Convert.ToDouble(persistedField.MinValue) : double.MinValue).ToString();
-          max = (persistedField.MaxValue != null ? Convert.ToDouble(persistedField.MaxValue) : double.MaxValue).ToString();
+          min = (persistedField.MinValue != null ? Convert.ToDouble(persistedField.MinValue) : double.MinValue).ToString("R", CultureInfo.InvariantCulture);
+          max = (persistedField.MaxValue != null ? Convert.ToDouble(persistedField.MaxValue) : double.MaxValue).ToString("R", CultureInfo.InvariantCulture);
         }
         sb.AppendFormat("\r\n        [Range({0}, {1})]", min, max);
       }
@@ -544,18 +545,18 @@ string html = @"
 
       if (designField.FieldType.Name != "HtmlField")
       {
-        html += @"<label class=""fieldlabel"">" + label + @"</label>";
+        html += @"<label class=""fieldlabel"">" + HttpUtility.HtmlEncode(label) + @"</label>";
       }
 
       html +=
-      @"<span class=""required"">" + required + @"</span><div class=""fieldcontainer"" id=""" + name + @"_update"">" + field.html + @"</div><p class=""description"">" + description + @"</p>
+      @"<span class=""required"">" + required + @"</span><div class=""fieldcontainer"" id=""" + HttpUtility.HtmlEncode(name) + @"_update"">" + field.html + @"</div><p class=""description"">" + HttpUtility.HtmlEncode(description) + @"</p>
 
 <input type=""hidden"" name=""fieldindex"" value=""" + index + @""" />
 
-<input type=""hidden"" id=""field_" + index + @"_id"" name=""field_" + index + @"_id"" value=""" + name + @""" />
+<input type=""hidden"" id=""field_" + index + @"_id"" name=""field_" + index + @"_id"" value=""" + HttpUtility.HtmlEncode(name) + @""" />
 <input type=""hidden"" id=""field_" + index + @"_label"" name=""field_" + index + @"_label"" value=""" + HttpUtility.HtmlEncode(label) + @""" />
 <input type=""hidden"" id=""field_" + index + @"_description"" name=""field_" + index + @"_description"" value=""" + HttpUtility.HtmlEncode(description) + @""" />
-<input type=""hidden"" id=""field_" + index + @"_cssclass"" name=""field_" + index + @"_cssclass"" value=""" + cssClass + @""" />
+<input type=""hidden"" id=""field_" + index + @"_cssclass"" name=""field_" + index + @"_cssclass"" value=""" + HttpUtility.HtmlEncode(cssClass) + @""" />
 <input type=""hidden"" id=""field_" + index + @"_type"" name=""field_" + index + @"_type"" value=""" + designField.FieldType.FullName.Replace(".", "_") + @""" />
 <input type=""hidden"" id=""field_" + index + @"_alignment"" name=""field_" + index + @"_alignment"" value=""" + alignment + @""" />
 <input type=""hidden"" id=""field_" + index + @"_layout"" name=""field_" + index + @"_layout"" value=""" + layout + @""" />
@@ -611,13 +612,13 @@ string html = @"
               case "MaxLength": value = persistedField.StringLength.ToString(); break;
               case "MinValue": value = persistedField.MinValue.ToString(); break;
               case "MaxValue": value = persistedField.MaxValue.ToString(); break;
-              case "Height": value = persistedField.Height; break;
-              case "Width": value = persistedField.Width; break;
-              case "ValidationExpression": value = persistedField.Pattern; break;
+              case "Height": value = HttpUtility.HtmlEncode(persistedField.Height); break;
+              case "Width": value = HttpUtility.HtmlEncode(persistedField.Width); break;
+              case "ValidationExpression": value = HttpUtility.HtmlEncode(persistedField.Pattern); break;
               default:
                 if (persistedField.ControlParameters.ContainsKey(field.properties[i].Name))
                 {
-                  value = persistedField.ControlParameters[field.properties[i].Name].ToString();
+                  value = HttpUtility.HtmlEncode(persistedField.ControlParameters[field.properties[i].Name].ToString());
                 }
                 break;
             }

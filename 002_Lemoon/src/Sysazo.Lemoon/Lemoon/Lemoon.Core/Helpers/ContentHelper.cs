@@ -84,7 +84,7 @@ namespace Sysazo.Lemoon.Helpers
             }
 
         	var permissionService = Sysazo.Core.Services.ServiceLocator.Get<PermissionService>();
-			if (permissionService.HasPermission(AccessMask.Edit, SysazoContext.Current.Content.Permission))
+			if (permissionService.HasPermission(AccessMask.Edit, content.Permission))
             {
                 return ContentStatus.Editable;
             }

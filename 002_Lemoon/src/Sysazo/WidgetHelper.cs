@@ -351,7 +351,7 @@ namespace Sysazo.Lemoon.Helpers
 
             var phrases = new string[]
             {
-                string.Format(@"{0}_{1}_{2}_{3}", widgetName, Thread.CurrentThread.CurrentCulture.Name.Split('-')[0], Thread.CurrentThread.CurrentCulture.Name.Split('-')[1], key).ToLower(),
+                string.Format(@"{0}_{1}_{2}_{3}", widgetName, Thread.CurrentThread.CurrentCulture.Name.Split('-')[0], Thread.CurrentThread.CurrentCulture.Name.Split('-').ElementAtOrDefault(1) ?? "ALL", key).ToLower(),
                 string.Format(@"{0}_{1}_ALL_{2}", widgetName, Thread.CurrentThread.CurrentCulture.Name.Split('-')[0], key).ToLower(),
                 string.Format(@"{0}_ALL_ALL_{1}", widgetName, key).ToLower()
             };

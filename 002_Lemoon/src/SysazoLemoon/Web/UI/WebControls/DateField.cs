@@ -129,7 +129,7 @@ namespace Sysazo.Lemoon.Web.UI.WebControls
             _datatype.ErrorMessage = string.Format(Resources.Validation_Date, this.Label, DateTimeFormatInfo.CurrentInfo.ShortDatePattern.ToLower());
             _label.Text = this.Label;
             _field.CssClass = "date";
-            var dateFormat = Thread.CurrentThread.CurrentUICulture.DateTimeFormat.ShortDatePattern.ToLower().Replace("yyyy", "yy");
+            var dateFormat = Thread.CurrentThread.CurrentCulture.DateTimeFormat.ShortDatePattern.ToLower().Replace("yyyy", "yy");
             var script = "\r\n" +
             "$(document).ready(function() {\r\n" +
             "    $('#" + _field.ClientID + "').datepicker({\r\n" +

@@ -138,7 +138,7 @@ namespace Sysazo.Lemoon.Web.UI.WebControls
             _label.Text = this.Label;
             _dateField.CssClass = "date";
             _timeField.CssClass = "time";
-            var dateFormat = Thread.CurrentThread.CurrentUICulture.DateTimeFormat.ShortDatePattern.ToLower().Replace("yyyy", "yy");
+            var dateFormat = Thread.CurrentThread.CurrentCulture.DateTimeFormat.ShortDatePattern.ToLower().Replace("yyyy", "yy");
             var script = "\r\n" +
             "$(document).ready(function() {\r\n" +
             "    $('#" + _dateField.ClientID + "').datepicker({\r\n" +

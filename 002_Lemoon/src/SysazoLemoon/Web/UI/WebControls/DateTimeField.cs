@@ -30,6 +30,7 @@ namespace Sysazo.Lemoon.Web.UI.WebControls
         {
             get
             {
+                this.EnsureChildControls();
                 return string.Format("$('#{0}').val() + ' ' + $('#{1}').val()", _dateField.ClientID, _timeField.ClientID);
             }
         }

@@ -93,7 +93,11 @@ namespace Sysazo.Lemoon.Web.UI.WebControls
             set
             {
                 this.EnsureChildControls();
-                _field.SelectedValue = PersistanceHelper.ConvertToString(value) ?? string.Empty;
+                string selected = PersistanceHelper.ConvertToString(value) ?? string.Empty;
+                if (selected == string.Empty && _field.Items.FindByValue(selected) == null)
+                    _field.ClearSelection();
+                else
+                    _field.SelectedValue = selected;
             }
         }
 

@@ -79,7 +79,7 @@ namespace Sysazo.Lemoon.Admin.Manage._User
             }
 
             // Add search script to textbox
-            phrase.Attributes["onkeydown"] = String.Format("if (event.keyCode == 13) {{ window.location.href = '{0}?q=' + encodeURIComponent($('#{1}').val()) + '{2}'; return false; }}", ResolveUrl("~/admin/manage/user/"), phrase.ClientID, GetAction());
+            phrase.Attributes["onkeydown"] = String.Format("if (event.keyCode == 13) {{ window.location.href = '{0}?q=' + encodeURIComponent($('#{1}').val()) + '{2}'; return false; }}", ResolveUrl("~/admin/manage/user/"), phrase.ClientID, GetAction() != null ? "&action=" + GetAction() : string.Empty);
         }
 
         private void Search(int pageIndex)

@@ -69,7 +69,8 @@ namespace Sysazo.Lemoon.Services
         
         public void AddPolicy(int roleID, Policy policy)
         {
-            List<AccessControlEntry> acls = new List<AccessControlEntry>();
+            List<AccessControlEntry> acls = _permissionService.GetAccessControlList(EntityType.Service, policy.GetHashCode());
+            acls.RemoveAll(a => a.RoleID == roleID);
             acls.Add(new AccessControlEntry() { AllowMask = AccessMask.Execute, DenyMask = AccessMask.None, RoleID = roleID, EntityType = EntityType.Service, EntityID = policy.GetHashCode() });
 
             _permissionService.SetAccessControlList(EntityType.Service, policy.GetHashCode(), acls, RecursionMethod.ItemOnly);

@@ -178,6 +178,8 @@ namespace Sysazo.Lemoon.Api
 							if (int.TryParse(element.Split(':')[2], out row))
 							{
 								var widget = _dashboardService.GetWidget(id);
+								if (widget == null)
+									continue;
 								widget.Column = (short)column;
 								widget.Row = (short)row;
 								_dashboardService.UpdateWidget(widget);

@@ -63,9 +63,9 @@ namespace Sysazo.Lemoon.Web.UI.Admin.WebControls
 
             writer.RenderBeginTag("span");
             writer.Write(Text);
-            writer.WriteEndTag("span");
+            writer.RenderEndTag();
 
-            writer.WriteEndTag("a");
+            writer.RenderEndTag();
 
         }
 

@@ -139,7 +139,7 @@ namespace Sysazo.Lemoon.Admin._Content
                         StringHelper.NamedFormat(Resources.LockedBy,
                                                  new
                                                  {
-                                                     username = this.Content.LockedBy.DisplayName,
+                                                     username = HttpUtility.HtmlEncode(this.Content.LockedBy.DisplayName),
                                                      time = String.Format("<span title=\"{0}\">{1}</span>", this.Content.Locked.Value.ToString("g"), DateHelper.ToText(this.Content.Locked.Value))
                                                  });
                     this.status.Attributes["class"] = "msgwarning";
@@ -154,7 +154,7 @@ namespace Sysazo.Lemoon.Admin._Content
                         StringHelper.NamedFormat(Resources.LockedBy,
                                                  new
                                                  {
-                                                     username = this.Content.LockedBy.DisplayName,
+                                                     username = HttpUtility.HtmlEncode(this.Content.LockedBy.DisplayName),
                                                      time = String.Format("<span title=\"{0}\">{1}</span>", this.Content.Locked.Value.ToString("g"), DateHelper.ToText(this.Content.Locked.Value))
                                                  });
                     
@@ -162,7 +162,7 @@ namespace Sysazo.Lemoon.Admin._Content
 
                     this.edit.Text = Resources.ContinueEdit;
                     this.edit.AddCssClass = "button alt";
-                    this.edit.HRef = PathHelper.ResolveEditUrl(Content.ContentType, false);
+                    this.edit.HRef = PathHelper.ParseUrl(this.Content, PathHelper.ResolveEditUrl(Content.ContentType, false));
                     this.undo.Visible = true;
                     break;
                 case ContentStatus.Transient:
@@ -177,7 +177,7 @@ namespace Sysazo.Lemoon.Admin._Content
                     {
                         this.edit.Text = Resources.ContinueEdit;
                         this.edit.AddCssClass = "button alt";
-                        this.edit.HRef = PathHelper.ResolveEditUrl(Content.ContentType, false);
+                        this.edit.HRef = PathHelper.ParseUrl(this.Content, PathHelper.ResolveEditUrl(Content.ContentType, false));
                         this.undo.Visible = true;
                     }
                     break;
@@ -212,7 +212,7 @@ namespace Sysazo.Lemoon.Admin._Content
             this.byline.Text = StringHelper.NamedFormat(Resources.CreatedByWithDate,
                                                    new
                                                    {
-                                                       username = this.Content.CreatedBy.DisplayName,
+                                                       username = HttpUtility.HtmlEncode(this.Content.CreatedBy.DisplayName),
                                                        date = String.Format("<span title=\"{0}\">{1}</span>", this.Content.Created.ToLocal().ToString("g"), DateHelper.ToText(this.Content.Created))
                                                    });
 

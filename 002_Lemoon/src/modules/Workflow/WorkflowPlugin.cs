@@ -192,7 +192,7 @@ namespace Sysazo.Lemoon.Modules.WorkflowModule
                 else
                 {
                     var w = Get(workflowID.Value);
-                    foreach (var wr in w.Roles)
+                    foreach (var wr in w != null ? w.Roles : new List<RoleRef>())
                     {
                         foreach (var r in SysazoContext.Current.User.Roles)
                         {
@@ -264,6 +264,8 @@ namespace Sysazo.Lemoon.Modules.WorkflowModule
                 else
                 {
                     var w = Get(workflowID.Value);
+                    if (w == null)
+                        return false;
                     foreach (var wr in w.Roles)
                     {
                         foreach (var r in SysazoContext.Current.User.Roles)

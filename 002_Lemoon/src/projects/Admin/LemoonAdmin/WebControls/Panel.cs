@@ -53,11 +53,12 @@ namespace Sysazo.Lemoon.Web.UI.Admin.WebControls
         {
             writer.WriteBeginTag("div");
             writer.WriteAttribute("id", this.ID);
-            writer.WriteAttribute("class", "tab");
+            string cssClass = "tab";
             if (this.Vertical)
             {
-                writer.WriteAttribute("class", "vertical");
+                cssClass += " vertical";
             }
+            writer.WriteAttribute("class", cssClass);
             if (!this.Enabled)
             {
                 writer.WriteAttribute("style", "display:none");

@@ -146,11 +146,11 @@ namespace Sysazo.Lemoon.Web.UI.WebControls
             _custom.ServerValidate += new ServerValidateEventHandler(CustomServerValidation);
             this.Controls.Add(this._custom);
 
-            this._min = new RequiredFieldValidator();
+            this._min = new MinLengthValidator(this);
             this._min.ID = "min";
             this._min.ControlToValidate = _field.ID;
             this._min.EnableClientScript = false;
-            this._min.Enabled = false;
+            this._min.Enabled = true;
             this._min.InitialValue = this.MinLength > 0 ? new string('*', this.MinLength) : null;
             this.Controls.Add(this._min);
 
@@ -233,6 +233,22 @@ namespace Sysazo.Lemoon.Web.UI.WebControls
         protected void CustomServerValidation(object source, ServerValidateEventArgs args)
         {
             args.IsValid = this.ValidationError == null;
+        }
+
+        private class MinLengthValidator : RequiredFieldValidator
+        {
+            private readonly TextField _owner;
+
+            public MinLengthValidator(TextField owner)
+            {
+                _owner = owner;
+            }
+
+            protected override bool EvaluateIsValid()
+            {
+                string value = GetControlValidationValue(ControlToValidate);
+                return _owner.MinLength <= 0 || string.IsNullOrEmpty(value) || value.Length >= _owner.MinLength;
+            }
         }
     }
 }

@@ -79,6 +79,8 @@ namespace Sysazo.Tests
             Assert.Contains(id, Widgets(_web.Get("/admin/default.aspx")));
             Api("widget/remove", "id=" + id);
             Assert.DoesNotContain(id, Widgets(_web.Get("/admin/default.aspx")));
+            // a layout from a page opened before the removal still saves
+            Assert.Contains("\"Status\":\"ok\"", Api("widget/savelayout", "layout=" + id + ":1:0;").Text);
 
             // My dashboard is the user's own: empty until a widget is added to it.
             Assert.Empty(Widgets(_web.Get("/admin/default.aspx?did=my")));

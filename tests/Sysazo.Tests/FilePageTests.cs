@@ -157,6 +157,8 @@ namespace Sysazo.Tests
             Assert.Equal(new[] { 60, 60 }, Size(_web.Get("/thumb/60x60/served.png").Body));
             Assert.Equal(new[] { 100, 50 }, Size(_web.Get("/thumb/10x20-100x50/served.png").Body));
             Assert.Equal(new[] { 100, 100 }, Size(_web.Get("/thumb/100/served.txt").Body));
+            // a size above the icon's is the icon itself, never the file's own bytes
+            Assert.Equal(new[] { 256, 256 }, Size(_web.Get("/thumb/400/served.txt").Body));
             Assert.Equal("served", _web.Get("/file/served.txt").Text);
             // through its content address too, leaving the session free for the next request
             var watch = System.Diagnostics.Stopwatch.StartNew();
@@ -167,6 +169,7 @@ namespace Sysazo.Tests
             var since = file.Header("Last-Modified");
             Assert.Equal(304, _web.Get("/file/served.png", "If-None-Match", file.Header("ETag"), "If-Modified-Since", since).Status);
             Assert.Equal(200, _web.Get("/file/served.png", "If-None-Match", "\"other\"", "If-Modified-Since", since).Status);
+            Assert.Equal(200, _web.Get("/file/served.png", "If-Modified-Since", since + "; length=1234").Status);
             Assert.Equal(404, _web.Get("/file/missing.png").Status);
         }
 

@@ -46,6 +46,7 @@ namespace Sysazo.Tests
             Assert.Contains("uid=", _web.PostBack(_web.Get("/admin/manage/user/edit.aspx"), "save", user).Text);
             Assert.Contains("The username ed already exists.", _web.PostBack(_web.Get("/admin/manage/user/edit.aspx"), "save", user).Text);
             var id = _web.Run(() => ServiceLocator.Get<UserService>().GetByUsername("ed").ID);
+            Assert.Contains("\"Username\":\"ed\"", _web.Get("/admin/api/user/searchusers?Text=ed").Text);
 
             var admin = new Dictionary<string, string>(_web.Cookies);
             try

@@ -135,6 +135,12 @@ namespace Sysazo.Core.Services
                 throw new PermissionException(EntityType.Site, null, AccessMask.Create);
             }
 
+            SetBindingsInternal(siteID, languageID, bindings);
+        }
+
+        // Sets the bindings without the Administer check: RemoveLanguage moves them under its own Delete check.
+        private void SetBindingsInternal(int siteID, int? languageID, List<Binding> bindings)
+        {
             if (bindings == null)
             {
                 bindings = new List<Binding>();
@@ -311,18 +317,11 @@ namespace Sysazo.Core.Services
                     defaultSite = sites[0];
 
                     List<Binding> oldBindings = GetBindings(defaultSite.ID, defaultSite.LanguageID);
-                    oldBindings.ForEach(x => _bindingRepository.Remove(x.ID));
+                    SetBindingsInternal(defaultSite.ID, defaultSite.LanguageID, null);
 
                     List<Binding> bindings = GetBindings(defaultSite.ID, null);
                     bindings.AddRange(oldBindings);
-                    GetBindings(defaultSite.ID, null).ForEach(x => _bindingRepository.Remove(x.ID));
-                    bindings.ForEach(x =>
-                    {
-                        x.LanguageID = null;
-                        ValidationRunner.Validate(x);
-                        _bindingRepository.Insert(x);
-                    });
-                    _cacheService.OnBindingsSet();
+                    SetBindingsInternal(defaultSite.ID, null, bindings);
                 }
                 else if (sites.Count == 0) // aka. the actual site itself has been removed...
                 {

@@ -87,6 +87,11 @@ namespace Sysazo.Tests
             Api("widget/insert", "name=Statistics&shared=false");
             Assert.Single(Widgets(_web.Get("/admin/default.aspx?did=my")));
             Assert.Equal(5, Widgets(_web.Get("/admin/default.aspx")).Length);
+
+            // a setting keeps its quotes in the page's widget settings
+            var feedID = Regex.Match(Api("widget/insert", "name=Feed&shared=false").Text, "\"id\":(\\d+)").Groups[1].Value;
+            Api("widget/savesettings?id=" + feedID + "&source=" + Uri.EscapeDataString("http://news.example/?q=\"a\""), "");
+            Assert.Contains("q=\\&quot;a\\&quot;", _web.Get("/admin/default.aspx?did=my").Text);
         }
 
         [Fact]

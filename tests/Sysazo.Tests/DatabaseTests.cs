@@ -190,6 +190,7 @@ namespace Sysazo.Tests
             Assert.Equal(new[] { "Child", "Grandchild", "Root" }, Titles(new ContentQuery { SearchDeleted = true }));
             Assert.Equal(new[] { "Other" }, Titles(new ContentQuery()));
             Assert.Equal(new[] { "Child", "Grandchild" }, Titles(new ContentQuery { ParentID = root.ID, MinDepth = 1, SearchDeleted = null }));
+            Assert.Equal(new[] { "Child", "Grandchild", "Root" }, Titles(new ContentQuery { ParentID = root.ID, MinDepth = 0, SearchDeleted = null }));
 
             _content.Restore(root.ID);
             Assert.Empty(Titles(new ContentQuery { SearchDeleted = true }));
@@ -260,6 +261,12 @@ namespace Sysazo.Tests
 
             Assert.Equal("On open", comments.Search(new CommentQuery { LanguageID = _en, UserID = user.ID, AccessMask = AccessMask.Edit }).Single().Body);
             Assert.Equal(2, comments.Search(new CommentQuery { LanguageID = _en, UserID = UserService.AnonymousID }).Count);
+
+            // by the depth of the commented content below a given item, or below the roots
+            comments.Insert(new Comment { ContentID = Insert("Child", open.ID).ID, LanguageID = _en, Body = "On child" });
+            Assert.Equal("On child", comments.Search(new CommentQuery { LanguageID = _en, AccessMask = null, ContentID = open.ID, MinDepth = 1, MaxDepth = 1 }).Single().Body);
+            Assert.Equal(2, comments.Search(new CommentQuery { LanguageID = _en, AccessMask = null, ContentID = open.ID, MinDepth = 0 }).Count);
+            Assert.Equal(2, comments.Search(new CommentQuery { LanguageID = _en, AccessMask = null, ContentID = null, MaxDepth = 0 }).Count);
         }
 
         #endregion

@@ -33,6 +33,7 @@ namespace Sysazo.Tests
             data["Visible"] = true;
             data["Published"] = published;
             data["Tags"] = new List<string> { "a", "b" };
+            data["Options"] = new List<string> { "Red, green", "Blue" };
             data["Roles"] = new List<RoleRef> { new RoleRef { ID = 4 } };
 
             var xml = PersistanceHelper.ToXml(data);
@@ -48,6 +49,7 @@ namespace Sysazo.Tests
             Assert.Equal(true, loaded["Visible"]);
             Assert.Equal(published, loaded["Published"]);
             Assert.Equal(new List<string> { "a", "b" }, loaded["Tags"]);
+            Assert.Equal(new List<string> { "Red, green", "Blue" }, loaded["Options"]);
             Assert.Equal(4, ((List<RoleRef>)loaded["Roles"]).Single().ID);
         }
 

@@ -56,6 +56,8 @@ namespace Sysazo.Tests
                 Assert.EndsWith("/admin/default.aspx", dashboard.Url);
                 Assert.Contains("admin/manage/default.aspx", dashboard.Text);
                 Assert.NotEqual(200, _web.Get("/admin/manage/user/default.aspx").Status);
+                var adminID = _web.Run(() => ServiceLocator.Get<UserService>().GetByUsername("admin").ID);
+                Assert.Contains("\"Status\":\"error\"", _web.Post("/admin/api/user/updateuserstatus", "application/x-www-form-urlencoded", System.Text.Encoding.UTF8.GetBytes("enabled=false&userID=" + adminID)).Text);
 
                 _web.Cookies.Clear();
                 foreach (var x in admin) _web.Cookies[x.Key] = x.Value;

@@ -6,11 +6,13 @@ using System.Text;
 namespace Sysazo.Core.Helpers
 {
     /// <summary>
-    /// Salted password hashes: base64 of a random 16-byte salt followed by SHA-256(salt + UTF-8 text), 64 characters.
+    /// Salted password hashes: base64 of a random 16-byte salt followed by the 32-byte PBKDF2 (HMAC-SHA-256) key of
+    /// the UTF-8 text with that salt, 64 characters.
     /// </summary>
     public static class CryptoHelper
     {
         private const int SaltSize = 16;
+        private const int Iterations = 10000;
 
         public static string ComputeHash(string text)
         {
@@ -30,9 +32,9 @@ namespace Sysazo.Core.Helpers
 
         private static byte[] ComputeHash(byte[] salt, string text)
         {
-            using (var sha = SHA256.Create())
+            using (var pbkdf2 = new Rfc2898DeriveBytes(Encoding.UTF8.GetBytes(text), salt, Iterations, HashAlgorithmName.SHA256))
             {
-                return sha.ComputeHash(salt.Concat(Encoding.UTF8.GetBytes(text)).ToArray());
+                return pbkdf2.GetBytes(32);
             }
         }
     }

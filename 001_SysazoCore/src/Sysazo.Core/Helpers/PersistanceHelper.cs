@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Globalization;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Xml.Linq;
 using Sysazo.Core.Collections;
 using Sysazo.Core.Model;
@@ -21,7 +22,7 @@ namespace Sysazo.Core.Helpers
 
         /// <summary>
         /// Converts a value to its persisted string: invariant culture, booleans as true/false, dates round-trip,
-        /// references by their Key, lists as their items separated by commas.
+        /// references by their Key, lists as their items separated by commas (a comma within an item as \,).
         /// </summary>
         public static string ConvertToString(this object value)
         {
@@ -31,7 +32,7 @@ namespace Sysazo.Core.Helpers
             if (value is DateTime) return ((DateTime)value).ToString("o", CultureInfo.InvariantCulture);
             if (value is Enum) return value.ToString();
             if (value is IRef) return ((IRef)value).Key;
-            if (value is IEnumerable) return string.Join(",", ((IEnumerable)value).Cast<object>().Select(ConvertToString));
+            if (value is IEnumerable) return string.Join(",", ((IEnumerable)value).Cast<object>().Select(x => ConvertToString(x)?.Replace(",", "\\,")));
             return TypeDescriptor.GetConverter(value).ConvertToInvariantString(value);
         }
 
@@ -65,9 +66,9 @@ namespace Sysazo.Core.Helpers
             if (elementType != null)
             {
                 var list = (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(elementType));
-                foreach (var item in value.Length == 0 ? new string[0] : value.Split(','))
+                foreach (var item in value.Length == 0 ? new string[0] : Regex.Split(value, @"(?<!\\),"))
                 {
-                    list.Add(ConvertFromString(item, elementType));
+                    list.Add(ConvertFromString(item.Replace("\\,", ","), elementType));
                 }
                 return AsType(list, type, elementType);
             }

@@ -137,7 +137,7 @@ namespace Sysazo.Lemoon.Admin
                                 id = widget.ID,
                                 title = WidgetHelper.Title(widget),
                                 content = WidgetHelper.Content(widget),
-                                uisettings = WidgetHelper.GetUISettings(widget.Name, widget.ID)
+                                uisettings = HttpUtility.HtmlAttributeEncode(WidgetHelper.GetUISettings(widget.Name, widget.ID))
                             }));
 
                             /*** Add column cells ***/

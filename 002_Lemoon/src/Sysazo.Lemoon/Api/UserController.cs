@@ -34,6 +34,11 @@ namespace Sysazo.Lemoon.Api {
 		public JsonResult UpdateUserStatus(bool enabled, int userID) {
 			JsonResponse o = new JsonResponse();
 
+			Services.PolicyService policyService = ServiceLocator.Get<Services.PolicyService>();
+			if (!policyService.HasPolicy(Model.Policy.Manage) || !policyService.HasPolicy(Model.Policy.ManageUsers)) {
+				return Json(new JsonResponse { Message = Resources.PolicyException, Status = "error" });
+			}
+
 			User user = _userService.Get(userID);
 
 			if (user == null) {

@@ -313,7 +313,7 @@ namespace Sysazo.Lemoon.Helpers
                                 UIHint = s.Attribute("uihint") == null ? string.Empty : s.Attribute("uihint").Value
                             };
 
-                return SerializationHelper.SerializeToJson(query.ToList()).Replace("\"", "'");
+                return SerializationHelper.SerializeToJson(query.ToList());
             }
 
             return string.Empty;

@@ -4,7 +4,7 @@ var LemoonDashboard = {
         $.post(Lemoon.RootUrl() + 'admin/api/' + url, data, done, 'json');
     },
 
-    // The widget's settings, published by the page in the widget head's hidden field (JSON with single quotes).
+    // The widget's settings, published by the page in the widget head's hidden field (JSON).
     settings: function (id) {
         var value = $('#' + id + ' .widget-head input').val();
         return value ? new Function('return ' + value)() : [];

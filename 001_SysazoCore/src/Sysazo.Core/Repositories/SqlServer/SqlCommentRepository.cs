@@ -196,7 +196,7 @@ WHERE RowNumber > @StartRow;
         command.CommandText += @"SELECT COUNT(*) TotalRowCount
 FROM dbo.Comment{join}{where}";
 
-      var joins = new List<string>();
+      var joins = new HashSet<string>();
       var filters = new List<string>();
 
       if (query.ContentID.HasValue || query.MinDepth != null || query.MaxDepth != null)
@@ -217,6 +217,7 @@ SELECT ID INTO #SubTree FROM SubTree";
           }
           else if (query.MaxDepth == 1 && query.MinDepth == 1)
           {
+            joins.Add("JOIN dbo.Content ON Content.ID = Comment.ContentID");
             filters.Add("Content.ParentID = @ContentID");
             withCommand = string.Empty;
           }
@@ -229,6 +230,7 @@ SELECT ID INTO #SubTree FROM SubTree";
         {
           if (query.MaxDepth == 0 && (query.MinDepth ?? 0) == 0)
           {
+            joins.Add("JOIN dbo.Content ON Content.ID = Comment.ContentID");
             filters.Add("Content.ParentID IS NULL");
             withCommand = string.Empty;
           }
@@ -245,7 +247,7 @@ SELECT ID INTO #SubTree FROM SubTree";
               withCommand += " WHERE Depth = @Depth";
               database.AddInParameter(command, "Depth", DbType.Int32, query.MaxDepth);
             }
-            else if (query.MaxDepth == null && query.MinDepth > 0)
+            else if (query.MaxDepth == null && query.MinDepth >= 0)
             {
               withCommand += " WHERE Depth >= @MinDepth";
               database.AddInParameter(command, "MinDepth", DbType.Int32, query.MinDepth);

@@ -906,7 +906,7 @@ SELECT ID INTO #SubTree FROM SubTree";
             subTree += " WHERE Depth = @Depth";
             db.AddInParameter(cmd, "Depth", DbType.Int32, query.MaxDepth);
           }
-          else if (query.MaxDepth == null && query.MinDepth > 0)
+          else if (query.MaxDepth == null && query.MinDepth >= 0)
           {
             subTree += " WHERE Depth >= @MinDepth";
             db.AddInParameter(cmd, "MinDepth", DbType.Int32, query.MinDepth);

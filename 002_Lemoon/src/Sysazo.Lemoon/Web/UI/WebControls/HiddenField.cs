@@ -59,7 +59,7 @@ namespace Sysazo.Lemoon.Web.UI.WebControls
 		public override void Focus()
 		{
 			EnsureChildControls();
-			_field.Focus();
+			base.Focus();
 		}
 
 		protected override void Render(HtmlTextWriter writer)
